@@ -1,0 +1,24 @@
+using System.Windows.Forms;
+using IXRIRIO.E33_Utils;
+using SL_SvgObjectLib;
+using SL_SnippetLib3;
+using IXRIRIO.GrafPro.DataBase;
+using TraceTool;
+
+using IXRIRIO.GrafPro.Xml.Sil;
+
+
+
+namespace ObsaNor
+{
+    public partial class DlgFrmPropVisuHost : Form
+    {
+        /// <summary>
+        /// Shows only a fixed label; no properties are read or written.
+        /// </summary>
+        public DlgFrmPropVisuHost()
+        {
+            InitializeComponent();
+        }
+    }
+}
