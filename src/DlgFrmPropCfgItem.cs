@@ -9,7 +9,7 @@ using IXRIRIO.E33_Utils.GrafPro;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.Datentypen;
 using IXRIRIO.GrafPro.DataBase;
-using IXRIRIO.GrafPro.Xml.Sil;
+using IXRIRIO.MSGrid;
 
 using SaPluginInterface;
 using SL_SvgObjectLib;

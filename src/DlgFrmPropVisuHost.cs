@@ -1,11 +1,8 @@
 using System.Windows.Forms;
 using IXRIRIO.E33_Utils;
 using SL_SvgObjectLib;
-using SL_SnippetLib3;
 using IXRIRIO.GrafPro.DataBase;
-using TraceTool;
 
-using IXRIRIO.GrafPro.Xml.Sil;
 
 
 

@@ -10,31 +10,13 @@ using System.Text;
 
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
-using IXRIRIO.E33_Utils.GrafPro.Win32;
-using IXRIRIO.E33_Utils.Misc;
 using IXRIRIO.E33_Utils.Timer;
 using IXRIRIO.E33_Utils.Trace;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.Bibliothek;
-using IXRIRIO.GrafPro.Bibliothek.ManageMultiDisplayCfgLeitbild;
-using IXRIRIO.GrafPro.Bibliothek.ManageMultiDisplayFormatItemVisuSvgParameterLeitbild;
-using IXRIRIO.GrafPro.Bibliothek.ManageMultiDisplayFormatItemSvgObjektParameterLeitbild;
-using IXRIRIO.GrafPro.Bibliothek.ManageMultiDisplayFormatObjectGrafik;
-using IXRIRIO.GrafPro.Bibliothek.SaGrapProConfiguration;
-using IXRIRIO.GrafPro.Bibliothek.SaoExpertAccess;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.DbUtils;
-using IXRIRIO.GrafPro.DpParameter;
-using IXRIRIO.GrafPro.GoObjects;
-using IXRIRIO.GrafPro.Hardware;
-using IXRIRIO.GrafPro.Language;
-using IXRIRIO.GrafPro.Manage;
-using IXRIRIO.GrafPro.Manage.DesigUtils;
 using ObsaNor;
-using IXRIRIO.GrafPro.SaoExpertAccess;
-using IXRIRIO.GrafPro.Vdi;
-using IXRIRIO.GrafPro.WM;
 
 // Eigene
 using Northwoods.Go;

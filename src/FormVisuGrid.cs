@@ -11,32 +11,23 @@ using System.Runtime.Serialization.Formatters.Soap;
 using System.Text;
 using System.Windows.Forms;
 using IXRIRIO;
-using IXRIRIO.GpXml;
-using IXRIRIO.E33_DBase;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Interface;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.E33_Utils.Trace;
 using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.Datentypen;
 using IXRIRIO.GrafPro.DataBase;
-using IXRIRIO.GrafPro.DataBase.DpInfo;
+using static IXRIRIO.GrafPro.DataBase.DpInfo;
 using IXRIRIO.GrafPro.DbUtils;
-using IXRIRIO.GrafPro.GoObjects;
-using IXRIRIO.GrafPro.Objects;
-using IXRIRIO.GrafPro.XmlObjFactory;
 using SaPluginInterface;
-using IXRIRIO.GrafPro.GoControls;
 using PluginAnlageVisualization;
 using SA_GProManageDpLib;
 using SVGLibEditor;
 using Definition = SVGLibEditor.Display.Definition;
 using IXRIRIO.E33_Utils.Timer;
 using Newtonsoft.Json;
-using SVGLibEditor.Segments;
 
 namespace ObsaNor
 {

@@ -14,7 +14,6 @@ using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.Exception;
 using IXRIRIO.E33_Utils.GrafPro;
 using IXRIRIO.E33_Utils.GrafPro.Interface;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.E33_Utils.Timer;
 using IXRIRIO.E33_Utils.Trace;
 using SaPluginInterface;
@@ -25,14 +24,10 @@ using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DbUtils;
 using IXRIRIO.GrafPro.BACnet;
 using PluginAnlageVisualization;
-using TreeViewVisuPMHierarchie;
+using static ObsaNor.TreeViewVisuPMHierarchie;
 using SVGLibEditor;
-using IXRIRIO.GrafPro.GoObjects;
-using IXRIRIO.GrafPro.Bibliothek.ManageMultiDisplayFormatObjectGrafik;
-using IXRIRIO.GrafPro.XmlObjFactory;
-using IXRIRIO.E33_Utils.Trace.GProTraceMsg;
+using static IXRIRIO.E33_Utils.Trace.GProTraceMsg;
 using IXRIRIO.TimeprogrammEditor;
-using Ixririo.GrafPro.XmlObjFactory;
 using SA_GProManageDpLib;
 
 namespace ObsaNor

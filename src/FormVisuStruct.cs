@@ -14,7 +14,7 @@ using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 
 using IXRIRIO.E33_Utils.GrafPro;
-using TreeViewVisuPMHierarchie;
+using static ObsaNor.TreeViewVisuPMHierarchie;
 
 using ObsaNor;
 

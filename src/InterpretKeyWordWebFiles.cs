@@ -4,21 +4,13 @@ using System.Text;
 
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Visu;
 
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Datentypen;
-using IXRIRIO.GrafPro.Manage;
 using IXRIRIO.GrafPro.Registry;
 
 
-using Com.Elvovik.ZPG.CFG;
-using Com.Elvovik.ZPG.EWS;
-using Com.Elvovik.ZPG.EWSEDIT;
-using Com.Elvovik.ZPG.Plugin;
-using SA_WpfDrawingLib;
-using VoiceLib;
 
 
 namespace ObsaNor

@@ -1,22 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Windows;
-using Northwoods.GoXam;
-using ObjectLib;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.MSGrid;
-using IxririoWpfCtrl;
-using SL_FCShapeConnectorLib;
-using SL_GanttCollection;
-using SL_GanttModel;
-using SL_GanttPdaCollection;
-using SL_GanttPdaModel;
 using SL_SvgObjectLib;
-using SsvObjectLib;
-using Wpf_SvgObjectLib;
-using SA_ImageLib;
 using GProWpfCtrlLib;
-using GProStdReportLib;
 using System.Xml.Linq;
 
 namespace ObsaNor
@@ -228,6 +216,24 @@ namespace ObsaNor
             get { return m_formatList; }
         }
 
+    }
+
+    /// <summary>
+    /// Text cell of the data-point link: shows the chosen name and carries the selectable
+    /// entries, which the double-click hands to the data-point selector.
+    /// </summary>
+    public class CGridAuswahlCtrlCell : CGridTextCell
+    {
+        private List<IXRIRIO.MSGrid.CComboBoxItem> m_listItem = null;
+        public CGridAuswahlCtrlCell(string strSel, List<IXRIRIO.MSGrid.CComboBoxItem> listItem)
+        {
+            Value = strSel;
+            m_listItem = listItem;
+        }
+        public List<IXRIRIO.MSGrid.CComboBoxItem> ListItem
+        {
+            get { return m_listItem; }
+        }
     }
 
 }

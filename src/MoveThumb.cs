@@ -9,7 +9,6 @@ namespace ObsaNor
     using System.Windows.Documents;
     using System.Windows.Input;
     using System.Windows.Media;
-    using SL_Basisklassen;
     using SL_SvgObjectLib;
     using Point = System.Windows.Point;
 

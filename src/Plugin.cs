@@ -130,7 +130,7 @@ namespace ObsaNor
                 if (strIdent == "PGK")
                 {
                     // Visu-Planungsseiten form
-                    return new FormVisuPlan(oMain);
+                    return CreateFormVisuPlan(oMain);
                 }
                 else if (strIdent == "PTK")
                 {
@@ -170,11 +170,18 @@ namespace ObsaNor
                 else if (strIdent == "KGK" || strIdent == "KTK")
                 {
                     // Visu Knoten form
-                    return new FormVisuKnoten(oMain);
+                    return new FormVisuStruct(oMain);
                 }
             }
 
             return null;
+        }
+
+        // FormVisuPlan holds WPF fields; kept out of CreateInstance so that the other forms load where WPF does not run.
+        [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        private static PluginAnlageVisualization.IFormAnlageVisualization CreateFormVisuPlan(SaPluginInterface.ISaPluginMainForm oMain)
+        {
+            return new FormVisuPlan(oMain);
         }
 
         public StringBuilder CreateWebKonfigurationString(WebKonfigurationVisualization wkv, string strAnlagenName, object oItemVisu, bool bCreateFiles, uint uiStationBuild, DateTime dtCreationSymTab)

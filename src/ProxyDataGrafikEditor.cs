@@ -9,9 +9,7 @@ using SA_GProManageDpLib;
 
 using IXRIRIO.GrafPro.DbUtils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.GrafPro.BACnet;
-using IXRIRIO.E33_Utils.GrafPro.Image;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.GrafPro.Datentypen;
 using IXRIRIO.GrafPro.Bibliothek;

@@ -9,21 +9,13 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Xml.Linq;
-using GrafikEinzelObjekt;
-using IXRIRIO.DataBase;
-using IXRIRIO.DbUtils;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.TurboDataSet;
 using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.DataBase;
 using System.Windows.Forms;
-using IXRIRIO.HW.Interfaces;
 
-using SL_SvgLineXML;
-using SL_Basisklassen;
 using SL_SvgObjectLib;
-using SL_ImageLib;
 
 using MouseEventArgs = System.Windows.Input.MouseEventArgs;
 using Cursors = System.Windows.Input.Cursors;

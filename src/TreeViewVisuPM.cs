@@ -17,7 +17,6 @@ using IXRIRIO.GrafPro.DataBase;
 using System.Data;
 
 using IXRIRIO.GrafPro.Bibliothek;
-using IXRIRIO.GrafPro.HwUtils;
 using IXRIRIO.GrafPro.DbUtils;
 using GProWpfCtrlLib;
 

@@ -13,23 +13,13 @@ using System.Runtime.Serialization.Formatters;
 using System.Runtime.Serialization.Formatters.Soap;
 
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
-using IXRIRIO.E33_Utils.GrafPro.GridViewCtrl;
 using IXRIRIO.GrafPro;
-using IXRIRIO.GrafPro.PluginIF;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Bibliothek;
-using IXRIRIO.KFRC.View;
-using IXRIRIO.GrafPro.OpcTree;
-using IXRIRIO.GrafPro.Registry.Daten;
+using static IXRIRIO.GrafPro.Registry.Daten;
 
-using IXRIRIO.E33_Utils.GrafPro.GridViewCtrl.Process;
-using IXRIRIO.GrafPro.Forms;
-using IXRIRIO.GrafPro.PluginIF.StandardBibliothek;
 
 using PluginAnlageVisualization;
-using ConfigurableGrid.DataAccess;
-using PluginAnlageVisualization.Dialog;
 using Crownwood.DotNetMagic.Controls;
 
 using SVGLibEditor;
@@ -42,8 +32,6 @@ using System.Xml.Xsl;
 using System.Xml.XPath;
 using System.Windows.Forms.Design;
 
-using GProXmlObjFactory;
-using PluginAnlageVisualization.ConfigElements;
 
 
 

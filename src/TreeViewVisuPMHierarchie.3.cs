@@ -177,7 +177,7 @@ namespace ObsaNor
                                     // Adding a graphic is disabled when IsDefNodeGrafik reports
                                     // true for this node's children. The other entries are enabled
                                     // whenever offline.
-                                    mi_AddGrafik.Enabled = Globals.OnlineBetrieb == false && this.IsDefNodeGrafik(node.Nodes) == false;
+                                    mi_AddGrafik.Enabled = Globals.OnlineBetrieb == false && IsDefNodeGrafik(node.Nodes) == false;
                                     mi_AddGrafik.Click += this.TFC_AddGrafikClick;
                                     cm.Items.Add(mi_AddGrafik);
                                 }
@@ -205,7 +205,7 @@ namespace ObsaNor
                                     mi_AddGrafik.Text = LangUtils.Manager["GrafPro.ViewCmInsertGrafik"];
                                     mi_AddGrafik.Image = ImageLib.GetInstanceImage("16_palette_add.png");
                                     mi_AddGrafik.Tag = node;
-                                    mi_AddGrafik.Enabled = Globals.OnlineBetrieb == false && this.IsDefNodeGrafik(node.Nodes) == false;
+                                    mi_AddGrafik.Enabled = Globals.OnlineBetrieb == false && IsDefNodeGrafik(node.Nodes) == false;
                                     mi_AddGrafik.Click += this.TFC_AddGrafikClick;
                                     cm.Items.Add(mi_AddGrafik);
 

@@ -8,21 +8,12 @@ using System.Windows.Forms;
 using SaPluginInterface;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Bibliothek;
-using IXRIRIO.GrafPro.DpAttributes;
-using IXRIRIO.GrafPro.Pathes;
-using IXRIRIO.GrafPro.Skins;
-using IXRIRIO.GrafPro.Text;
-using IXRIRIO.GrafPro.Undo;
-using IXRIRIO.GrafPro.VisuTypes;
 using IXRIRIO.GrafPro.BACnet;
 
-using ZPG.Edit;
 
-using MSG;
 
 using Crownwood.DotNetMagic.Controls;
 using Newtonsoft.Json;

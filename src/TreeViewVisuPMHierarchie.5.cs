@@ -5,13 +5,11 @@ using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Generic;
 using Crownwood.DotNetMagic.Controls;
-using Ixririo.GrafPro.XmlObjFactory;
 using SVGLibEditor;
 using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.E33_Utils;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using SaPluginInterface;
 
 using IXRIRIO.E33_Utils.GrafPro;
@@ -451,7 +449,7 @@ namespace ObsaNor
 														ItemDpVisuGrid itemDp = ItemDpVisuGrid.ConvertTo(objInfo, typeof(ItemDpVisuGrid)) as ItemDpVisuGrid;
 														if (itemDp != null)
 														{
-															if (DbUtils.IdMgr.GetKennerFromID(itemDp.ID) == IDKenner.VisuGrafik)
+															if (IXRIRIO.GrafPro.DbUtils.IdMgr.GetKennerFromID(itemDp.ID) == IDKenner.VisuGrafik)
 															{
 																//entfernen der Grafikdatei
 																anlage.VISUAL_ENUM.DeleteItemGrafik(itemDp.ID);

@@ -5,14 +5,11 @@ using System.Collections.Generic;
 using System.Text;
 using System.Windows.Forms;
 
-using MSGrid;
 
 using Crownwood.DotNetMagic.Controls;
 using Crownwood.DotNetMagic.Docking;
 using Crownwood.DotNetMagic.Common;
 using IXRIRIO.GrafPro;
-using IXRIRIO.GrafPro.DBasis;
-using IXRIRIO.GrafPro.DBasisWin;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.E33_Utils;

@@ -10,17 +10,10 @@ using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Registry;
 using IXRIRIO.GrafPro.DbUtils;
-using IXRIRIO.GrafPro.Wm;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using SourceGrid;
-using SourceGrid.Cells.Controllers;
-using SourceGrid.Cells.Editors;
-using SourceGrid.Cells;
 using PluginAnlageVisualization;
-using IXRIRIO.E33_Utils.GrafPro.Dlg;
-using IXRIRIO.GrafPro.Mvvm.Services;
-using IXRIRIO.GrafPro.Registry.Daten;
+using static IXRIRIO.GrafPro.Registry.Daten;
 using System.Collections.Generic;
 
 namespace ObsaNor

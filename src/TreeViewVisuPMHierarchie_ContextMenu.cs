@@ -2,7 +2,6 @@ using Crownwood.DotNetMagic.Controls;
 using SA_GProManageDpLib;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.Bibliothek;

@@ -1,8 +1,7 @@
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.DataBase;
-using IXRIRIO.GrafPro.DataBase.DpInfo;
+using static IXRIRIO.GrafPro.DataBase.DpInfo;
 using IXRIRIO.GrafPro.DbUtils;
 using IXRIRIO.GrafPro.Datentypen;
 using SaPluginInterface;

@@ -279,8 +279,8 @@ namespace ObsaNor
 
                                 int iIniValue = GpConvert.ToInt(propDp.GetBACnetProp("IniValue"));
 
-                                int iNumbersOfStates;
-                                StringBuilder strIniValues = info.TranslateEST(out iNumbersOfStates, propDp.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
+                                int iNumbersOfStates = 0;
+                                StringBuilder strIniValues = info.TranslateEST(ref iNumbersOfStates, propDp.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
 
                                 bool bArch = GpConvert.ToBool(propDp.GetBACnetProp("Arch"));
                                 sbValues.Append(", \"");
@@ -519,8 +519,8 @@ namespace ObsaNor
                                 Dictionary<uint, int> tab = info.CreateTabDpToRole();
                                 int iRole = tab.ContainsKey(param.ID) ? tab[param.ID] : param.SecurityRole.Value;
 
-                                int iNumbersOfStates;
-                                StringBuilder strIniValues = info.TranslateEST(out iNumbersOfStates, propDp.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
+                                int iNumbersOfStates = 0;
+                                StringBuilder strIniValues = info.TranslateEST(ref iNumbersOfStates, propDp.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
 
                                 sbValues.Append(", \"");
                                 sbValues.Append("");// immmer leer
@@ -647,8 +647,8 @@ namespace ObsaNor
                                 Dictionary<uint, int> tab = info.CreateTabDpToRole();
                                 int iRole = tab.ContainsKey(param.ID) ? tab[param.ID] : GrafProSecurityRoles.GetSecRoleDefault.Value;
 
-                                int iNumbersOfStates;
-                                StringBuilder strIniValues = info.TranslateEST(out iNumbersOfStates, propDp.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
+                                int iNumbersOfStates = 0;
+                                StringBuilder strIniValues = info.TranslateEST(ref iNumbersOfStates, propDp.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
 
                                 sbValues.Append(", \"");
                                 sbValues.Append("");// immmer leer

@@ -8,13 +8,10 @@ using IXRIRIO.E33_Utils.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.DbUtils;
-using IXRIRIO.GrafPro.GrafikObj;
-using IXRIRIO.GrafPro.HwUtils;
-using IXRIRIO.GrafPro.XmlObjFactory.SilHelper;
 
 using SaPluginInterface;
-using TreeViewVisuPMHierarchie;
-using VisuPMHierarchie;
+using static ObsaNor.TreeViewVisuPMHierarchie;
+using static ObsaNor.TreeViewVisuPMHierarchie;
 
 namespace ObsaNor
 {

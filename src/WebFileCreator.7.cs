@@ -5,13 +5,12 @@ using System.Text;
 using Newtonsoft.Json;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.E33_Utils.Timer;
 using IXRIRIO.E33_Utils.Trace;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DataBase;
-using IXRIRIO.GrafPro.DataBase.DpInfo;
+using static IXRIRIO.GrafPro.DataBase.DpInfo;
 using IXRIRIO.GrafPro.Datentypen;
 using IXRIRIO.GrafPro.DbUtils;
 using SaPluginInterface;
@@ -1441,10 +1440,10 @@ namespace ObsaNor
                         }
                         else
                         {
-                            // A wrong type is reported with a modal WPF message box, which blocks
+                            // A wrong type is reported with a modal message box, which blocks
                             // generation until it is closed. The data point is then left out.
                             string strMsg = "Oskar-Datenpunkt (" + ((IBACnet_Object)i_data.Value).Object_Name + ") hat nicht den passenden Typ !!!!!";
-                            System.Windows.MessageBox.Show(strMsg, LangUtils.Manager["GrafPro.FullTitle"]);
+                            System.Windows.Forms.MessageBox.Show(strMsg, LangUtils.Manager["GrafPro.FullTitle"]);
                         }
                     }
                 }

@@ -11,30 +11,17 @@ using System.Windows.Forms;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.Trace;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
-using IXRIRIO.E33_Utils.GrafPro.Visu;
 
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Bibliothek;
-using IXRIRIO.GrafPro.Manage;
-using IXRIRIO.GrafPro.GP_Interface.Data;
-using IXRIRIO.GrafPro.Language;
 using IXRIRIO.GrafPro.Datentypen;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.DbUtils;
 using IXRIRIO.GrafPro.Registry;
-using IXRIRIO.GrafPro.Net.Locator;
 
-using SaFireCtrlLib;
-using SA_WpfDrawingLib;
 
-using MSGrid;
-using Com.Elvovik.ZPG.EWS;
-using SABdt.Application;
-using GProTurboDataSetTools;
 using SaPluginInterface;
 using SA_GProManageDpLib;
-using IXRIRIO.GrafPro.Net.FileTransfer;
 using System.IO.Compression;
 using SVGLibEditor;
 using System.Security.Cryptography;

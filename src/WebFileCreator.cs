@@ -13,7 +13,6 @@ using SaPluginInterface;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.Exception;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.E33_Utils.GrafPro.Text;
 using IXRIRIO.E33_Utils.Timer;
 using IXRIRIO.E33_Utils.Trace;
 using IXRIRIO.GrafPro.Bibliothek;
@@ -21,10 +20,8 @@ using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Datentypen;
 using IXRIRIO.GrafPro.DbUtils;
-using IXRIRIO.GrafPro.XmlFB;
-using SvgNet.SvgConvert;
 using SL_SvgObjectLib;
-using SL_SvgObjectLib.Bindings;
+using SvgNet.SvgConvert;
 
 using Newtonsoft.Json;
 
