@@ -16,7 +16,7 @@ using SaPluginInterface;
 namespace IXRIRIO.GrafPro.Datentypen
 {
     /// <summary>What data points and parameters have in common: a BACnet object with texts and a user role.</summary>
-    public abstract class CSaGPItemBACnetBasis : IBACnet_Object, IBACnet_Object_MultiLanguage, IRoleDP, IInfoDP
+    public abstract class CSaGPItemBACnetBasis : IBACnet_Object, IBACnet_Object_MultiLanguage, IRoleDP, IInfoDP, IInfoDP_Base
     {
         public uint Id { get; set; }
         [JsonIgnore] public uint ID { get => Id; set => Id = value; }

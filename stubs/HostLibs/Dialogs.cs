@@ -159,7 +159,7 @@ namespace SaPluginInterface
 
         private static void AddRow(TableLayoutPanel table, string caption, Control ctrl)
         {
-            table.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left });
+            table.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left | AnchorStyles.Top, Margin = new Padding(3, 6, 3, 0) });
             table.Controls.Add(ctrl);
         }
 
