@@ -2295,7 +2295,7 @@ namespace ObsaNor
 
                         // information an Interessierte senden (derzeit angezeigte Tabelle)
                         Hashtable changed = new Hashtable();
-                        changed.Add(item.ID, null);
+                        changed.Add((int)item.ID, null);
                         Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, changed));
 
                         // Änderungen im Datenblock speichern.

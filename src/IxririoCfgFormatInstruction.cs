@@ -152,9 +152,8 @@ namespace ObsaNor
                         }
                         else
                         {
-                            // The lookup uses the plain name, while an added attribute gets the
-                            // name from IXRIRIO_XNAME, so the two can differ.
-                            XAttribute xa = xe.Attribute(f.Att);
+                            // An attribute added before carries the name from IXRIRIO_XNAME.
+                            XAttribute xa = xe.Attribute(f.Att) ?? xe.Attribute(SvgXDocument.IXRIRIO_XNAME(f.Att));
                             if (xa != null) xa.Value = keyWord != null ? keyWord.InterpretKeyWord(f.AttValue) : f.AttValue;
                             else
                             {

@@ -44,6 +44,9 @@ namespace ObsaNor
             // page hierarchy below.
             splitContainerVisuPM.Panel1.Controls.Add((Control)m_treeViewVisuCfg);
             splitContainerVisuPM.Panel2.Controls.Add((Control)m_treeViewVisuCfgBlaetter);
+            // beide Bäume füllen ihr Panel
+            m_treeViewVisuCfg.Dock = DockStyle.Fill;
+            m_treeViewVisuCfgBlaetter.Dock = DockStyle.Fill;
 
             splitContainerVisuPM.BorderStyle = BorderStyle.None;
 
@@ -130,7 +133,7 @@ namespace ObsaNor
             this.splitContainerVisuPM.Name = "splitContainerVisuPM";
             this.splitContainerVisuPM.Orientation = System.Windows.Forms.Orientation.Horizontal;
             this.splitContainerVisuPM.Panel2MinSize = 100;
-            this.splitContainerVisuPM.Size = new System.Drawing.Size(200, 100);
+            this.splitContainerVisuPM.Size = new System.Drawing.Size(200, 200);
             this.splitContainerVisuPM.SplitterDistance = 96;
             this.splitContainerVisuPM.TabIndex = 0;
             this.splitContainerVisuPM.Text = "splitContainer";

@@ -715,13 +715,13 @@ namespace ObsaNor
                         {
                             string strNameKonfig = ((VisuTagKonfig)node.Tag).Name;
                             Dictionary<string, TreeViewVisuPMHierarchie.ResultStructureTestProzessView> tabResult = CheckStructureProzessview(tag.NameAnlage);
-                            // With no result at all, neither the error dialog nor the Ok message
-                            // is shown.
-                            if (tabResult.Count > 0)
+                            // With no result for the clicked configuration, neither the error
+                            // dialog nor the Ok message is shown.
+                            if (tabResult.ContainsKey(tag.Guid))
                             {
-                                // es ist nur 1x möglich
+                                // das Ergebnis der angeklickten Konfiguration
                                 KeyValuePair<string, TreeViewVisuPMHierarchie.ResultStructureTestProzessView> itemResultConfig =
-                                    tabResult.First();
+                                    tabResult.First(x => x.Key == tag.Guid);
                                 List<uint> itemGUID = itemResultConfig.Value.TabUnusedGraphic;
                                 Dictionary<string, CSaGPItemVisuObjektData> itemDatenblaetter = itemResultConfig.Value.TabUnused;
 

@@ -213,8 +213,9 @@ namespace ObsaNor
         /// <summary>
         /// Rebuilds the whole tree for the configuration named by vt (plant and configuration GUID):
         /// the configuration node (Root) with the custom hierarchy container (KnotenOffline), which
-        /// is filled from the stored hierarchy, and the graphics folder (RootVisuOffline). Without
-        /// plant or configuration the tree stays empty.
+        /// is filled from the stored hierarchy, the standard objects (TN_STANDARD) with the shortcut
+        /// sheets (TN_GRP_TABELLE) and the graphics folder (RootVisuOffline) with the dashboard and
+        /// web board sheets (TN_GRP_SPECIALS). Without plant or configuration the tree stays empty.
         /// </summary>
         private void BuildProzessViewStruct(VisuTag vt, bool bExpandAll)
         {
@@ -251,10 +252,29 @@ namespace ObsaNor
             itemRoot.SubHierarchie = DeserializeVisuHierarchie(oVisu.Hierachie) ?? new ArrayList();
             HelperSelectItemVisualization(VisuTag.tagNode.KnotenOffline, vt.NameAnlage, nodeHierarchie, itemRoot, tabDatenBlaetter, oVisu);
 
+            // standard objects (shortcut sheets, FormVisuShortcut): selection opens the table folder
+            Node nodeShortcuts = new Node(LangUtils.TranslateCond("$ProzView_Shortcuts"));
+            nodeShortcuts.Image = ImageLib.GetInstanceImage("16_folders.png");
+            nodeShortcuts.Tag = new VisuTagKonfig(VisuTag.tagNode.TN_STANDARD, vt.NameAnlage, vt.Guid, "$ProzView_Shortcuts");
+            nodeKonfig.Nodes.Add(nodeShortcuts);
+            foreach (CSaGProVisuObjekteEnum.ItemShortcut itemShortcut in CSaGProVisuObjekteEnum.ListItemShortcuts)
+            {
+                CSaGPItemVisuObjektData data = oVisu.GetDatenBlatt(itemShortcut.DatenblattGuid);
+                if (data != null)
+                    AddSheetNode(nodeShortcuts, VisuTag.tagNode.TN_GRP_TABELLE, vt.NameAnlage, vt.Guid, data, "16_table.png", oVisu);
+            }
+
+            // graphics: the dashboard and the web board folder sheets (FormVisuGrafik)
             Node nodeGrafiken = new Node(LangUtils.TranslateCond("$ProzView_Dashboard"));
             nodeGrafiken.Image = ImageLib.GetInstanceImage("16_layout_center.png");
             nodeGrafiken.Tag = new VisuTagKonfig(VisuTag.tagNode.RootVisuOffline, vt.NameAnlage, vt.Guid, "$ProzView_Dashboard");
             nodeKonfig.Nodes.Add(nodeGrafiken);
+            foreach (string strGuidFolder in new string[] { "4E7D691A-DA56-465A-A2F9-16705E615ABC", "DBF3B77F-D0B1-41ED-B576-941584FD984D" })
+            {
+                CSaGPItemVisuObjektData data = oVisu.GetDatenBlatt(strGuidFolder);
+                if (data != null)
+                    AddSheetNode(nodeGrafiken, VisuTag.tagNode.TN_GRP_SPECIALS, vt.NameAnlage, vt.Guid, data, "16_palette.png", oVisu);
+            }
 
             Nodes.Add(nodeKonfig);
             if (bExpandAll)
@@ -264,6 +284,19 @@ namespace ObsaNor
                 nodeKonfig.Expand();
                 nodeHierarchie.Expand();
             }
+        }
+
+        /// <summary>
+        /// Node of a fixed sheet outside the custom hierarchy (shortcut or graphic folder); it is
+        /// no NodeVisu, so it is neither moved, renamed nor deleted from the tree.
+        /// </summary>
+        private void AddSheetNode(Node nodeParent, VisuTag.tagNode kind, string strNameAnlage, string strKonfigGuid, CSaGPItemVisuObjektData data, string strImage, CSaGPItemVisuObjektEnum oVisu)
+        {
+            Node node = new Node(LangUtils.TranslateCond(data.Name));
+            node.Image = ImageLib.GetInstanceImage(strImage);
+            node.Tag = new VisuTagBlatt(kind, strNameAnlage, strKonfigGuid, data.DatenBlattGuid);
+            nodeParent.Nodes.Add(node);
+            UpdateNodeToolTip(node, oVisu);
         }
 
         #endregion

@@ -110,7 +110,9 @@ namespace ObsaNorHost
             VisuTag tag = hint?.Daten as VisuTag;
             if (tag == null)
                 return;
-            string strKonfig = IXRIRIO.GrafPro.Registry.Daten.GProPropVisu.GUID_Konfig;
+            // The page tree's nodes carry their configuration (GUID_Konfig is set only after the notice, and to ""
+            // when the plant node is selected).
+            string strKonfig = tag.Guid;
             VisuTagBlatt blatt = tag as VisuTagBlatt;
             switch (hint.Hint)
             {
@@ -153,7 +155,11 @@ namespace ObsaNorHost
         public uint ClientMessengerNotify(object source, SaPlugInEventArgs args, bool bUseInvokeRequired)
         {
             if (args.Hint == EventHint.Internal_ProcessViewCommand || args.Hint == EventHint.Hint_VisuKonfig_SubEvent)
+            {
                 OpenFromHint(args.Daten as SaVisualCfgHint);
+                // Der Baum behält die Tastatur (F2, Entf), auch wenn ein Formular geöffnet wurde.
+                (source as Control)?.Focus();
+            }
             return 0;
         }
         #endregion
@@ -257,6 +263,7 @@ namespace ObsaNorHost
             grafik.Update();
             anl.store("GrafikEditor");
             Globals.GrafProMessenger.RaiseSyncNotify(null, new SaPlugInEventArgs(EventHint.VISU_DIRTY_CHANGED_EDIT_DIRECT, anl.Name));
+            Globals.GrafProMessenger.RaiseSyncNotify(null, new SaPlugInEventArgs(EventHint.VecVisuEditorChanged, anl.Name));
         }
         #endregion
     }

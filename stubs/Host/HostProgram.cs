@@ -55,6 +55,8 @@ namespace ObsaNorHost
         public static int RunCommand(string[] args, TextWriter output)
         {
             Plugin plugin = new Plugin();
+            if (IXRIRIO.E33_Utils.GrafPro.Globals.AppForm == null)
+                IXRIRIO.E33_Utils.GrafPro.Globals.AppForm = new CommandLineAppForm(Console.Error);
             switch (args[1])
             {
                 case "export":
@@ -65,6 +67,12 @@ namespace ObsaNorHost
                         if (cfg == null)
                             throw new ArgumentException("unknown configuration " + args[3]);
                         uint uiStation = args.Length > 5 ? uint.Parse(args[5]) : 0xffff;
+                        // A symbol table run starts with a fresh data point info whose temp cache holds the table of
+                        // the data points used in the graphics (station -> graphic -> format -> data points); the
+                        // plug-in fetches that info with CreateDpInfo(false) and fills the table.
+                        anl.FbCfg.CreateDpInfo(true).SymtabCreation_TempCache["SVG-Creation"] = new System.Collections.Hashtable();
+                        // The web project folder of the station, where the graphics' page files are copied to.
+                        Directory.CreateDirectory(IXRIRIO.E33_Utils.GrafPro.DriveUtil.WebProzessView(uiStation));
                         WebKonfigurationVisualization wkv = new WebKonfigurationVisualization();
                         string[] keys = args.Length > 6 ? args.Skip(6).ToArray() : new[] { "6610", "GE6611" };
                         foreach (string key in keys)
@@ -108,6 +116,22 @@ namespace ObsaNorHost
             }
             output.WriteLine(Usage);
             return 2;
+        }
+
+        /// <summary>The host's application functions without a main window: status texts go to the writer; no graphic
+        /// editor is open, so nothing blocks a delete.</summary>
+        private sealed class CommandLineAppForm : IAppFormFunc
+        {
+            private readonly TextWriter m_log;
+
+            public CommandLineAppForm(TextWriter log) { m_log = log; }
+
+            public void AddWaiter(int iTyp, string strKey, string strMessage, object oParam1 = null, object oParam2 = null) => WriteStatusMessage(strMessage);
+            public void WriteStatusMessage(string strMessage) { if (!string.IsNullOrEmpty(strMessage)) m_log.WriteLine(strMessage); }
+            public void EditXamlVecGraphic(string strAnlage, uint uiIdGrafik, ItemMultiDisplayFormatObjectGrafik format) { }
+            public void EditXamlVecGraphic(string strAnlage, string strKonfigurationsGuid, string strDatenBlattGuid, ItemDpVisuGrid item) { }
+            public bool CanDeleteXamlVecGraphic(uint uiIdGrafik) => true;
+            public bool CanDeleteNodeVisuHierarchie(System.Collections.Hashtable tabNodes) => true;
         }
 
         private static Anlage GetPlant(string strName)

@@ -150,15 +150,16 @@ namespace IXRIRIO.GrafPro.Bibliothek
 
         internal string AssocToStation => new Ixririo_BACnetXmlAtt(Eigenschaften ?? "").GetBACnetProp("AssocToStation");
 
-        /// <summary>The name, followed by the station the configuration is assigned to, if any.</summary>
+        /// <summary>The name, followed by the station the configuration is assigned to, if any, in [ ]
+        /// (the tree strips the text from the last '[' for label editing).</summary>
         public string BuildNameWithZuordnung()
         {
             string strStation = AssocToStation;
             if (string.IsNullOrEmpty(strStation) || strStation == "0")
                 return Name;
             if (strStation == "FFFF")
-                return Name + " (" + LangUtils.Translate("GrafPro.FormAnlageVisu.DefaultZuordnung") + ")";
-            return Name + " (" + strStation + ")";
+                return Name + " [" + LangUtils.Translate("GrafPro.FormAnlageVisu.DefaultZuordnung") + "]";
+            return Name + " [" + strStation + "]";
         }
 
         /// <summary>New data sheet; an empty GUID gives a new one.</summary>

@@ -85,8 +85,9 @@ namespace IXRIRIO.GrafPro.Registry
 
         /// <summary>Bit 0x01: tab configurations ("TF"), bit 0x02: graphic configurations ("GF").</summary>
         public static uint VisualCfgTyp { get; set; } = 0x01;
-        /// <summary>Largest number of configurations per plant.</summary>
-        public static uint VisualCfgSubTyp { get; set; } = 1;
+        /// <summary>Largest number of configurations per plant (above 1: configurations can be assigned to stations,
+        /// as in the sample project).</summary>
+        public static uint VisualCfgSubTyp { get; set; } = 4;
         public static bool VisualCfgCompressJScript { get; set; }
         /// <summary>File extension of compressed SVG files; empty: no compression.</summary>
         public static string VisualCfgCompressSvgFiles { get; set; } = "";

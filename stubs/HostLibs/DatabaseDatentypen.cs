@@ -177,8 +177,8 @@ namespace IXRIRIO.GrafPro.Datentypen
         }
     }
 
-    /// <summary>A schedule; ZpRefIds are the schedule reference data points that point to it.</summary>
-    public partial class CSaGPItemSchedule : IGProSchedule, IBACnet_Object_MultiLanguage, IRoleDP
+    /// <summary>A schedule (a BACnet schedule object); ZpRefIds are the schedule reference data points that point to it.</summary>
+    public partial class CSaGPItemSchedule : IGProSchedule, IBACnet_Object, IBACnet_Object_MultiLanguage, IRoleDP
     {
         public uint ID { get; set; }
         public string Name { get; set; } = "";
@@ -194,10 +194,17 @@ namespace IXRIRIO.GrafPro.Datentypen
             get => GrafProSecurityRoles.GetSecRoleUser(Benutzerrolle);
             set => Benutzerrolle = value.Value;
         }
+
+        [JsonIgnore] public uint Object_Identifier => ID;
+        [JsonIgnore] public string Object_Name => Name;
+        [JsonIgnore] public string Object_Description { get => Kommentar; set => Kommentar = value ?? ""; }
+        [JsonIgnore] public BACnet_Object_Type Object_Type => BACnet_Object_Type.OBJECT_SCHEDULE;
+        [JsonIgnore] public string Properties => "";
+        public object Get_ObjectText(string strName) => new SaTextExt(Text).GetText(strName);
     }
 
-    /// <summary>A calendar.</summary>
-    public partial class CSaGPItemCalendar : IGProCalendar, IBACnet_Object_MultiLanguage, IRoleDP
+    /// <summary>A calendar (a BACnet calendar object).</summary>
+    public partial class CSaGPItemCalendar : IGProCalendar, IBACnet_Object, IBACnet_Object_MultiLanguage, IRoleDP
     {
         public uint ID { get; set; }
         public string Name { get; set; } = "";
@@ -212,6 +219,13 @@ namespace IXRIRIO.GrafPro.Datentypen
             get => GrafProSecurityRoles.GetSecRoleUser(Benutzerrolle);
             set => Benutzerrolle = value.Value;
         }
+
+        [JsonIgnore] public uint Object_Identifier => ID;
+        [JsonIgnore] public string Object_Name => Name;
+        [JsonIgnore] public string Object_Description { get => Kommentar; set => Kommentar = value ?? ""; }
+        [JsonIgnore] public BACnet_Object_Type Object_Type => BACnet_Object_Type.OBJECT_CALENDAR;
+        [JsonIgnore] public string Properties => "";
+        public object Get_ObjectText(string strName) => new SaTextExt(Text).GetText(strName);
     }
 
     public partial interface IFbData

@@ -266,7 +266,7 @@ namespace SA_GProManageDpLib
             var ok = new Button { Text = "OK", Anchor = AnchorStyles.Right | AnchorStyles.Top, Size = new Size(80, 26), Location = new Point(300, 6) };
             ok.Click += (s, e) => m_panel.Apply();
             var cancel = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right | AnchorStyles.Top, Size = new Size(80, 26), Location = new Point(390, 6) };
-            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 38 };
+            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 38, Width = ClientSize.Width };
             bottom.Controls.Add(ok);
             bottom.Controls.Add(cancel);
             Controls.Add(m_panel);

@@ -129,6 +129,30 @@ namespace IXRIRIO.MSGrid
             CellValueChanged += OnViewValueChanged;
             DataError += (s, e) => e.ThrowException = false;
             SelectionChanged += (s, e) => TakeSelection();
+            // A double-click on a cell being edited is a double-click on the grid.
+            EditingControlShowing += (s, e) => { e.Control.MouseDoubleClick -= OnEditDoubleClick; e.Control.MouseDoubleClick += OnEditDoubleClick; };
+            // Mono's combo editing loses the value: a click on an editable combo cell shows its list as a menu.
+            CellClick += OnComboCellClick;
+        }
+
+        private void OnComboCellClick(object sender, DataGridViewCellEventArgs e)
+        {
+            if (!(ModelCell(e.RowIndex, e.ColumnIndex) is CGridComboBoxCell combo) || !IsEditable(combo, ModelRow(e.RowIndex))) return;
+            var menu = new ContextMenuStrip();
+            foreach (CComboBoxItem item in combo.Items)
+            {
+                string strText = item.text ?? "";
+                menu.Items.Add(strText, null, (s, a) => Rows[e.RowIndex].Cells[e.ColumnIndex].Value = strText);
+            }
+            Rectangle rect = GetCellDisplayRectangle(e.ColumnIndex, e.RowIndex, false);
+            menu.Show(this, rect.Left, rect.Bottom);
+        }
+
+        private void OnEditDoubleClick(object sender, MouseEventArgs e)
+        {
+            Point pt = PointToClient(((Control)sender).PointToScreen(e.Location));
+            OnDoubleClick(EventArgs.Empty);
+            OnMouseDoubleClick(new MouseEventArgs(e.Button, e.Clicks, pt.X, pt.Y, e.Delta));
         }
 
         public CNotifyList<CGridColumnHeader> columnHeaders
@@ -274,7 +298,7 @@ namespace IXRIRIO.MSGrid
                     for (int c = 0; c < Columns.Count; c++)
                     {
                         CGridCell cell = (c < m_columnHeaders.Count && c < row.cells.Count) ? row.cells[c] : null;
-                        Rows[idx].Cells[c].ReadOnly = cell == null || !IsEditable(cell, row);
+                        Rows[idx].Cells[c].ReadOnly = cell == null || !IsEditable(cell, row) || cell is CGridComboBoxCell;
                     }
                 }
             }
@@ -319,6 +343,7 @@ namespace IXRIRIO.MSGrid
             {
                 if (cell.ViewCell is DataGridViewComboBoxCell vCombo && !vCombo.Items.Contains(cell.Value)) vCombo.Items.Add(cell.Value);
                 cell.ViewCell.Value = cell.Value;
+                if (cell.ViewCell == CurrentCell && IsCurrentCellInEditMode) RefreshEdit();
             }
             finally { m_bShowing = false; }
         }

@@ -35,7 +35,8 @@ namespace GProWpfCtrlLib
 
             var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Top, Size = new Size(80, 26), Location = new Point(180, 6) };
             var cancel = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right | AnchorStyles.Top, Size = new Size(80, 26), Location = new Point(270, 6) };
-            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 38 };
+            // as wide as the dialog, so that the right-anchored buttons keep their places
+            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 38, Width = ClientSize.Width };
             bottom.Controls.Add(ok);
             bottom.Controls.Add(cancel);
             Controls.Add(m_list);

@@ -34,7 +34,8 @@ namespace IXRIRIO.E33_Utils.GrafPro
         uint ClientMessengerNotify(object source, SaPlugInEventArgs args, bool bUseInvokeRequired);
     }
 
-    // Process-wide messenger: a notice goes to every registered client except the sender's.
+    // Process-wide messenger: a notice goes to every registered client (the raising object's own client too, so a view
+    // refreshes on its own notices); one raised through a client skips that client.
     public class GpMessenger
     {
         private readonly List<GpMessengerClient> m_clients = new List<GpMessengerClient>();
@@ -67,7 +68,7 @@ namespace IXRIRIO.E33_Utils.GrafPro
             lock (m_clients) clients = m_clients.ToArray();
             foreach (GpMessengerClient client in clients)
             {
-                if (client == sender || ReferenceEquals(client.Target, source) || !client.Registered) continue;
+                if (client == sender || !client.Registered) continue;
                 client.Target.ClientMessengerNotify(source, args, true);
             }
         }
@@ -154,7 +155,11 @@ namespace IXRIRIO.E33_Utils.GrafPro
 
         public event OnUpdateLanguage doUpdateLanguage;
 
-        private readonly Dictionary<string, Dictionary<string, string>> m_texts = new Dictionary<string, Dictionary<string, string>>();
+        // Seeded with the host's texts that the plug-in takes as default names (not as display text).
+        private readonly Dictionary<string, Dictionary<string, string>> m_texts = new Dictionary<string, Dictionary<string, string>>
+        {
+            { "de", new Dictionary<string, string> { { "GrafPro.ViewVisuPM.ConfigDefaultName", "VKonf" } } },
+        };
         private string m_language = GrafProDpTextProperties.FallbackLanguage;
 
         public string this[string key] => GetText(key, m_language);
@@ -211,6 +216,8 @@ namespace IXRIRIO.E33_Utils.GrafPro
         public static string Translate_L(string key, string language, params string[] args)
         {
             string text = Manager.GetText(key, language);
+            // A key without a text keeps its arguments: the key followed by the non-empty ones.
+            if (args != null && args.Length > 0 && text == key) return string.Join(" ", new[] { key }.Concat(args.Where(a => !string.IsNullOrEmpty(a))));
             return (args != null && args.Length > 0 && text.Contains("{")) ? string.Format(text, args) : text;
         }
 
