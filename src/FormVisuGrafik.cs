@@ -782,6 +782,7 @@ namespace ObsaNor
                         ListViewItem item = null;
                         var nr = descView.ID & 0xFFFFFF;
                         var strGrafik = "Grafik" + nr.ToString();
+                        descView.Name = strGrafik;
 
                         if (m_VisuData.DatenBlattGuid == "4E7D691A-DA56-465A-A2F9-16705E615ABC")
                         {

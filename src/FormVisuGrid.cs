@@ -2946,7 +2946,7 @@ namespace ObsaNor
 
                         // Statt UpdateObjData --> RoleChanged aussenden
                         Hashtable tab = new Hashtable();
-                        tab.Add(objAnlage.ID, null);
+                        tab.Add((int)objAnlage.ID, null);
                         Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.RoleChanged, m_strNameAnlage, 0, tab));
 
                         Daten.CurrentProjekt.store("Properties DP");

@@ -1386,6 +1386,7 @@ namespace ObsaNor
                             Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, m_strNameAnlage, 0, changes));
 
                             dp.Key.Close();
+                            Daten.CurrentProjekt.store("FormVisuGrafik_UserRoleChanged");
                             break;    
                         }
                     }

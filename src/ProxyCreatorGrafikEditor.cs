@@ -86,7 +86,12 @@ namespace ObsaNor
             IDpData data = (m_infoDP != null) ? m_infoDP.GetTabInfoObject(uiIdDP) as IDpData : null;
             if (data == null)
                 return -1;
-            uiStation = data.Source;
+            // Station, in der die Quelle des Datenpunkts liegt
+            foreach (object oStation in data.TabValueUsedInStation.Keys)
+            {
+                uiStation = (uint)oStation;
+                break;
+            }
             strIPAdress = m_infoDP.GetIpAdresseFromStation(uiStation) ?? "";
             return 0;
         }
@@ -105,9 +110,9 @@ namespace ObsaNor
             strProperties = obj.Properties;
             strTyp = obj.Object_Type.ToString();
             Ixririo_BACnetXmlAtt att = new Ixririo_BACnetXmlAtt(strProperties);
-            strEinheit = att.GetBACnetProp("units");
-            strUG = att.GetBACnetProp("min");
-            strOG = att.GetBACnetProp("max");
+            strEinheit = att.GetBACnetProp("Units");
+            strUG = att.GetBACnetProp("Min_Pres_Value");
+            strOG = att.GetBACnetProp("Max_Pres_Value");
             return 1;
         }
 

@@ -1138,8 +1138,8 @@ namespace ObsaNor
 
         /// <summary>
         /// Creates the format and GUID entries on demand, then copies DefaultText and the
-        /// substitute texts into the stored item, replacing old substitute texts in order. Unlike
-        /// the animation setter, it does not set m_bIsChangedMultiLang.
+        /// substitute texts into the stored item, replacing old substitute texts in order, and marks
+        /// the multi-language data as changed for GetEditorManagerData.
         /// </summary>
         public bool SetItemMultiLangText(string strGuid, VecEditorMultiLanguage.ItemVecEditorMultiLanguage oValue)
         {
@@ -1156,6 +1156,7 @@ namespace ObsaNor
                 foreach (string strItem in oValue.ErsatzTexte) {
                     itemVecEditorMultiLanguage.ErsatzTexte.Add(strItem);
                 }
+                m_bIsChangedMultiLang = true;
                 return true;
             }
             return false;

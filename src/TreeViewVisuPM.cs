@@ -1301,6 +1301,11 @@ namespace ObsaNor
                 CheckStructureGraphics(tab[itemEnum.IdentGuid]);
             }
 
+            // Grafiken gehören der Anlage: was eine Konfiguration referenziert, ist für alle referenziert
+            List<KeyValuePair<uint, object>> lstGraphicReferenced = tab.Values.SelectMany(x => x.ListGraphicReferenced).ToList();
+            foreach (TreeViewVisuPMHierarchie.ResultStructureTestProzessView result in tab.Values)
+                result.ListGraphicReferenced = lstGraphicReferenced;
+
             return tab;
         }
 

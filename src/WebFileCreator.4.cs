@@ -423,14 +423,15 @@ namespace ObsaNor
                                 MgrUsedDpInGrafik tmpMgrUsedDpInGrafik = new MgrUsedDpInGrafik(info.SymtabCreation_TempCache["SVG-Creation"]);
                                 try
                                 {
-                                        // The SVG/JS files for the station are only generated when
-                                        // IsDef returns 0. Afterwards the data points those
-                                        // graphics use are read back, whether or not they were
-                                        // generated in this call.
-                                        int res = tmpMgrUsedDpInGrafik.IsDef(uiStationBuild);
-                                        if (res == 0)
+                                        // The SVG/JS files are only generated for the graphics
+                                        // not yet made for the station (IsDef returns 0), e.g. by
+                                        // an earlier key of the same run. Afterwards the data points
+                                        // the station's graphics use are read back, whether or not
+                                        // they were generated in this call.
+                                        List<ItemDpVisuGrid> tabGrafikNeu = tabGrafik.FindAll(g => tmpMgrUsedDpInGrafik.IsDef(uiStationBuild, g.ID) == 0);
+                                        if (tabGrafikNeu.Count > 0)
                                         {
-                                                CreateAllGrafikFromStation(objAnl, this.m_tmpInfoDP, uiStationBuild, tabGrafik);
+                                                CreateAllGrafikFromStation(objAnl, this.m_tmpInfoDP, uiStationBuild, tabGrafikNeu);
                                         }
                                         tabUsedDPInStation = tmpMgrUsedDpInGrafik.GetUsedDpInStation(uiStationBuild);
 

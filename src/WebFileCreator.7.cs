@@ -389,13 +389,13 @@ namespace ObsaNor
                 MgrUsedDpInGrafik mgrGra = new MgrUsedDpInGrafik(info.SymtabCreation_TempCache["SVG-Creation"]);
                 try
                 {
-                    // A result of 0 means the station's SVG pages have not been made yet, so all
-                    // of them are created now. After that, the data points used in the station's
+                    // The graphics whose SVG pages have not been made yet for the station (IsDef
+                    // returns 0) are created now. After that, the data points used in the station's
                     // SVGs are read back.
-                    int erg = mgrGra.IsDef(uiStationBuild);
-                    if (erg == 0)
+                    List<ItemDpVisuGrid> lstGrafikNeu = lstAllGrafikInVisu.FindAll(g => mgrGra.IsDef(uiStationBuild, g.ID) == 0);
+                    if (lstGrafikNeu.Count > 0)
                     {
-                        CreateAllGrafikFromStation(objAnl, m_tmpInfoDP, uiStationBuild, lstAllGrafikInVisu);
+                        CreateAllGrafikFromStation(objAnl, m_tmpInfoDP, uiStationBuild, lstGrafikNeu);
                     }
                     lstGrafikAtStation = mgrGra.GetUsedDpInStation(uiStationBuild);
                 }

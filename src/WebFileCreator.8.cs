@@ -458,6 +458,15 @@ namespace ObsaNor
                     return m_tab.ContainsKey(uiStation) ? 1 : 0;
                 return -1;
             }
+            /// <summary>
+            /// Like IsDef(uiStation), for one graphic of the station.
+            /// </summary>
+            public int IsDef(uint uiStation, uint uiGrafikID)
+            {
+                if (m_tab != null)
+                    return m_tab.ContainsKey(uiStation) && ((Dictionary<uint, Dictionary<string, List<ItemDpVisuGrid>>>)m_tab[uiStation]).ContainsKey(uiGrafikID) ? 1 : 0;
+                return -1;
+            }
 
 
             /// <summary>

@@ -208,9 +208,12 @@ namespace ObsaNorHost
             return !m_openEditors.Contains(uiIdGrafik);
         }
 
-        /// <summary>A node may be deleted unless one of its graphics is open in the editor.</summary>
+        /// <summary>A node may be deleted unless one of its graphics is open in the editor; without nodes (null), as
+        /// for a whole configuration, nothing may be deleted while any graphic is open in the editor.</summary>
         public bool CanDeleteNodeVisuHierarchie(Hashtable tabNodes)
         {
+            if (tabNodes == null)
+                return m_openEditors.Count == 0;
             foreach (object o in tabNodes.Values)
             {
                 VisuTagBlattGrafik tag = (o as Crownwood.DotNetMagic.Controls.Node)?.Tag as VisuTagBlattGrafik ?? o as VisuTagBlattGrafik;
@@ -255,13 +258,17 @@ namespace ObsaNorHost
             }
             else
                 grafik.VisuCfg = dlg.GrafikData;
+            // Name und Kommentar hält der Proxy nur; nicht Geändertes meldet GetEditorManagerData als null.
+            grafik.Name = proxy.GetName(grafik.ID);
+            grafik.Text = proxy.GetComment(grafik.ID);
             if (proxy.GetEditorManagerData(out string strConfiguredDP, out string strMultiLang))
             {
-                grafik.VisuConfiguredDP = strConfiguredDP;
-                grafik.VisuMultiLang = strMultiLang;
+                if (strConfiguredDP != null) grafik.VisuConfiguredDP = strConfiguredDP;
+                if (strMultiLang != null) grafik.VisuMultiLang = strMultiLang;
             }
             grafik.Update();
             anl.store("GrafikEditor");
+            Globals.GrafProMessenger.RaiseSyncNotify(null, new SaPlugInEventArgs(EventHint.UpdatePropertyView, anl.Name, 0, new Hashtable { { (int)grafik.ID, null } }));
             Globals.GrafProMessenger.RaiseSyncNotify(null, new SaPlugInEventArgs(EventHint.VISU_DIRTY_CHANGED_EDIT_DIRECT, anl.Name));
             Globals.GrafProMessenger.RaiseSyncNotify(null, new SaPlugInEventArgs(EventHint.VecVisuEditorChanged, anl.Name));
         }

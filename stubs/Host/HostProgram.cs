@@ -85,7 +85,7 @@ namespace ObsaNorHost
                             foreach (WebKonfigurationVisualization.DataProjectJason json in pair.Value)
                             {
                                 string strFile = Path.Combine(args[4], pair.Key + (json.IdentLang.Length > 0 ? "_" + json.IdentLang : "") + ".json");
-                                File.WriteAllText(strFile, json.Data.ToString(), Encoding.UTF8);
+                                File.WriteAllText(strFile, json.Data.ToString(), new UTF8Encoding(false));
                                 output.WriteLine(strFile);
                                 iFiles++;
                             }

@@ -214,7 +214,7 @@ namespace IXRIRIO.GrafPro.Bibliothek
     /// sheet's content (grid list or SVG); a graphic sheet carries its graphic's ID as the
     /// "IdGrafik" property.
     /// </summary>
-    public partial class CSaGPItemVisuObjektData
+    public partial class CSaGPItemVisuObjektData : IBACnet_Object_MultiLanguage
     {
         public string DatenBlattGuid { get; set; } = "";
         public string Name { get; set; } = "";

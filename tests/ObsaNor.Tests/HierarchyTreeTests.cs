@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
@@ -30,7 +29,6 @@ namespace ObsaNor.Tests
             host.LoadPlants();
             var upper = (TreeViewVisuPM)Field(host.Tree, typeof(SplitterPanel), "m_treeViewVisuCfg");
             var tree = (TreeViewVisuPMHierarchie)Field(host.Tree, typeof(SplitterPanel), "m_treeViewVisuCfgBlaetter");
-            upper.Dock = tree.Dock = DockStyle.Fill;
             Click(upper, "TreeViewVisuPM_MouseUp", upper.Nodes[0].Nodes.First(n => ((VisuTag)n.Tag).Guid == Konf1), MouseButtons.Left);
             return tree;
         }
@@ -54,7 +52,34 @@ namespace ObsaNor.Tests
             typeof(TreeControl).GetMethod("EndEdit", Priv).Invoke(tree, new object[] { text != null });
         }
 
-        private static ToolStripMenuItem Menu(Node n) => new ToolStripMenuItem { Tag = n };
+        /// <summary>Right-clicks the node and gives the context menu the tree shows.</summary>
+        private static ContextMenuStrip RightClick(TreeViewVisuPMHierarchie tree, Node n)
+        {
+            Click(tree, "TreeViewVisuPMHierarchie_MouseUp", n, MouseButtons.Right);
+            // Mono keeps the created tool strips in ToolStripManager
+            var strips = (System.Collections.Generic.List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return strips.Select(w => w.Target).OfType<ContextMenuStrip>().Last(c => c.Visible);
+        }
+
+        /// <summary>Item of the menu level with the text of the key.</summary>
+        private static ToolStripItem Item(ToolStripItemCollection items, string strKey) =>
+            items.Cast<ToolStripItem>().FirstOrDefault(it => it.Text == LangUtils.Manager[strKey]);
+
+        /// <summary>Right-clicks the node and clicks the menu entry (path through submenus).</summary>
+        private static void MenuClick(TreeViewVisuPMHierarchie tree, string strNode, params string[] path)
+        {
+            var cm = RightClick(tree, Find(tree.Nodes, strNode));
+            ToolStripItemCollection items = cm.Items;
+            ToolStripItem it = null;
+            foreach (string strKey in path)
+            {
+                it = items != null ? Item(items, strKey) : null;
+                Assert.True(it != null && it.Enabled, strKey + " on " + strNode);
+                items = (it as ToolStripMenuItem)?.DropDownItems;
+            }
+            it.PerformClick();
+            cm.Close();
+        }
 
         private static Node Find(NodeCollection nc, string text)
         {
@@ -124,13 +149,12 @@ namespace ObsaNor.Tests
             {
                 var tree = Open(host);
                 Node container = Container(tree);
-                tree.TFC_AddGroupClick(Menu(container), EventArgs.Empty);
+                MenuClick(tree, container.Text, "GrafPro.ViewVisuHierarchie.MenueAddKnoten");
                 EndLabelEdit(tree, "Kessel");
-                Node group = Find(container.Nodes, "Kessel");
-                tree.TFC_AddPlanClick(Menu(group), EventArgs.Empty);
+                MenuClick(tree, "Kessel", "GrafPro.ViewVisuHierarchie.MenueAddPlan");
                 EndLabelEdit(tree, "Kessel Werte");
-                tree.TFC_AddGrafikClick(Menu(group), EventArgs.Empty);
-                tree.TFC_DuplicateNodelClick(Menu(group), EventArgs.Empty);
+                MenuClick(tree, "Kessel", "GrafPro.ViewCmInsertGrafik");
+                MenuClick(tree, "Kessel", "GrafPro.ViewVisuHierarchie.MenueDupKnoten");
 
                 // rename with F2; a name outside ZS_NAME is refused
                 tree.SelectedNode = Find(tree.Nodes, "Uebersicht");
@@ -143,22 +167,31 @@ namespace ObsaNor.Tests
             finally { host.Close(); }
 
             Assert.Equal("Heizung(Heizkreis 1,Heizkreis 2,HK1_Grafik),Lueftung(Zuluft(Zuluft Werte),Zeitprogramme),Gesamt,Anlagenbild,"
-                + "Kessel(Kessel_Grafik" + "X" + ",Kessel Werte),Kessel_CPY(Kessel Werte)",
+                + "Kessel(Kessel_GrafikX,Kessel Werte),Kessel_CPY(Kessel Werte)",
                 System.Text.RegularExpressions.Regex.Replace(ShapeAfterRestart(p), @"Kessel_Grafik\d+", "Kessel_GrafikX"));
         }
     
-        /// <summary>Answers the next plain WinForms message box (which MessageBoxEx.Answer does not reach) and records its text.</summary>
-        private static System.Collections.Generic.List<string> AnswerMessageBoxes()
+        /// <summary>Answers (Yes/OK) the plain WinForms message boxes, which MessageBoxEx.Answer does not reach, and records their texts.</summary>
+        private sealed class MessageBoxes : IDisposable
         {
-            var texts = new System.Collections.Generic.List<string>();
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
+            public readonly System.Collections.Generic.List<string> Texts = new System.Collections.Generic.List<string>();
+            private readonly Timer m_timer = new Timer { Interval = 50 };
+
+            public MessageBoxes()
             {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                    if (f.GetType().Name == "MessageBoxForm") { texts.Add(f.Controls.Cast<Control>().Aggregate(f.Text, (a, c) => a + "|" + c.Text)); f.Close(); }
-            };
-            timer.Start();
-            return texts;
+                m_timer.Tick += (s, e) =>
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                    {
+                        Texts.Add(f.Controls.Cast<Control>().Aggregate(f.Text, (a, c) => a + "|" + c.Text));
+                        var yes = f.Controls.OfType<Button>().FirstOrDefault(b => b.DialogResult == DialogResult.Yes || b.DialogResult == DialogResult.OK);
+                        if (yes != null) yes.PerformClick(); else f.Close();
+                    }
+                };
+                m_timer.Start();
+            }
+
+            public void Dispose() => m_timer.Dispose();
         }
 
         [Fact]
@@ -169,15 +202,14 @@ namespace ObsaNor.Tests
             try
             {
                 var tree = Open(host);
-                var boxes = AnswerMessageBoxes();
-                Node heizung = Find(tree.Nodes, "Heizung");
-                tree.TFCI_EditClick(Menu(Find(tree.Nodes, "HK1_Grafik")), EventArgs.Empty);
-                tree.TFC_DelClick(Menu(heizung), EventArgs.Empty);
-                Assert.Single(boxes);
+                using var boxes = new MessageBoxes();
+                MenuClick(tree, "HK1_Grafik", "GrafPro.BtnEinstellungen");
+                MenuClick(tree, "Heizung", "GrafPro.ViewVisuHierarchie.MenueDelKnoten");
+                Assert.Single(boxes.Texts);
                 Assert.NotNull(Find(tree.Nodes, "Heizung"));
 
                 foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f is SVGLibEditor.DlgXamlVecEditor).ToList()) f.Close();
-                tree.TFC_DelClick(Menu(Find(tree.Nodes, "Lueftung")), EventArgs.Empty);
+                MenuClick(tree, "Lueftung", "GrafPro.ViewVisuHierarchie.MenueDelKnoten");
                 tree.SelectedNode = Find(tree.Nodes, "Heizkreis 2");
                 Call(tree, "TreeViewVisuPMHierarchie_KeyUp", tree, new KeyEventArgs(Keys.Delete));
             }
@@ -225,6 +257,142 @@ namespace ObsaNor.Tests
 
             Assert.Equal("Heizung(Heizkreis 1,Uebersicht,Heizkreis 2,HK1_Grafik),Lueftung(Zuluft(Zuluft Werte,Anlagenbild),Zeitprogramme)",
                 ShapeAfterRestart(p));
+        }
+    
+        /// <summary>Runs work on the next dialog of type T once it is shown (modal dialogs block the caller).</summary>
+        private static void OnDialog<T>(Action<T> work) where T : Form
+        {
+            var timer = new Timer { Interval = 50 };
+            int iTicks = 0;
+            timer.Tick += (s, e) =>
+            {
+                T dlg = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (dlg != null || ++iTicks > 200) timer.Dispose();
+                if (dlg != null) work(dlg);
+            };
+            timer.Start();
+        }
+
+        private static void ChooseRole(TreeViewVisuPMHierarchie tree, string strNode, string strRoleKey)
+        {
+            var cm = RightClick(tree, Find(tree.Nodes, strNode));
+            var role = (ToolStripMenuItem)Item(cm.Items, "GrafPro.FormVisuGrid.Benutzerrolle");
+            ((ToolStripComboBox)role.DropDownItems[0]).SelectedItem = LangUtils.Manager[strRoleKey];
+            cm.Close();
+        }
+
+        [Fact]
+        public void Job4_RolesVisibilityRuleAndComment_Stored()
+        {
+            using var p = new TestProject();
+            var host = new HostMainForm();
+            try
+            {
+                var tree = Open(host);
+                ChooseRole(tree, "Heizkreis 1", "$SecRole_Service");
+                ChooseRole(tree, "HK1_Grafik", "$SecRole_Bediener");
+                ChooseRole(tree, "$ProzView_Dashboard", "$SecRole_Administrator");
+
+                OnDialog<SaPluginInterface.DlgEditVisiDependency>(d =>
+                {
+                    d.Controls.OfType<FlowLayoutPanel>().SelectMany(f => f.Controls.OfType<Button>()).First(b => b.Text == "Neu").PerformClick();
+                    d.VisiDependency.ID = 0x15000001;
+                    d.VisiDependency.VisuMask = 3;
+                    d.DialogResult = DialogResult.OK;
+                });
+                MenuClick(tree, "Heizkreis 1", "GrafPro.BtnEditRuleVisibilityPV");
+
+                OnDialog<SVGLibEditor.DlgEditMultiLanguageComment>(d =>
+                {
+                    d.Controls.OfType<TextBox>().Single().Text = "{\"DefaultKommentar\":{\"de\":\"Kreis eins\"}}";
+                    d.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+                });
+                MenuClick(tree, "Heizkreis 1", "PlugInHW.MenueComment");
+                Assert.Contains("Kreis eins", Find(tree.Nodes, "Heizkreis 1").Tooltip);
+            }
+            finally { host.Close(); }
+
+            var plant = p.Reload();
+            var sheet = plant.VISUAL_ENUM.GetDatenBlatt(Konf1, "D2080717-2035-4659-B5E4-83FC10A928EB");
+            Assert.Equal(2, sheet.SecurityRole.Value);
+            Assert.Equal("Kreis eins", sheet.Kommentar);
+            string rule = IXRIRIO.E33_Utils.SFU.DecodeFromHexString(new IXRIRIO.GrafPro.BACnet.Ixririo_BACnetXmlAtt(sheet.Eigenschaften).GetBACnetProp("VisibilityDependency"));
+            var dep = Newtonsoft.Json.JsonConvert.DeserializeObject<IXRIRIO.GrafPro.DataBase.DpInfo.SourceDpVisibilityDependency>(rule);
+            Assert.Equal((0x15000001u, 3u), (dep.ID, dep.VisuMask));
+            Assert.Equal(1, plant.VISUAL_ENUM.GetItemGrafik(0x21000002).SecurityRole.Value);
+            Assert.Equal(3, FormVisuDashboard.GetUserRoleDashboard(plant.VISUAL_ENUM.GetItemEnum(Konf1)).Value);
+        }
+
+        [Fact]
+        public void Job5_AutoConfigurationItsUpdateAndGraphicCheck()
+        {
+            using var p = new TestProject();
+            var host = new HostMainForm();
+            try
+            {
+                var tree = Open(host);
+                using var boxes = new MessageBoxes();
+                MenuClick(tree, "VKonf1", "GrafPro.ViewVisuHierarchie.MenueCreateAutoConfig");
+                Assert.Single(boxes.Texts); // the existing hierarchy is replaced only after asking
+                Assert.Equal("Heizung(HK1,HK2),Lueftung(Zuluft)", Shape(Container(tree).Nodes));
+
+                // after the import: a new data point of HK2 and a new element HK3 with one data point
+                var fb = p.Plant.FbCfg;
+                fb.SIG.Items.Add(new IXRIRIO.GrafPro.Datentypen.CSaGPItemDatenpunkt { Id = 0x15000010, Name = "HK2_TRL", Source = 83886082 });
+                fb.PM.Items.Add(new CSaGProItemFbProzessModell { ID = 6, Name = "HK3", TypeKnoten = TypeKnotenProzessModell.element, ArrayIDs = new[] { 1 } });
+                fb.Funktionsbausteine.Add(new IXRIRIO.GrafPro.Datentypen.CSaGPItemFunktionsbaustein { Id = 83886090, Name = "HK3_Regler", IdPlan = 6 });
+                fb.SIG.Items.Add(new IXRIRIO.GrafPro.Datentypen.CSaGPItemDatenpunkt { Id = 0x15000011, Name = "HK3_TVL", Source = 83886090 });
+                MenuClick(tree, "VKonf1", "GrafPro.ViewVisuHierarchie.MenueUpdateAutoConfig");
+
+                // graphic check: Web_Info's animation V2 shows a data point that no longer exists
+                fb.SIG.Items.RemoveAll(d => d.Id == 0x18000002);
+                MenuClick(tree, "$ProzView_Dashboard", "GrafPro.ViewVisuHierarchie.MenueCheckGraphicConfiguration");
+            }
+            finally { host.Close(); }
+
+            Assert.Equal("Heizung(HK1,HK2,HK3),Lueftung(Zuluft)", ShapeAfterRestart(p));
+            var cfg = p.Plant.VISUAL_ENUM.GetItemEnum(Konf1);
+            string Ids(string strName) => string.Join(",", FormVisuGrid.DeserializeVisuData(cfg.GetListDatenBlaetter().Single(d => d.Name == strName).VisuCfgValue)
+                .Cast<ItemDpVisuGrid>().Select(i => i.ID.ToString("X")));
+            Assert.Equal("15000002,15000004,1A000001,15000010", Ids("HK2"));
+            Assert.Equal("15000011", Ids("HK3"));
+            Assert.Equal("21000004,21000001,21000002,21000001", Ids("WEBboard")); // graphics of the old sheets into the folder
+            Assert.DoesNotContain(cfg.GetListDatenBlaetter(), d => d.IsGrafik);
+            var anim = new SA_GProManageDpLib.ListConfiguredAnimation(p.Plant.VISUAL_ENUM.GetItemGrafik(0x21000004).VisuConfiguredDP).Data[""].Tab;
+            Assert.Equal((false, true), (anim["V1"].Deleted, anim["V2"].Deleted));
+        }
+    
+        [Fact]
+        public void Job6_GraphicEditFormatsMoveIntoFolderAndDelete()
+        {
+            using var p = new TestProject();
+            var host = new HostMainForm();
+            string strEdited = "<GraphicWorkSheet Version=\"1.0\" Format=\"\" Width=\"1920\" Height=\"1080\"><GraphicContentControlItem Id=\"T9\" Kind=\"Text\" Bounds=\"1 2 3 4\" /></GraphicWorkSheet>";
+            try
+            {
+                var tree = Open(host);
+                MenuClick(tree, "Anlagenbild", "GrafPro.BtnEinstellungen", "GrafPro.BtnEinstellungen_Original");
+                var editor = Application.OpenForms.OfType<SVGLibEditor.DlgXamlVecEditor>().Single();
+                ((TextBox)Field(editor, editor.GetType(), "m_txtData")).Text = strEdited;
+                editor.Controls.OfType<FlowLayoutPanel>().Single().Controls.OfType<Button>().First(b => b.Text == "OK").PerformClick();
+
+                MenuClick(tree, "Anlagenbild", "GrafPro.VisuGrid.MenuInsertNewGrafik", "GE6611 21:9 (2560 x 1080)");
+                MenuClick(tree, "Anlagenbild", "GrafPro.VisuGrid.MenuDelGrafik", "Panel 6610 (800 x 480)");
+                MenuClick(tree, "Anlagenbild", "GrafPro.VisuGrid.MenuMoveGrafik");
+                MenuClick(tree, "HK1_Grafik", "GrafPro.VisuGrid.MenuDelGrafik");
+            }
+            finally { host.Close(); }
+
+            Assert.Equal("Heizung(Heizkreis 1,Heizkreis 2),Lueftung(Zuluft(Zuluft Werte),Zeitprogramme),Uebersicht", ShapeAfterRestart(p));
+            var ve = p.Plant.VISUAL_ENUM;
+            var web = ve.GetItemGrafik(0x21000001);
+            Assert.Equal(("Anlagenbild_WEB", strEdited, ""), (web.Name, web.VisuCfg, string.Join(",", web.VisuCfgExt.GetListMultiDisplayFormatObjectGrafik())));
+            var inFolder = FormVisuGrafik.GetAllGrafikObjectInFolder(ve.GetDatenBlatt(Konf1, Web)).Select(i => ve.GetItemGrafik(i.ID).Name);
+            Assert.Equal(new[] { "Web_Info", "Anlagenbild_WEB" }, inFolder);
+            var g6611 = FormVisuGrafik.GetAllGrafikObjectInFolder(ve.GetDatenBlatt(Konf1, "4E7D691A-DA56-465A-A2F9-16705E615ABC")).Select(i => ve.GetItemGrafik(i.ID)).Last();
+            Assert.Equal(("Anlagenbild_6611", "BEA0415A-1B2A-4CB3-AB45-A184467BBC78"), (g6611.Name, string.Join(",", g6611.VisuCfgExt.GetListMultiDisplayFormatObjectGrafik())));
+            Assert.Null(ve.GetItemGrafik(0x21000002));
+            Assert.Null(ve.GetDatenBlatt(Konf1, "15D09D04-6CB2-47F6-B400-DFD25AE0D6DD"));
         }
     }
 }

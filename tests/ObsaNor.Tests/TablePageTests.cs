@@ -22,8 +22,16 @@ using Xunit;
 namespace ObsaNor.Tests
 {
     /// <summary>Table pages (PTK, FormVisuGrid) and shortcut lists (CTK, FormVisuShortcut), opened by the host.</summary>
-    public class TablePageTests
+    public class TablePageTests : IDisposable
     {
+        private readonly List<HostMainForm> m_hosts = new List<HostMainForm>();
+
+        public void Dispose()
+        {
+            foreach (HostMainForm host in m_hosts)
+                host.Close();                                               // closes the forms and their messenger clients
+        }
+
         const string Konf = "B0D9E417-C436-4EFA-9B85-E947F2322C61";
         const string SheetHK1 = "D2080717-2035-4659-B5E4-83FC10A928EB";    // Heizung/Heizkreis 1
         const string SheetHK2 = "B16DE8D9-5E4A-44FC-9B39-877F26BF272A";    // Heizung/Heizkreis 2
@@ -60,10 +68,11 @@ namespace ObsaNor.Tests
         static Form Open(HostMainForm host, string ident, string sheet) =>
             (Form)host.OpenForm(ident, "Anlage1", new HostVisuData("Anlage1", Konf, sheet)).IFrmView;
 
-        static HostMainForm Host()
+        HostMainForm Host()
         {
             var host = new HostMainForm();
             host.Show();
+            m_hosts.Add(host);
             return host;
         }
 
@@ -118,11 +127,13 @@ namespace ObsaNor.Tests
             FormVisuGrid.DeserializeVisuDataWithTypedList(anl.VISUAL_ENUM.GetDatenBlatt(Konf, sheet).VisuCfgValue).Select(i => i.ID).ToList();
 
         /// <summary>Records the notices of the messenger.</summary>
-        class Listener : IMessengerNotify
+        class Listener : IMessengerNotify, IDisposable
         {
             public readonly List<SaPlugInEventArgs> Got = new List<SaPlugInEventArgs>();
-            public Listener() { Globals.GrafProMessenger.CreateClient(this); }
+            private readonly GpMessengerClient m_client;
+            public Listener() { m_client = Globals.GrafProMessenger.CreateClient(this); }
             public uint ClientMessengerNotify(object source, SaPlugInEventArgs args, bool b) { Got.Add(args); return 0; }
+            public void Dispose() => m_client.Terminate();
         }
         #endregion
 
@@ -254,7 +265,7 @@ namespace ObsaNor.Tests
         {
             using var p = new TestProject();
             Form f = Open(Host(), "PTK", SheetHK1);
-            var listener = new Listener();
+            using var listener = new Listener();
 
             Item(RightClick(f, "HK1_TVL"), "GrafPro.VisuGrid.MenuNavToDP").PerformClick();
             for (int i = 0; i < 100 && !listener.Got.Any(a => a.Hint == EventHint.RequestPlanLoading); i++)
@@ -298,9 +309,10 @@ namespace ObsaNor.Tests
 
         /// <summary>
         /// A drag from the rows onto the target row: the list's drag state as its ItemDrag sets it (DoDragDrop itself
-        /// waits for the mouse), then DragOver and DragDrop as the drag loop calls them.
+        /// waits for the mouse), then DragEnter, DragOver and, unless DragOver refused, DragDrop as the drag loop calls
+        /// them. Gives the effect of the drag.
         /// </summary>
-        static void Drag(Form f, string[] rows, string target, bool bCtrl)
+        static DragDropEffects Drag(Form f, string[] rows, string target, bool bCtrl)
         {
             ListView lv = Lv(f);
             Type t = typeof(ListViewWithReordering);
@@ -312,7 +324,9 @@ namespace ObsaNor.Tests
             var args = new DragEventArgs(new DataObject(data), bCtrl ? 8 : 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
             CallOn(t, lv, "OnDragEnter", args);
             CallOn(t, lv, "OnDragOver", args);
-            CallOn(t, lv, "OnDragDrop", args);
+            if (args.Effect != DragDropEffects.None)
+                CallOn(t, lv, "OnDragDrop", args);
+            return args.Effect;
         }
 
         // Job 8: rows refresh on the notices the form handles.
@@ -367,6 +381,84 @@ namespace ObsaNor.Tests
             Anlage anl = p.Reload();
             Assert.Equal(new uint[] { 0x2A000001, 0x2A000002, 0x2B000002 }, Stored(anl, ShortTimepgm));
             Assert.Equal("Feiertage 2025", ((CSaGPItemCalendar)anl.FbCfg.DP(0x2A000001)).Kommentar);
+        }
+
+        // CTK: an edited row refreshes in its own list (ID key of the notice) and a graphic's role is stored.
+        [Fact]
+        public void Ctk_EditedRowRefreshesAndGraphicRoleIsStored()
+        {
+            using var p = new TestProject();
+            Form f = Open(Host(), "CTK", ShortSollIst);
+
+            RightClick(f, "HK1_TVL");
+            WithDialog<Dlg_DpProp>(d => ((CSaGPItemDatenpunkt)d.WorkingCopy).Kommentar = "Vorlauf neu", DialogResult.OK,
+                () => Call(f, "listViewVisuDP_MouseDoubleClick", Lv(f), new MouseEventArgs(MouseButtons.Left, 2, 0, 0, 0)));
+            Assert.Equal("Vorlauf neu", Col(f, "HK1_TVL", 1));
+
+            Field<ToolStripMenuItem>(f, "toolStripInsertGrafik").PerformClick();
+            ListViewItem grafik = Lv(f).Items[2];
+            var combo = (ToolStripComboBox)Item(RightClick(f, grafik.Text), "GrafPro.FormVisuGrid.Benutzerrolle").DropDownItems[0];
+            combo.SelectedItem = L("$SecRole_Service");
+            Assert.Equal(L("$SecRole_Service"), grafik.SubItems[5].Text);
+
+            Assert.Equal("$SecRole_Service", p.Reload().VISUAL_ENUM.GetItemGrafik(((ItemDpVisuGrid)grafik.Tag).ID).SecurityRole.Key);
+        }
+
+        // Moving a graphic that has the GE6611 format: the original (without that format) goes to the web folder as
+        // NAME_WEB, a copy with an empty work sheet to the dashboard as NAME_6611.
+        [Fact]
+        public void Ptk_MoveOfGraphicWithGE6611FormatSplitsItIntoWebAndDashboardGraphic()
+        {
+            using var p = new TestProject();
+            Form f = Open(Host(), "PTK", SheetHK1);
+            ContextMenuStrip menu = RightClick(f, "Anlagenbild");
+            Sub(Item(menu, "GrafPro.VisuGrid.MenuInsertNewGrafik"), Display.GetDisplayDefinition(GE6611).ToString()).PerformClick();
+
+            Item(RightClick(f, "Anlagenbild"), "GrafPro.VisuGrid.MenuMoveGrafik").PerformClick();
+
+            Anlage anl = p.Reload();
+            Assert.DoesNotContain(Bild, Stored(anl, SheetHK1));
+            Assert.Equal(new uint[] { 0x21000004, Bild }, Stored(anl, SheetWeb));
+            CSaGPItemVisuObjektGrafik web = anl.VISUAL_ENUM.GetItemGrafik(Bild);
+            Assert.Equal("Anlagenbild_WEB", web.Name);
+            Assert.Equal(new[] { Panel6610 }, web.VisuCfgExt.GetListMultiDisplayFormatObjectGrafik());
+            uint idCopy = Stored(anl, SheetDash).Last();
+            Assert.Equal("Anlagenbild_6611", anl.VISUAL_ENUM.GetItemGrafik(idCopy).Name);
+            Assert.Contains(GE6611, anl.VISUAL_ENUM.GetItemGrafik(idCopy).VisuCfgExt.GetListMultiDisplayFormatObjectGrafik());
+        }
+
+        // Deleting a graphic removes it from the plant and from the dashboard / web board sort lists; the other IDs stay.
+        [Fact]
+        public void Ptk_DeletedGraphicLeavesDashboardSortLists()
+        {
+            using var p = new TestProject();
+            p.Plant.VISUAL_ENUM.GetItemEnum(Konf).Eigenschaften = "<PROPERTIES SortDashboard=\"(0x21000001;0x21000003)\" SortWEBboard=\"(0x21000004;0x21000001)\"/>";
+            Form f = Open(Host(), "PTK", SheetHK1);
+
+            WithMessageBox(() => Item(RightClick(f, "Anlagenbild"), "GrafPro.VisuGrid.MenuDelGrafik").DropDownItems[0].PerformClick());
+
+            Anlage anl = p.Reload();
+            Assert.Null(anl.VISUAL_ENUM.GetItemGrafik(Bild));
+            var att = new IXRIRIO.GrafPro.BACnet.Ixririo_BACnetXmlAtt(anl.VISUAL_ENUM.GetItemEnum(Konf).Eigenschaften);
+            Assert.Equal("(0x21000003)", att.GetBACnetProp("SortDashboard"));
+            Assert.Equal("(0x21000004)", att.GetBACnetProp("SortWEBboard"));
+        }
+
+        // Ctrl-drag copies only a single graphic: for a data point or several rows the drag is refused, without Ctrl
+        // the same rows move.
+        [Fact]
+        public void Ptk_CtrlDragOfDataPointsIsRefused()
+        {
+            using var p = new TestProject();
+            Form f = Open(Host(), "PTK", SheetHK1);
+
+            Assert.Equal(DragDropEffects.None, Drag(f, new[] { "HK1_TVL" }, "HK1_KL", true));
+            Assert.Equal(DragDropEffects.None, Drag(f, new[] { "HK1_TVL", "Anlagenbild" }, "HK1_KL", true));
+            Assert.Equal(new[] { "HK1_TVL", "HK1_TVL_SW", "HK1_BA", "HK1_KL", "HK1_KL_PKT", "Anlagenbild" }, Names(f));
+            Assert.Equal(5, p.Plant.VISUAL_ENUM.Grafiken.Count);
+
+            Assert.Equal(DragDropEffects.Move, Drag(f, new[] { "HK1_TVL", "Anlagenbild" }, "HK1_KL", false));
+            Assert.Equal(new uint[] { TVL_SW, 0x18000003, TVL, Bild, KL, 0x04000001 }, Stored(p.Reload(), SheetHK1));
         }
     }
 }
