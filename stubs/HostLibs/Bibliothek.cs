@@ -56,8 +56,8 @@ namespace IXRIRIO.GrafPro.Bibliothek
             CSaGPItemVisuObjektEnum item = new CSaGPItemVisuObjektEnum();
             item.IdentGuid = CSaGPItemVisuObjektEnum.NewGuid();
             item.Typ = strTyp ?? "";
-            item.CreateNewItemData(CSaGPItemVisuObjektEnum.GuidDashboard).Name = "Dashboard";
-            item.CreateNewItemData(CSaGPItemVisuObjektEnum.GuidWebBoard).Name = "WEBboard";
+            item.CreateNewItemData(CSaGPItemVisuObjektEnum.GuidDashboard).Name = "$ProzView_DashboardExt";
+            item.CreateNewItemData(CSaGPItemVisuObjektEnum.GuidWebBoard).Name = "$ProzView_WebGrafiken";
             Konfigurationen.Add(item);
             return item;
         }

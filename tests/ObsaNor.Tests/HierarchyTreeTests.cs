@@ -118,7 +118,7 @@ namespace ObsaNor.Tests
                 Assert.Equal("Heizung(Heizkreis 1,Heizkreis 2,HK1_Grafik),Lueftung(Zuluft(Zuluft Werte),Zeitprogramme),Uebersicht,Anlagenbild",
                     Shape(Container(tree).Nodes));
                 Assert.Equal("$ProzView_Shortcuts_SollIst,$ProzView_Shortcuts_Timepgm,$ProzView_Shortcuts_KL", Shape(tree.Nodes[0].Nodes[1].Nodes));
-                Assert.Equal("Dashboard,WEBboard", Shape(tree.Nodes[0].Nodes[2].Nodes));
+                Assert.Equal("$ProzView_DashboardExt,$ProzView_WebGrafiken", Shape(tree.Nodes[0].Nodes[2].Nodes));
 
                 string Opened(string text)
                 {
@@ -129,7 +129,7 @@ namespace ObsaNor.Tests
                 Assert.Equal("PTK Anlage1 / VKonf1 / Heizung/Heizkreis 1", Opened("Heizkreis 1"));
                 Assert.Equal("KGK", Opened("Zuluft").Split(' ')[0]);
                 Assert.Equal("CTK", Opened("$ProzView_Shortcuts_KL").Split(' ')[0]);
-                Assert.Equal("WG", Opened("WEBboard").Split(' ')[0]);
+                Assert.Equal("WG", Opened("$ProzView_WebGrafiken").Split(' ')[0]);
 
                 // a notice of a changed description rebuilds the tree from the stored data, expanded nodes stay open
                 Find(tree.Nodes, "Zuluft").Expand();
@@ -247,7 +247,7 @@ namespace ObsaNor.Tests
 
                 Assert.Equal(DragDropEffects.None, Drag(tree, Find(tree.Nodes, "Lueftung"), Find(tree.Nodes, "Zuluft Werte"), true, false));
                 Assert.Equal(CDrawPlaceHolder.DrawTyp.DrawNothing, tree.DrawPlaceHolder.Typ);
-                Assert.Equal(DragDropEffects.None, Drag(tree, Find(tree.Nodes, "Zeitprogramme"), Find(tree.Nodes, "Dashboard"), false, true));
+                Assert.Equal(DragDropEffects.None, Drag(tree, Find(tree.Nodes, "Zeitprogramme"), Find(tree.Nodes, "$ProzView_DashboardExt"), false, true));
 
                 Assert.Equal(DragDropEffects.Move, Drag(tree, plan, target, true, true));
                 Assert.Equal(CDrawPlaceHolder.DrawTyp.DrawNothing, tree.DrawPlaceHolder.Typ);
@@ -356,7 +356,7 @@ namespace ObsaNor.Tests
                 .Cast<ItemDpVisuGrid>().Select(i => i.ID.ToString("X")));
             Assert.Equal("15000002,15000004,1A000001,15000010", Ids("HK2"));
             Assert.Equal("15000011", Ids("HK3"));
-            Assert.Equal("21000004,21000001,21000002,21000001", Ids("WEBboard")); // graphics of the old sheets into the folder
+            Assert.Equal("21000004,21000001,21000002,21000001", Ids("$ProzView_WebGrafiken")); // graphics of the old sheets into the folder
             Assert.DoesNotContain(cfg.GetListDatenBlaetter(), d => d.IsGrafik);
             var anim = new SA_GProManageDpLib.ListConfiguredAnimation(p.Plant.VISUAL_ENUM.GetItemGrafik(0x21000004).VisuConfiguredDP).Data[""].Tab;
             Assert.Equal((false, true), (anim["V1"].Deleted, anim["V2"].Deleted));

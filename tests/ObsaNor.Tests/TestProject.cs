@@ -49,6 +49,12 @@ namespace ObsaNor.Tests
         public void Dispose()
         {
             MessageBoxEx.Answer = null;
+            // windows a test left open (editors, hosts) would be found by the next test
+            foreach (Form form in new System.Collections.Generic.List<Form>(System.Linq.Enumerable.Cast<Form>(Application.OpenForms)))
+            {
+                form.Close();
+                form.Dispose();
+            }
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }
