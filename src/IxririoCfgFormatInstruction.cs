@@ -223,16 +223,12 @@ namespace ObsaNor
     /// </summary>
     public class CGridAuswahlCtrlCell : CGridTextCell
     {
-        private List<IXRIRIO.MSGrid.CComboBoxItem> m_listItem = null;
-        public CGridAuswahlCtrlCell(string strSel, List<IXRIRIO.MSGrid.CComboBoxItem> listItem)
+        public CGridAuswahlCtrlCell(string strSel, List<CComboBoxItem> listItem)
         {
             Value = strSel;
-            m_listItem = listItem;
+            ListItem = listItem;
         }
-        public List<IXRIRIO.MSGrid.CComboBoxItem> ListItem
-        {
-            get { return m_listItem; }
-        }
+        public List<CComboBoxItem> ListItem { get; }
     }
 
 }

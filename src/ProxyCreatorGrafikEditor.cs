@@ -1,9 +1,7 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
 using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.Bibliothek;
@@ -57,7 +55,7 @@ namespace ObsaNor
 
         protected IBACnet_Object GetObject(uint uiIdDP)
         {
-            IDpData data = (m_infoDP != null) ? m_infoDP.GetTabInfoObject(uiIdDP) as IDpData : null;
+            IDpData data = m_infoDP.GetTabInfoObject(uiIdDP) as IDpData;
             return (data != null) ? data.Value as IBACnet_Object : null;
         }
 
@@ -83,16 +81,12 @@ namespace ObsaNor
         {
             strIPAdress = "";
             uiStation = 0;
-            IDpData data = (m_infoDP != null) ? m_infoDP.GetTabInfoObject(uiIdDP) as IDpData : null;
+            IDpData data = m_infoDP.GetTabInfoObject(uiIdDP) as IDpData;
             if (data == null)
                 return -1;
             // Station, in der die Quelle des Datenpunkts liegt
-            foreach (object oStation in data.TabValueUsedInStation.Keys)
-            {
-                uiStation = (uint)oStation;
-                break;
-            }
-            strIPAdress = m_infoDP.GetIpAdresseFromStation(uiStation) ?? "";
+            uiStation = data.TabValueUsedInStation.Keys.Cast<uint>().FirstOrDefault();
+            strIPAdress = m_infoDP.GetIpAdresseFromStation(uiStation);
             return 0;
         }
 

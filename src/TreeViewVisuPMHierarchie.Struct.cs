@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Linq;
 using System.Windows.Forms;
 using Crownwood.DotNetMagic.Controls;
 using IXRIRIO.E33_Utils;
@@ -102,16 +103,16 @@ namespace ObsaNor
         public class ResultStructureTestProzessView
         {
             /// <summary>All data sheets of the configuration, by DatenBlattGuid.</summary>
-            public Dictionary<string, CSaGPItemVisuObjektData> TabAll = new Dictionary<string, CSaGPItemVisuObjektData>();
+            public Dictionary<string, CSaGPItemVisuObjektData> TabAll;
 
             /// <summary>Referenced data sheets, by DatenBlattGuid.</summary>
-            public Dictionary<string, CSaGPItemVisuObjektData> TabReferenced = new Dictionary<string, CSaGPItemVisuObjektData>();
+            public Dictionary<string, CSaGPItemVisuObjektData> TabReferenced;
 
             /// <summary>All graphics of the plant, by ID.</summary>
-            public List<KeyValuePair<uint, CSaGPItemVisuObjektGrafik>> ListGraphicAll = new List<KeyValuePair<uint, CSaGPItemVisuObjektGrafik>>();
+            public List<KeyValuePair<uint, CSaGPItemVisuObjektGrafik>> ListGraphicAll;
 
             /// <summary>Referenced graphics by ID; null until the check creates it.</summary>
-            public List<KeyValuePair<uint, object>> ListGraphicReferenced = null;
+            public List<KeyValuePair<uint, object>> ListGraphicReferenced;
 
             /// <summary>Marks a data sheet as referenced; marking it again changes nothing.</summary>
             public void AddGuidToReferenced(CSaGPItemVisuObjektData data)
@@ -123,44 +124,13 @@ namespace ObsaNor
             /// <summary>Data sheets of TabAll that are not referenced.</summary>
             public Dictionary<string, CSaGPItemVisuObjektData> TabUnused
             {
-                get
-                {
-                    Dictionary<string, CSaGPItemVisuObjektData> tab = new Dictionary<string, CSaGPItemVisuObjektData>();
-                    if (TabAll != null)
-                    {
-                        foreach (KeyValuePair<string, CSaGPItemVisuObjektData> kvp in TabAll)
-                        {
-                            if (TabReferenced == null || !TabReferenced.ContainsKey(kvp.Key))
-                                tab.Add(kvp.Key, kvp.Value);
-                        }
-                    }
-                    return tab;
-                }
+                get { return TabAll.Where(kvp => !TabReferenced.ContainsKey(kvp.Key)).ToDictionary(kvp => kvp.Key, kvp => kvp.Value); }
             }
 
             /// <summary>IDs of the graphics in ListGraphicAll that are not referenced, each once.</summary>
             public List<uint> TabUnusedGraphic
             {
-                get
-                {
-                    HashSet<uint> used = new HashSet<uint>();
-                    if (ListGraphicReferenced != null)
-                    {
-                        foreach (KeyValuePair<uint, object> kvp in ListGraphicReferenced)
-                            used.Add(kvp.Key);
-                    }
-
-                    List<uint> lst = new List<uint>();
-                    if (ListGraphicAll != null)
-                    {
-                        foreach (KeyValuePair<uint, CSaGPItemVisuObjektGrafik> kvp in ListGraphicAll)
-                        {
-                            if (!used.Contains(kvp.Key) && !lst.Contains(kvp.Key))
-                                lst.Add(kvp.Key);
-                        }
-                    }
-                    return lst;
-                }
+                get { return ListGraphicAll.Select(kvp => kvp.Key).Except(ListGraphicReferenced.Select(kvp => kvp.Key)).ToList(); }
             }
         }
 
@@ -216,13 +186,11 @@ namespace ObsaNor
         /// is filled from the stored hierarchy, the standard objects (TN_STANDARD) with the shortcut
         /// sheets (TN_GRP_TABELLE) and the graphics folder (RootVisuOffline) with the dashboard and
         /// web board sheets (TN_GRP_SPECIALS). Without plant or configuration the tree stays empty.
+        /// All callers pass bExpandAll = false: the configuration and the hierarchy container open.
         /// </summary>
         private void BuildProzessViewStruct(VisuTag vt, bool bExpandAll)
         {
             Nodes.Clear();
-            if (vt == null)
-                return;
-
             Anlage objAnl = Daten.GetProjekt(vt.NameAnlage);
             if (objAnl == null)
                 return;
@@ -240,17 +208,10 @@ namespace ObsaNor
             nodeHierarchie.Tag = new VisuTagKonfig(VisuTag.tagNode.KnotenOffline, vt.NameAnlage, vt.Guid, "$ProzView_CoustomHierarchy");
             nodeKonfig.Nodes.Add(nodeHierarchie);
 
-            Hashtable tabDatenBlaetter = new Hashtable();
-            foreach (CSaGPItemVisuObjektData data in oVisu.GetListDatenBlaetter())
-            {
-                if (data != null)
-                    tabDatenBlaetter[data.DatenBlattGuid] = data;
-            }
-
             // unreadable data (null) is shown as an empty hierarchy
             ItemNodeVisuHierarchie itemRoot = new ItemNodeVisuHierarchie();
             itemRoot.SubHierarchie = DeserializeVisuHierarchie(oVisu.Hierachie) ?? new ArrayList();
-            HelperSelectItemVisualization(VisuTag.tagNode.KnotenOffline, vt.NameAnlage, nodeHierarchie, itemRoot, tabDatenBlaetter, oVisu);
+            HelperSelectItemVisualization(VisuTag.tagNode.KnotenOffline, vt.NameAnlage, nodeHierarchie, itemRoot, oVisu.GetTabDatenBlaetter(), oVisu);
 
             // standard objects (shortcut sheets, FormVisuShortcut): selection opens the table folder
             Node nodeShortcuts = new Node(LangUtils.TranslateCond("$ProzView_Shortcuts"));
@@ -277,13 +238,8 @@ namespace ObsaNor
             }
 
             Nodes.Add(nodeKonfig);
-            if (bExpandAll)
-                nodeKonfig.ExpandAll();
-            else
-            {
-                nodeKonfig.Expand();
-                nodeHierarchie.Expand();
-            }
+            nodeKonfig.Expand();
+            nodeHierarchie.Expand();
         }
 
         /// <summary>
@@ -310,12 +266,7 @@ namespace ObsaNor
         /// </summary>
         private void TreeViewPM_NodeDragOver(TreeControl tc, Node nodeTarget, DragEventArgs e)
         {
-            Node nodeDrag = GetDraggedNode(e.Data);
-            Node nodeParent;
-            int iIndex;
-            CDrawPlaceHolder.DrawTyp typ;
-            Node nodeOver;
-            if (GetDropPosition(nodeDrag, nodeTarget, PointToClient(new Point(e.X, e.Y)), out nodeParent, out iIndex, out typ, out nodeOver))
+            if (GetDropPosition(GetDraggedNode(e.Data), nodeTarget, e, out _, out _, out CDrawPlaceHolder.DrawTyp typ, out Node nodeOver))
             {
                 e.Effect = DragDropEffects.Move;
 
@@ -329,7 +280,6 @@ namespace ObsaNor
                     NodeMap = NewNodeMap.ToString();
                     m_DPH.Typ = typ;
                     m_DPH.NodeOver = nodeOver;
-                    m_DPH.ParentDragDrop = null;
                     Invalidate();
                 }
             }
@@ -352,11 +302,7 @@ namespace ObsaNor
         private void TreeViewPM_NodeDragDrop(TreeControl tc, Node nodeTarget, DragEventArgs e)
         {
             Node nodeDrag = GetDraggedNode(e.Data);
-            Node nodeParent;
-            int iIndex;
-            CDrawPlaceHolder.DrawTyp typ;
-            Node nodeOver;
-            bool bValid = GetDropPosition(nodeDrag, nodeTarget, PointToClient(new Point(e.X, e.Y)), out nodeParent, out iIndex, out typ, out nodeOver);
+            bool bValid = GetDropPosition(nodeDrag, nodeTarget, e, out Node nodeParent, out int iIndex, out _, out _);
 
             m_DPH.Clear();
             NodeMap = "";
@@ -398,16 +344,7 @@ namespace ObsaNor
         /// </summary>
         private static Node GetDraggedNode(IDataObject data)
         {
-            if (data != null)
-            {
-                foreach (string strFormat in data.GetFormats())
-                {
-                    Node node = data.GetData(strFormat) as Node;
-                    if (node != null)
-                        return node;
-                }
-            }
-            return null;
+            return data.GetFormats().Select(strFormat => data.GetData(strFormat)).OfType<Node>().FirstOrDefault();
         }
 
         /// <summary>
@@ -415,23 +352,15 @@ namespace ObsaNor
         /// </summary>
         private int IndexInParent(Node node)
         {
-            NodeCollection coll = (node.Parent != null) ? node.Parent.Nodes : Nodes;
-            int i = 0;
-            foreach (Node n in coll)
-            {
-                if (n == node)
-                    return i;
-                i++;
-            }
-            return -1;
+            return ((node.Parent != null) ? node.Parent.Nodes : Nodes).ToList().IndexOf(node);
         }
 
         /// <summary>
-        /// Where nodeDrag would land when dropped on nodeTarget at ptClient: the new parent, the
-        /// index in it, the marker kind and the node the marker is drawn at. False if the drop is
-        /// not allowed.
+        /// Where nodeDrag would land when dropped on nodeTarget at the mouse position of e: the new
+        /// parent, the index in it, the marker kind and the node the marker is drawn at. False if
+        /// the drop is not allowed.
         /// </summary>
-        private bool GetDropPosition(Node nodeDrag, Node nodeTarget, Point ptClient, out Node nodeParent, out int iIndex, out CDrawPlaceHolder.DrawTyp typ, out Node nodeOver)
+        private bool GetDropPosition(Node nodeDrag, Node nodeTarget, DragEventArgs e, out Node nodeParent, out int iIndex, out CDrawPlaceHolder.DrawTyp typ, out Node nodeOver)
         {
             nodeParent = null;
             iIndex = -1;
@@ -439,8 +368,8 @@ namespace ObsaNor
             nodeOver = null;
 
             // only visualization nodes of this tree's custom hierarchy are moved
-            VisuTagBlatt tagDrag = (nodeDrag != null) ? nodeDrag.Tag as VisuTagBlatt : null;
-            if (!(nodeDrag is NodeVisu) || tagDrag == null || Nodes.Count == 0)
+            VisuTagBlatt tagDrag = (nodeDrag as NodeVisu)?.Tag as VisuTagBlatt;
+            if (tagDrag == null || Nodes.Count == 0)
                 return false;
             Node nodeTop = nodeDrag;
             while (nodeTop.Parent != null)
@@ -455,17 +384,9 @@ namespace ObsaNor
                 return false;
 
             nodeOver = nodeTarget;
-            if (!(nodeTarget is NodeVisu))
-            {
-                // the container itself
-                nodeParent = nodeTarget;
-                iIndex = nodeTarget.Nodes.Count;
-                typ = CDrawPlaceHolder.DrawTyp.DrawAddToFolderPlaceholder;
-                return true;
-            }
-
-            bool bUpperHalf = (ptClient.Y - nodeTarget.Bounds.Top) < nodeTarget.Bounds.Height / 2;
-            if (nodeTarget is NodeGroup && !bUpperHalf)
+            bool bUpperHalf = (PointToClient(new Point(e.X, e.Y)).Y - nodeTarget.Bounds.Top) < nodeTarget.Bounds.Height / 2;
+            // into the container itself, or into a group over its lower half
+            if (!(nodeTarget is NodeVisu) || (nodeTarget is NodeGroup && !bUpperHalf))
             {
                 nodeParent = nodeTarget;
                 iIndex = nodeTarget.Nodes.Count;
@@ -474,8 +395,6 @@ namespace ObsaNor
             }
 
             nodeParent = nodeTarget.Parent;
-            if (nodeParent == null)
-                return false;
             iIndex = IndexInParent(nodeTarget);
             if (nodeTarget is NodeGroup)
                 typ = CDrawPlaceHolder.DrawTyp.DrawFolderTopPlaceholders;

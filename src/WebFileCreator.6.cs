@@ -11,7 +11,6 @@ using IXRIRIO.GrafPro.DbUtils;
 
 using SaPluginInterface;
 using static ObsaNor.TreeViewVisuPMHierarchie;
-using static ObsaNor.TreeViewVisuPMHierarchie;
 
 namespace ObsaNor
 {

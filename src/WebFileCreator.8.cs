@@ -449,17 +449,8 @@ namespace ObsaNor
                 return iCount;
             }
             /// <summary>
-            /// Returns 1 if the station has entries, 0 if it has none, and -1 when there is no
-            /// table.
-            /// </summary>
-            public int IsDef(uint uiStation)
-            {
-                if (m_tab != null)
-                    return m_tab.ContainsKey(uiStation) ? 1 : 0;
-                return -1;
-            }
-            /// <summary>
-            /// Like IsDef(uiStation), for one graphic of the station.
+            /// Returns 1 if the station has entries for the graphic, 0 if it has none, and -1 when
+            /// there is no table.
             /// </summary>
             public int IsDef(uint uiStation, uint uiGrafikID)
             {

@@ -20,8 +20,8 @@ using IXRIRIO.GrafPro.BACnet;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Datentypen;
 using IXRIRIO.GrafPro.DbUtils;
-using SL_SvgObjectLib;
 using SvgNet.SvgConvert;
+using SL_SvgObjectLib;
 
 using Newtonsoft.Json;
 

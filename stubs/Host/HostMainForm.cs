@@ -1,7 +1,6 @@
 // Stand-in host program: the main window of the engineering program that loads the plug-in. It shows the plug-in's
 // trees, opens the plug-in's forms on the trees' selection notices, and offers the host functions the plug-in calls
 // (graphic editor, status line, delete checks). It stands in for the real host and does only the host's part.
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
@@ -21,7 +20,6 @@ namespace ObsaNorHost
 {
     public class HostMainForm : Form, ICtlMain, ISaPluginHost, ISaPluginMainForm, IMainForm, IAppFormFunc, IMessengerNotify
     {
-        public const string GuidDashboard = "4E7D691A-DA56-465A-A2F9-16705E615ABC";
         public const string GuidWebboard = "DBF3B77F-D0B1-41ED-B576-941584FD984D";
 
         private readonly Plugin m_plugin = new Plugin();
@@ -216,7 +214,7 @@ namespace ObsaNorHost
                 return m_openEditors.Count == 0;
             foreach (object o in tabNodes.Values)
             {
-                VisuTagBlattGrafik tag = (o as Crownwood.DotNetMagic.Controls.Node)?.Tag as VisuTagBlattGrafik ?? o as VisuTagBlattGrafik;
+                VisuTagBlattGrafik tag = ((Crownwood.DotNetMagic.Controls.Node)o).Tag as VisuTagBlattGrafik;
                 if (tag != null && m_openEditors.Contains(tag.IdGrafik))
                     return false;
             }

@@ -62,7 +62,7 @@ namespace ObsaNorHost
         public new void Refresh()
         {
             base.Refresh();
-            m_data = (m_item != null && DatenBlattGuid != null) ? m_item.GetDatenBlatt(DatenBlattGuid) : null;
+            m_data = m_item?.GetDatenBlatt(DatenBlattGuid);
         }
     }
 }

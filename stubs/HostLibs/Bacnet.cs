@@ -1,12 +1,10 @@
 // Stand-in for the host's BACnet object library (IXRIRIO.GrafPro.BACnet): object types, the object interfaces
 // and the property-string parser. A property string is one XML element whose name is the object kind and whose
 // attributes are the properties, e.g. <ANALOG_VALUE Units="$dim_grad_c" Min_Pres_Value="0" Max_Pres_Value="100"/>.
-using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text.RegularExpressions;
-using System.Xml;
 using System.Xml.Linq;
 
 namespace IXRIRIO.GrafPro.BACnet
@@ -158,9 +156,7 @@ namespace IXRIRIO.GrafPro.BACnet
         public BACnet_Object_Type GetBACnetTyp()
         {
             string name = Name.ToUpperInvariant();
-            if (XML_BACnet.s_elementNames.TryGetValue(name, out BACnet_Object_Type type)) return type;
-            if (Enum.TryParse(name, out type) || Enum.TryParse("OBJECT_" + name, out type)) return type;
-            return 0;
+            return XML_BACnet.s_elementNames.TryGetValue(name, out BACnet_Object_Type type) ? type : 0;
         }
 
         // The state texts txt0, txt1, ... of a multistate object.

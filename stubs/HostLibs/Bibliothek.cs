@@ -33,7 +33,7 @@ namespace IXRIRIO.GrafPro.Bibliothek
 
         public CSaGPItemVisuObjektEnum GetItemEnum(string strGuid)
         {
-            return Konfigurationen.FirstOrDefault(k => k != null && k.IdentGuid == strGuid);
+            return Konfigurationen.FirstOrDefault(k => k.IdentGuid == strGuid);
         }
 
         public List<CSaGPItemVisuObjektEnum> GetListVisuObjects()
@@ -44,7 +44,7 @@ namespace IXRIRIO.GrafPro.Bibliothek
         /// <summary>Configurations whose "AssocToStation" property equals the station.</summary>
         public List<CSaGPItemVisuObjektEnum> GetItemTabVisu(string strStation)
         {
-            return Konfigurationen.Where(k => k != null && k.AssocToStation == strStation).ToList();
+            return Konfigurationen.Where(k => k.AssocToStation == strStation).ToList();
         }
 
         /// <summary>
@@ -64,7 +64,7 @@ namespace IXRIRIO.GrafPro.Bibliothek
 
         public bool DeleteItemEnum(string strGuid)
         {
-            return Konfigurationen.RemoveAll(k => k != null && k.IdentGuid == strGuid) > 0;
+            return Konfigurationen.RemoveAll(k => k.IdentGuid == strGuid) > 0;
         }
 
         public CSaGPItemVisuObjektData GetDatenBlatt(string strKonfigGuid, string strDatenBlattGuid)
@@ -108,9 +108,9 @@ namespace IXRIRIO.GrafPro.Bibliothek
         /// <summary>All graphics; sorted by name when bSortiert, else by ID.</summary>
         public List<KeyValuePair<uint, CSaGPItemVisuObjektGrafik>> GetListVisuObjektGrafik(bool bSortiert)
         {
-            IEnumerable<KeyValuePair<uint, CSaGPItemVisuObjektGrafik>> list = Grafiken.Where(kvp => kvp.Value != null);
-            list = bSortiert ? list.OrderBy(kvp => kvp.Value.Name, StringComparer.CurrentCultureIgnoreCase).ThenBy(kvp => kvp.Key)
-                             : list.OrderBy(kvp => kvp.Key);
+            IEnumerable<KeyValuePair<uint, CSaGPItemVisuObjektGrafik>> list = bSortiert
+                ? Grafiken.OrderBy(kvp => kvp.Value.Name, StringComparer.CurrentCultureIgnoreCase).ThenBy(kvp => kvp.Key)
+                : Grafiken.OrderBy(kvp => kvp.Key);
             return list.ToList();
         }
 
@@ -179,7 +179,7 @@ namespace IXRIRIO.GrafPro.Bibliothek
 
         public List<CSaGPItemVisuObjektData> GetListDatenBlaetter()
         {
-            return DatenBlaetter.Values.Where(d => d != null).ToList();
+            return DatenBlaetter.Values.ToList();
         }
 
         /// <summary>The data sheets by GUID (a new table).</summary>
@@ -465,13 +465,11 @@ namespace IXRIRIO.GrafPro.Bibliothek
         public GeraetTyp Geraet { get; set; } = new GeraetTyp();
     }
 
-    /// <summary>The project's data set; undo/redo recording can be locked (nested).</summary>
+    /// <summary>The project's data set; the stand-in records no undo/redo states, so there is nothing to lock.</summary>
     public partial class TurboDataSetGP
     {
-        private int m_iLockUndoRedo;
-
-        public void LockUndoRedoStates() { m_iLockUndoRedo++; }
-        public void UnlockUndoRedoStates() { if (m_iLockUndoRedo > 0) m_iLockUndoRedo--; }
+        public void LockUndoRedoStates() { }
+        public void UnlockUndoRedoStates() { }
     }
 
     public partial class VisuID { }

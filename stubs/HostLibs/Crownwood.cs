@@ -229,7 +229,6 @@ namespace Crownwood.DotNetMagic.Controls
             {
                 Node n = NodeAtTree(e.Location);
                 _clickEditNode = (e.Button == MouseButtons.Left && e.Clicks == 1 && n != null && n == _selectedAtLastUp && n == SelectedNode) ? n : null;
-                OnMouseDown(ToOuter(e));
             };
             Tree.MouseUp += (s, e) =>
             {
@@ -239,11 +238,8 @@ namespace Crownwood.DotNetMagic.Controls
                 OnMouseUp(ToOuter(e));
             };
             Tree.MouseMove += (s, e) => OnMouseMove(ToOuter(e));
-            Tree.MouseClick += (s, e) => OnMouseClick(ToOuter(e));
             Tree.MouseDoubleClick += (s, e) => { _editTimer.Stop(); _clickEditNode = null; OnMouseDoubleClick(ToOuter(e)); };
-            Tree.KeyDown += (s, e) => OnKeyDown(e);
             Tree.KeyUp += (s, e) => OnKeyUp(e);
-            Tree.KeyPress += (s, e) => OnKeyPress(e);
 
             _editTimer.Interval = SystemInformation.DoubleClickTime;
             _editTimer.Tick += (s, e) =>
@@ -260,9 +256,9 @@ namespace Crownwood.DotNetMagic.Controls
                 if (n != null && e.Button == MouseButtons.Left)
                     NodeDrag?.Invoke(this, new StartDragEventArgs(n));
             };
-            Tree.DragEnter += (s, e) => { e.Effect = DragDropEffects.None; OnDragEnter(e); RaiseNodeDrag(NodeDragOver, e); };
-            Tree.DragOver += (s, e) => { e.Effect = DragDropEffects.None; OnDragOver(e); RaiseNodeDrag(NodeDragOver, e); };
-            Tree.DragDrop += (s, e) => { OnDragDrop(e); RaiseNodeDrag(NodeDragDrop, e); };
+            Tree.DragEnter += (s, e) => { e.Effect = DragDropEffects.None; RaiseNodeDrag(NodeDragOver, e); };
+            Tree.DragOver += (s, e) => { e.Effect = DragDropEffects.None; RaiseNodeDrag(NodeDragOver, e); };
+            Tree.DragDrop += (s, e) => RaiseNodeDrag(NodeDragDrop, e);
             Tree.DragLeave += (s, e) => { OnDragLeave(e); Tree.Invalidate(); };
 
             Controls.Add(Tree);

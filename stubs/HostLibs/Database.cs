@@ -70,7 +70,7 @@ namespace IXRIRIO.GrafPro
 
 namespace IXRIRIO.GrafPro.Registry
 {
-    /// <summary>The host's program settings; the host sets them at start.</summary>
+    /// <summary>The host's program settings, at their defaults (tests may change them).</summary>
     public static partial class Daten
     {
         public class PropVisu
@@ -119,10 +119,10 @@ namespace IXRIRIO.GrafPro.DataBase
         public List<CpuInfo> CPUs { get; set; } = new List<CpuInfo>();
 
         /// <summary>The file the plant is stored in.</summary>
-        [JsonIgnore] public string DateiPfad { get; internal set; } = "";
+        [JsonIgnore] public string DateiPfad { get; private set; } = "";
 
         /// <summary>The folder of the plant's file.</summary>
-        [JsonIgnore] public string ProjektPfad => DateiPfad.Length > 0 ? Path.GetDirectoryName(DateiPfad) : Daten.ProjektOrdner;
+        [JsonIgnore] public string ProjektPfad => Path.GetDirectoryName(DateiPfad);
 
         private ISaIdMgr m_idMgr;
         /// <summary>Hands out new IDs above every ID stored in the plant.</summary>
@@ -134,7 +134,6 @@ namespace IXRIRIO.GrafPro.DataBase
         /// <summary>Writes the plant back to its file; strLabel names the change.</summary>
         public void store(string strLabel)
         {
-            if (DateiPfad.Length == 0) DateiPfad = Path.Combine(Daten.ProjektOrdner, Name + ".json");
             File.WriteAllText(DateiPfad, JsonConvert.SerializeObject(this, s_settings));
         }
 
@@ -195,18 +194,8 @@ namespace IXRIRIO.GrafPro.DataBase
         public List<DpInfo.ZpRefData> ZpRefs { get; set; } = new List<DpInfo.ZpRefData>();
         public List<DpInfo.ModbusData> Modbus { get; set; } = new List<DpInfo.ModbusData>();
         public List<DpInfo.ExternData> Extern { get; set; } = new List<DpInfo.ExternData>();
-        private ProzessModell m_pm = new ProzessModell();
-        public ProzessModell PM
-        {
-            get => m_pm;
-            set { m_pm = value ?? new ProzessModell(); m_pm.Anlage = m_anlage; }
-        }
-        private AdminObjekt m_admin = new AdminObjekt();
-        public AdminObjekt AdminObj
-        {
-            get => m_admin;
-            set { m_admin = value ?? new AdminObjekt(); m_admin.Anlage = m_anlage; }
-        }
+        public ProzessModell PM { get; set; } = new ProzessModell();
+        public AdminObjekt AdminObj { get; set; } = new AdminObjekt();
         /// <summary>Short-cut keys of data sheets: data sheet GUID and "NN Text" (NN the key number).</summary>
         public List<KeyValuePair<string, string>> VisuShortcuts { get; set; } = new List<KeyValuePair<string, string>>();
 
@@ -360,7 +349,7 @@ namespace IXRIRIO.GrafPro.DataBase
         public Hashtable CreateTabPlanIDtoCpuID()
         {
             var tab = new Hashtable();
-            foreach (CSaGPItemFunktionsbaustein fb in Anlage?.FbCfg.Funktionsbausteine ?? new List<CSaGPItemFunktionsbaustein>())
+            foreach (CSaGPItemFunktionsbaustein fb in Anlage.FbCfg.Funktionsbausteine)
                 if (fb.IdPlan > 0 && !tab.ContainsKey(fb.IdPlan)) tab.Add(fb.IdPlan, fb.Station);
             return tab;
         }
@@ -380,7 +369,6 @@ namespace IXRIRIO.GrafPro.DataBase
         /// <summary>Gives the data points administered by dp its properties, texts and role.</summary>
         public void SyncPropertiesWithDp(CSaGPItemDatenpunkt dp)
         {
-            if (dp == null || Anlage == null) return;
             foreach (KeyValuePair<uint, uint> pair in Zuordnung.Where(p => p.Value == dp.Id))
             {
                 if (Anlage.FbCfg.DP(pair.Key) is CSaGPItemBACnetBasis target)

@@ -58,8 +58,6 @@ namespace IXRIRIO.GrafPro.Datentypen
         /// <summary>Takes over the edited values of a working copy; returns the number of changed values.</summary>
         public int UpdateWithWorkingCopy(CSaGPItemBACnetBasis copy)
         {
-            LastUpdateBACnetDataChanged = false;
-            if (copy == null) return 0;
             int n = 0;
             bool bacnet = false;
             if (Name != copy.Name) { Name = copy.Name; n++; bacnet = true; }
@@ -177,16 +175,21 @@ namespace IXRIRIO.GrafPro.Datentypen
         }
     }
 
-    /// <summary>A schedule (a BACnet schedule object); ZpRefIds are the schedule reference data points that point to it.</summary>
-    public partial class CSaGPItemSchedule : IGProSchedule, IBACnet_Object, IBACnet_Object_MultiLanguage, IRoleDP
+    /// <summary>What schedules and calendars have in common: a BACnet object of the given type with texts, a user role
+    /// and the station it runs on.</summary>
+    public abstract class CSaGPItemZeitBasis : IBACnet_Object, IBACnet_Object_MultiLanguage, IRoleDP
     {
+        protected CSaGPItemZeitBasis(BACnet_Object_Type type)
+        {
+            Object_Type = type;
+        }
+
         public uint ID { get; set; }
         public string Name { get; set; } = "";
         public string Kommentar { get; set; } = "";
         public string Text { get; set; } = "";
         public int Benutzerrolle { get; set; }
         public uint Station { get; set; }
-        public List<uint> ZpRefIds { get; set; } = new List<uint>();
 
         [JsonIgnore]
         public KeyValuePair<string, int> SecurityRole
@@ -198,34 +201,25 @@ namespace IXRIRIO.GrafPro.Datentypen
         [JsonIgnore] public uint Object_Identifier => ID;
         [JsonIgnore] public string Object_Name => Name;
         [JsonIgnore] public string Object_Description { get => Kommentar; set => Kommentar = value ?? ""; }
-        [JsonIgnore] public BACnet_Object_Type Object_Type => BACnet_Object_Type.OBJECT_SCHEDULE;
+        [JsonIgnore] public BACnet_Object_Type Object_Type { get; }
         [JsonIgnore] public string Properties => "";
         public object Get_ObjectText(string strName) => new SaTextExt(Text).GetText(strName);
     }
 
-    /// <summary>A calendar (a BACnet calendar object).</summary>
-    public partial class CSaGPItemCalendar : IGProCalendar, IBACnet_Object, IBACnet_Object_MultiLanguage, IRoleDP
+    /// <summary>A schedule (a BACnet schedule object); ZpRefIds are the schedule reference data points that point to it.</summary>
+    public partial class CSaGPItemSchedule : CSaGPItemZeitBasis, IGProSchedule
     {
-        public uint ID { get; set; }
-        public string Name { get; set; } = "";
-        public string Kommentar { get; set; } = "";
-        public string Text { get; set; } = "";
-        public int Benutzerrolle { get; set; }
-        public uint Station { get; set; }
+        public CSaGPItemSchedule() : base(BACnet_Object_Type.OBJECT_SCHEDULE) { }
 
-        [JsonIgnore]
-        public KeyValuePair<string, int> SecurityRole
-        {
-            get => GrafProSecurityRoles.GetSecRoleUser(Benutzerrolle);
-            set => Benutzerrolle = value.Value;
-        }
+        /// <summary>Stored after the common fields.</summary>
+        [JsonProperty(Order = 1)]
+        public List<uint> ZpRefIds { get; set; } = new List<uint>();
+    }
 
-        [JsonIgnore] public uint Object_Identifier => ID;
-        [JsonIgnore] public string Object_Name => Name;
-        [JsonIgnore] public string Object_Description { get => Kommentar; set => Kommentar = value ?? ""; }
-        [JsonIgnore] public BACnet_Object_Type Object_Type => BACnet_Object_Type.OBJECT_CALENDAR;
-        [JsonIgnore] public string Properties => "";
-        public object Get_ObjectText(string strName) => new SaTextExt(Text).GetText(strName);
+    /// <summary>A calendar (a BACnet calendar object).</summary>
+    public partial class CSaGPItemCalendar : CSaGPItemZeitBasis, IGProCalendar
+    {
+        public CSaGPItemCalendar() : base(BACnet_Object_Type.OBJECT_CALENDAR) { }
     }
 
     public partial interface IFbData
@@ -238,7 +232,6 @@ namespace IXRIRIO.GrafPro.Datentypen
     public partial class CSaGPItemFunktionsbaustein : IOskarManager
     {
         public uint Id { get; set; }
-        [JsonIgnore] public uint ID { get => Id; set => Id = value; }
         public string Name { get; set; } = "";
         public uint Station { get; set; }
         public int IdPlan { get; set; }

@@ -53,29 +53,22 @@ namespace IXRIRIO.GrafPro.DataBase
             public uint Station { get; }
         }
 
-        /// <summary>A schedule reference source of data points (stored in the plant).</summary>
-        public partial class ZpRefData : IDpInfoObjectData
+        /// <summary>A source of data points other than a function block (stored in the plant).</summary>
+        public abstract class QuellData : IDpInfoObjectData
         {
             public uint ID { get; set; }
             public string Name { get; set; } = "";
             public uint Station { get; set; }
         }
 
-        /// <summary>A Modbus source of data points (stored in the plant).</summary>
-        public partial class ModbusData : IDpInfoObjectData
-        {
-            public uint ID { get; set; }
-            public string Name { get; set; } = "";
-            public uint Station { get; set; }
-        }
+        /// <summary>A schedule reference source of data points.</summary>
+        public partial class ZpRefData : QuellData { }
 
-        /// <summary>An external source of data points (stored in the plant).</summary>
-        public partial class ExternData : IDpInfoObjectData
-        {
-            public uint ID { get; set; }
-            public string Name { get; set; } = "";
-            public uint Station { get; set; }
-        }
+        /// <summary>A Modbus source of data points.</summary>
+        public partial class ModbusData : QuellData { }
+
+        /// <summary>An external source of data points.</summary>
+        public partial class ExternData : QuellData { }
 
         /// <summary>Info entry of a data point, parameter, schedule or calendar.</summary>
         public partial class DpData : IDpData
@@ -101,7 +94,7 @@ namespace IXRIRIO.GrafPro.DataBase
 
         public DpInfo(Anlage anlage)
         {
-            m_anlage = anlage ?? new Anlage();
+            m_anlage = anlage;
         }
 
         private FbKonfiguration Fb => m_anlage.FbCfg;
@@ -117,7 +110,7 @@ namespace IXRIRIO.GrafPro.DataBase
                 {
                     m_tabVisuCfg = new Hashtable();
                     foreach (CSaGPItemVisuObjektEnum cfg in m_anlage.VISUAL_ENUM.GetListVisuObjects())
-                        if (cfg != null && !m_tabVisuCfg.ContainsKey(cfg.IdentGuid)) m_tabVisuCfg.Add(cfg.IdentGuid, cfg.GetTabDatenBlaetter());
+                        m_tabVisuCfg[cfg.IdentGuid] = cfg.GetTabDatenBlaetter();
                 }
                 return m_tabVisuCfg;
             }
@@ -125,15 +118,15 @@ namespace IXRIRIO.GrafPro.DataBase
 
         public List<KeyValuePair<string, string>> TabVisuShortcuts => new List<KeyValuePair<string, string>>(Fb.VisuShortcuts);
 
+        /// <summary>The schedule reference, Modbus or external source with that ID; null if none.</summary>
+        private QuellData Quelle(uint uiId) =>
+            Fb.ZpRefs.Concat<QuellData>(Fb.Modbus).Concat(Fb.Extern).FirstOrDefault(q => q.ID == uiId);
+
         /// <summary>Station of the function block or source with that ID; 0 if none.</summary>
         internal uint StationOf(uint uiSource)
         {
             if (uiSource == 0) return 0;
-            return Fb.GetFB(uiSource)?.Station
-                ?? Fb.ZpRefs.FirstOrDefault(z => z.ID == uiSource)?.Station
-                ?? Fb.Modbus.FirstOrDefault(m => m.ID == uiSource)?.Station
-                ?? Fb.Extern.FirstOrDefault(e => e.ID == uiSource)?.Station
-                ?? 0;
+            return Fb.GetFB(uiSource)?.Station ?? Quelle(uiSource)?.Station ?? 0;
         }
 
         public IDpInfoObjectData GetTabInfoObject(uint uiId)
@@ -145,10 +138,7 @@ namespace IXRIRIO.GrafPro.DataBase
             if (Fb.Kalender.FirstOrDefault(k => k.ID == uiId) is CSaGPItemCalendar calendar) return new DpData(calendar, 0, calendar.Station);
             if (Fb.Kennlinie.GetKennlinie(uiId) is CSaGProItemKennlinie kl) return kl;
             if (Fb.GetFB(uiId) is CSaGPItemFunktionsbaustein fb) return new FbData(fb);
-            return (IDpInfoObjectData)Fb.ZpRefs.FirstOrDefault(z => z.ID == uiId)
-                ?? (IDpInfoObjectData)Fb.Modbus.FirstOrDefault(m => m.ID == uiId)
-                ?? (IDpInfoObjectData)Fb.Extern.FirstOrDefault(e => e.ID == uiId)
-                ?? m_anlage.VISUAL_ENUM.GetItemGrafik(uiId) as IDpInfoObjectData;
+            return (IDpInfoObjectData)Quelle(uiId) ?? m_anlage.VISUAL_ENUM.GetItemGrafik(uiId);
         }
 
         public DpData GetDP(uint uiId) => GetTabInfoObject(uiId) as DpData;
@@ -191,7 +181,6 @@ namespace IXRIRIO.GrafPro.DataBase
             var tab = new Dictionary<uint, object>();
             foreach (KeyValuePair<uint, CSaGPItemVisuObjektGrafik> pair in m_anlage.VISUAL_ENUM.GetListVisuObjektGrafik(false))
             {
-                if (pair.Value == null || tab.ContainsKey(pair.Key)) continue;
                 if (string.IsNullOrEmpty(strFormatGuid) || pair.Value.VisuCfgExt.GetMultiDisplayFormatObjectGrafik(strFormatGuid) != null)
                     tab.Add(pair.Key, pair.Value);
             }

@@ -1,7 +1,6 @@
 // Stand-in for the host's schedule / calendar editor (IXRIRIO.TimeprogrammEditor): the edit interfaces and plain
 // dialogs that edit a working copy of a schedule or calendar (the proxies are in Dialogs.TimeprogrammProxy.cs).
 
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows.Forms;
@@ -45,15 +44,12 @@ namespace IXRIRIO.TimeprogrammEditor
         protected DlgEditSchedule() { }
 
         /// <param name="owner">the editor interface the object came from; its online mode blocks editing when <paramref name="bCheckOnline"/></param>
-        protected void Setup(string strTitle, object workingCopy, bool bValid, EditTyp typ, bool bEditable, bool bCheckOnline, object owner)
+        protected void Setup(string strTitle, object workingCopy, bool bValid, bool bEditable, bool bCheckOnline, object owner)
         {
-            Typ = typ;
             WorkingCopy = workingCopy;
             bool bOnline = bCheckOnline && owner is IGProEditCommonPartTimpgm common && common.OnlineMode;
             DlgUtil.SetupGridDialog(this, strTitle, workingCopy, bValid && bEditable && !bOnline);
         }
-
-        public EditTyp Typ { get; private set; }
 
         /// <summary>The edited copy; the caller writes it back after OK.</summary>
         public object WorkingCopy { get; private set; }
@@ -64,7 +60,7 @@ namespace IXRIRIO.TimeprogrammEditor
         public DlgEditScheduleEx(IGProEditSchedule owner, uint uiID, EditTyp typ, bool bEditable, bool bCheckOnline)
         {
             IGProSchedule schedule = owner.GetSchedule(out bool bValid, uiID);
-            Setup("0x" + uiID.ToString("X8"), schedule, bValid, typ, bEditable, bCheckOnline, owner);
+            Setup("0x" + uiID.ToString("X8"), schedule, bValid, bEditable, bCheckOnline, owner);
         }
     }
 
@@ -73,7 +69,7 @@ namespace IXRIRIO.TimeprogrammEditor
         public DlgEditCalendarEx(IGProEditCalendar owner, uint uiID, EditTyp typ, bool bEditable, bool bCheckOnline)
         {
             IGProCalendar calendar = owner.GetCalendar(out bool bValid, uiID);
-            Setup("0x" + uiID.ToString("X8"), calendar, bValid, typ, bEditable, bCheckOnline, owner);
+            Setup("0x" + uiID.ToString("X8"), calendar, bValid, bEditable, bCheckOnline, owner);
         }
     }
 }

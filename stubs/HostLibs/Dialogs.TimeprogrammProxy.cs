@@ -1,7 +1,6 @@
 // Stand-in for the host's schedule / calendar editor proxies (IXRIRIO.TimeprogrammEditor): they serve the edit
 // interfaces from a plant's data (working copies of schedules / calendars) and write an edited copy back.
 
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
@@ -25,7 +24,7 @@ namespace IXRIRIO.TimeprogrammEditor
             NameAnlage = strNameAnlage;
         }
 
-        public string NameAnlage { get; }
+        private string NameAnlage { get; }
 
         protected Anlage Plant => Daten.GetProjekt(NameAnlage);
 

@@ -46,21 +46,17 @@ namespace SaPluginInterface
             dlg.ShowInTaskbar = false;
 
             var grid = new PropertyGrid { Dock = DockStyle.Fill, ToolbarVisible = false };
-            SetGridObject(grid, obj, bEditable);
+            if (obj != null && !bEditable)
+                TypeDescriptor.AddAttributes(obj, ReadOnlyAttribute.Yes);
+            grid.SelectedObject = obj;
             AddButtons(dlg, bEditable, extra);
             dlg.Controls.Add(grid);
             grid.BringToFront();
             return grid;
         }
 
-        public static void SetGridObject(PropertyGrid grid, object obj, bool bEditable)
-        {
-            if (obj != null && !bEditable)
-                TypeDescriptor.AddAttributes(obj, ReadOnlyAttribute.Yes);
-            grid.SelectedObject = obj;
-        }
-
-        public static FlowLayoutPanel AddButtons(Form dlg, bool bOkEnabled, params Button[] extra)
+        /// <summary>OK (accept) and Cancel at the bottom of <paramref name="dlg"/>, then the extra buttons.</summary>
+        public static void AddButtons(Form dlg, bool bOkEnabled, params Button[] extra)
         {
             var panel = new FlowLayoutPanel { Dock = DockStyle.Bottom, FlowDirection = FlowDirection.RightToLeft, Height = 36, Padding = new Padding(4) };
             var cancel = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel };
@@ -72,23 +68,18 @@ namespace SaPluginInterface
             dlg.Controls.Add(panel);
             dlg.AcceptButton = ok;
             dlg.CancelButton = cancel;
-            return panel;
         }
     }
 
-    /// <summary>The view a property dialog was opened from: its document and where the result goes.</summary>
+    /// <summary>The view a property dialog was opened from (its document).</summary>
     public partial class GoObjectInfo
     {
         public GoObjectInfo(IEditDpProp editDpProp, ISaGoUpdateWithObject updateWithObject, GoObject goObject = null)
         {
             EditDpProp = editDpProp;
-            UpdateWithObject = updateWithObject;
-            GoObject = goObject;
         }
 
         public IEditDpProp EditDpProp { get; }
-        public ISaGoUpdateWithObject UpdateWithObject { get; }
-        public GoObject GoObject { get; }
     }
 
     /// <summary>Properties of one data point; edits a working copy that the caller applies after OK.</summary>

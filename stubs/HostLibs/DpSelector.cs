@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace SA_GProManageDpLib
@@ -34,28 +33,20 @@ namespace SA_GProManageDpLib
             Id = uiId;
             Name = strName ?? "";
             ObjectType = strObjectType ?? "";
-            Description = strDescription ?? "";
             Properties = strProperties ?? "";
-            Text = strText ?? "";
             IsPara = bIsPara;
-            IsListPara = bIsListPara;
-            IsKennlinie = bIsKennlinie;
         }
 
         public uint Id { get; }
         public string Name { get; }
         public string ObjectType { get; }
-        public string Description { get; }
         public string Properties { get; }
-        public string Text { get; }
         public bool IsPara { get; }
-        public bool IsListPara { get; }
-        public bool IsKennlinie { get; }
 
         /// <summary>true without filter entries, else when the object type contains one of them (case ignored).</summary>
         public bool UseFilter(FilterObject oFilter)
         {
-            if (oFilter == null || oFilter.Filter.Count == 0) return true;
+            if (oFilter.Filter.Count == 0) return true;
             return oFilter.Filter.Any(f => !string.IsNullOrEmpty(f) && ObjectType.IndexOf(f, StringComparison.OrdinalIgnoreCase) >= 0);
         }
     }
@@ -64,14 +55,7 @@ namespace SA_GProManageDpLib
     {
         public ItemDpObjectEx(uint uiId, string strName, string strTyp, string strDescription, string strProperties, string strText,
                               object oScrollSchritt, KeyValuePair<string, int> securityRole)
-            : base(uiId, strName, strTyp, strDescription, strProperties, strText)
-        {
-            ScrollSchritt = oScrollSchritt;
-            SecurityRole = securityRole;
-        }
-        /// <summary>Scroll step of the value (as the data point gives it), or null/"" when none.</summary>
-        public object ScrollSchritt { get; }
-        public KeyValuePair<string, int> SecurityRole { get; }
+            : base(uiId, strName, strTyp, strDescription, strProperties, strText) { }
     }
 
     /// <summary>One entry of a selector list.</summary>
@@ -180,27 +164,11 @@ namespace SA_GProManageDpLib
             Fill();
         }
 
-        internal bool Matches(ItemDpSelector item)
-        {
-            string strSearch = m_search.Text;
-            if (string.IsNullOrEmpty(strSearch)) return true;
-            bool bIgnoreCase = CaseSensitive == SearchListCaseSensitive.INSENSITIVE;
-            var texts = Mode == SearchListMode.Link_over_Point ? new[] { item.Name } : new[] { item.Name, item.Comment };
-            foreach (string strText in texts)
-            {
-                if (UseRegEx)
-                {
-                    try
-                    {
-                        if (Regex.IsMatch(strText, strSearch, bIgnoreCase ? RegexOptions.IgnoreCase : RegexOptions.None)) return true;
-                        continue;
-                    }
-                    catch (ArgumentException) { }
-                }
-                if (strText.IndexOf(strSearch, bIgnoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal) >= 0) return true;
-            }
-            return false;
-        }
+        /// <summary>Case is ignored (the plug-in searches neither case-sensitively nor with regular expressions).</summary>
+        private bool Matches(ItemDpSelector item) =>
+            ShowsSearch(item.Name) || (Mode != SearchListMode.Link_over_Point && ShowsSearch(item.Comment));
+
+        private bool ShowsSearch(string strText) => strText.IndexOf(m_search.Text, StringComparison.OrdinalIgnoreCase) >= 0;
 
         private void Fill()
         {
@@ -215,12 +183,10 @@ namespace SA_GProManageDpLib
             m_list.EndUpdate();
         }
 
-        internal List<ItemDpSelector> SelectedItems => m_list.SelectedItems.Cast<ListViewItem>().Select(l => (ItemDpSelector)l.Tag).ToList();
-
         /// <summary>Hands the chosen entries to DoActionMultiSelect.</summary>
         internal void Apply()
         {
-            List<ItemDpSelector> sel = SelectedItems;
+            List<ItemDpSelector> sel = m_list.SelectedItems.Cast<ListViewItem>().Select(l => (ItemDpSelector)l.Tag).ToList();
             if (sel.Count == 0) return;
             bool bDone = DoActionMultiSelect == null || DoActionMultiSelect(this, sel);
             if (bDone) Done?.Invoke(this, EventArgs.Empty);
@@ -256,8 +222,6 @@ namespace SA_GProManageDpLib
             ClientSize = new Size(480, 420);
             m_panel.ModeSelection = modeSelection;
             m_panel.Mode = mode;
-            m_panel.CaseSensitive = caseSensitive;
-            m_panel.UseRegEx = bUseRegEx;
             m_panel.SearchString = strSearch;
             m_panel.InitializeListSelector(list, tabInList);
             m_panel.DoActionMultiSelect += (s, sel) => { SelItem = sel[0]; return true; };
@@ -288,12 +252,10 @@ namespace SA_GProManageDpLib
     /// <summary>Small window that shows a message while a long job runs.</summary>
     public partial class WaitWindowEx : Form
     {
-        private readonly Form m_formActive;
-
+        /// <summary>The plug-in gives no title: the caption is the window's title.</summary>
         public WaitWindowEx(string strTitle, string strCaption, string strMessage)
         {
-            m_formActive = Form.ActiveForm;
-            Text = string.IsNullOrEmpty(strTitle) ? strCaption : strTitle;
+            Text = strCaption;
             FormBorderStyle = FormBorderStyle.FixedToolWindow;
             ControlBox = false;
             ShowInTaskbar = false;
@@ -302,19 +264,14 @@ namespace SA_GProManageDpLib
             ClientSize = new Size(340, 90);
             Controls.Add(new Label
             {
-                Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter,
-                Text = string.IsNullOrEmpty(strTitle) ? strMessage : strCaption + Environment.NewLine + strMessage
+                Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleCenter, Text = strMessage
             });
             Show();
             Refresh();
         }
 
-        /// <summary>Closes the window; with bActivateOwner the form that was active before gets the focus again.</summary>
-        public void Stop(bool bActivateOwner)
-        {
-            Close();
-            if (bActivateOwner && m_formActive != null && !m_formActive.IsDisposed) m_formActive.Activate();
-        }
+        /// <summary>Closes the window (the plug-in never asks to activate the form that was active before).</summary>
+        public void Stop(bool bActivateOwner) => Close();
     }
 }
 
@@ -323,17 +280,17 @@ namespace SA_GProManageDpLib
     /// <summary>Navigation target: an input signal; its plan is the one of the function block it comes from.</summary>
     public partial class ItemDPObjectWithVerbData : SaPluginInterface.IGoObjectNavigateData
     {
-        public ItemDPObjectWithVerbData(IXRIRIO.GrafPro.Datentypen.CSaGPItemDatenpunkt oDatenpunkt) { Datenpunkt = oDatenpunkt; }
-        public IXRIRIO.GrafPro.Datentypen.CSaGPItemDatenpunkt Datenpunkt { get; }
-        public uint IdPlan => NavigatePlan.OfFb(Datenpunkt.Source, a => a.FbCfg.SIG.Items.Contains(Datenpunkt));
+        private readonly IXRIRIO.GrafPro.Datentypen.CSaGPItemDatenpunkt m_datenpunkt;
+        public ItemDPObjectWithVerbData(IXRIRIO.GrafPro.Datentypen.CSaGPItemDatenpunkt oDatenpunkt) { m_datenpunkt = oDatenpunkt; }
+        public uint IdPlan => NavigatePlan.OfFb(m_datenpunkt.Source, a => a.FbCfg.SIG.Items.Contains(m_datenpunkt));
     }
 
     /// <summary>Navigation target: the connection of a parameter to a function block (the block's plan).</summary>
     public partial class ItemParaObjectWithVerbData : SaPluginInterface.IGoObjectNavigateData
     {
-        public ItemParaObjectWithVerbData(IXRIRIO.GrafPro.Datentypen.CSaGPItemParameterConnection oConnection) { Connection = oConnection; }
-        public IXRIRIO.GrafPro.Datentypen.CSaGPItemParameterConnection Connection { get; }
-        public uint IdPlan => NavigatePlan.OfFb(Connection.IdFB, a => a.FbCfg.PARA.Items.Any(p => p.Verbindungen.Contains(Connection)));
+        private readonly IXRIRIO.GrafPro.Datentypen.CSaGPItemParameterConnection m_connection;
+        public ItemParaObjectWithVerbData(IXRIRIO.GrafPro.Datentypen.CSaGPItemParameterConnection oConnection) { m_connection = oConnection; }
+        public uint IdPlan => NavigatePlan.OfFb(m_connection.IdFB, a => a.FbCfg.PARA.Items.Any(p => p.Verbindungen.Contains(m_connection)));
     }
 
     internal static class NavigatePlan

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
-using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
 
@@ -12,30 +11,10 @@ namespace SA_GProManageDpLib
 {
     public partial interface IRequestDatenpunkte
     {
-        Dictionary<uint, ItemDpObject> CompleteTabDP(Dictionary<uint, ItemDpObject> tab);
-        ItemDpSelectorList GetList(List<string> listFilter = null);
-        ItemDpSelectorList GetListLParaItem(uint uiID);
-        KeyValuePair<string, Dictionary<string, ItemDpSelectorList>> GetKatLists(List<string> listFilter = null);
-        ItemDpSelectorList GetSVGs(List<string> listFilter = null);
-        int GetFromDP(out string strIPAdress, out uint uiStation, uint uiIdDP);
-        int GetPropertiesFromDP(out string strName, out string strDescription, out string strProperties, out string strKenner,
-            out string strTyp, out string strSubTyp, out string strEinheit, out string strUG, out string strOG, out string strCntElem,
-            uint uiIdDP);
-        Dictionary<int, string> GetErsatztexteFromDP(uint uiIdDP);
-        string GetNkFormatFromDP(uint uiIdDP);
         void SetUsedDPinSVG(uint uiID, uint uiIdGrafikPage);
-        Dictionary<string, ItemDpObject> GetFromDpName(Dictionary<string, ItemDpObject> tab);
-        Dictionary<uint, ItemDpObject> GetFromDpID(Dictionary<uint, ItemDpObject> tab);
     }
 
-    public partial interface IRequestLanguageSupport
-    {
-        string Translate(string str);
-        string Translate(string str, bool bCond, string strLanguage = null);
-        string TranslateKommentarFromText(string str, string strLanguage = null);
-        string TranslateBeschreibungFromText(string str, string strLanguage = null);
-        string TranslateErsatztext(string str, string strLanguage = null);
-    }
+    public partial interface IRequestLanguageSupport { }
 
     public partial interface IRequestDescriptionGrafik
     {
@@ -46,29 +25,15 @@ namespace SA_GProManageDpLib
         bool SetComment(uint uiId, string strText);
     }
 
-    public partial interface IVecEditorLog
-    {
-        string GetInfo(string strKenner);
-        void Errors(string strText, bool bLogFile);
-        void Warning(string strText, bool bLogFile);
-        void Message(string strText, bool bLogFile);
-        void Action(string strText, bool bLogFile);
-    }
+    public partial interface IVecEditorLog { }
 
     public partial interface IVecEditorManager
     {
-        bool GetEditorManagerData(out string strConfiguredDP, out string strMultiLang);
-        ListConfiguredAnimation.DataConfiguredAnimation GetListConfiguredAnimation();
         ListConfiguredAnimation.DataConfiguredAnimation GetListConfiguredAnimation(string strGrafikformat);
         void SetListConfiguredAnimation(int iCntDocChanges, ListConfiguredAnimation.DataConfiguredAnimation new_dcai);
-        Dictionary<string, KeyValuePair<bool, string>> EnumSupportedLanguage();
-        string CurrentLanguage();
-        bool IsItemMultiLangTextAvailable(string strGuid);
-        VecEditorMultiLanguage.ItemVecEditorMultiLanguage GetItemMultiLangText(string strGuid);
-        bool SetItemMultiLangText(string strGuid, VecEditorMultiLanguage.ItemVecEditorMultiLanguage oValue);
     }
 
-    /// <summary>JSON packed as base64 of GZip; plain JSON is read as well.</summary>
+    /// <summary>JSON packed as base64 of GZip.</summary>
     internal static class ZippedJson
     {
         internal static string Pack(object o)
@@ -84,14 +49,9 @@ namespace SA_GProManageDpLib
         internal static void Unpack(string str, object target)
         {
             if (string.IsNullOrWhiteSpace(str)) return;
-            string json = str.TrimStart();
-            if (!json.StartsWith("{"))
-            {
-                using (var gz = new GZipStream(new MemoryStream(Convert.FromBase64String(str.Trim())), CompressionMode.Decompress))
-                using (var reader = new StreamReader(gz, Encoding.UTF8))
-                    json = reader.ReadToEnd();
-            }
-            JsonConvert.PopulateObject(json, target);
+            using (var gz = new GZipStream(new MemoryStream(Convert.FromBase64String(str.Trim())), CompressionMode.Decompress))
+            using (var reader = new StreamReader(gz, Encoding.UTF8))
+                JsonConvert.PopulateObject(reader.ReadToEnd(), target);
         }
     }
 
@@ -144,11 +104,8 @@ namespace SA_GProManageDpLib
         /// <summary>Change log per graphic format: entries "kind;user;time" (D: document, A: animations).</summary>
         public Dictionary<string, List<object>> DTchange { get; set; } = new Dictionary<string, List<object>>();
 
-        public string GetZippedJsonString(bool bWithChangeLog)
-        {
-            if (bWithChangeLog) return ZippedJson.Pack(this);
-            return ZippedJson.Pack(new { Data });
-        }
+        /// <summary>Always with the change log (the plug-in asks for nothing else).</summary>
+        public string GetZippedJsonString(bool bWithChangeLog) => ZippedJson.Pack(this);
 
         /// <summary>Text of the change log of a format ("$arg1$" stands for the graphic's name), null without log.</summary>
         public string GetChangeInfo(string strGrafikFormat)

@@ -32,12 +32,10 @@ namespace IXRIRIO.MSGrid
         public CComboBoxItem(string text, int imageIndex, object tag)
         {
             this.text = text;
-            this.imageIndex = imageIndex;
             this.tag = tag;
         }
-        public string text { get; set; }
-        internal int imageIndex;
-        public object tag { get; set; }
+        public string text { get; }
+        public object tag { get; }
         public override string ToString() => text ?? "";
     }
 
@@ -63,7 +61,6 @@ namespace IXRIRIO.MSGrid
         public bool readOnly { get; set; } = true;
         public bool selectable { get; set; } = true;
         public bool enabled { get; set; } = true;
-        internal virtual string Text { get => ""; set { } }
     }
 
     public partial class CGridTextCell : CGridCell
@@ -74,7 +71,6 @@ namespace IXRIRIO.MSGrid
             get => m_value;
             set { m_value = value ?? ""; Owner?.ShowValue(this); }
         }
-        internal override string Text { get => Value; set => Value = value; }
     }
 
     public partial class CGridComboBoxCell : CGridTextCell
@@ -83,10 +79,10 @@ namespace IXRIRIO.MSGrid
         public CGridComboBoxCell() { readOnly = false; }
         public CGridComboBoxCell(string strSel, List<string> strList) : this()
         {
-            foreach (string s in strList ?? new List<string>()) Items.Add(new CComboBoxItem(s, 0, null));
+            MsGridUtils.SetComboBoxItems(this, strList);
             Value = strSel;
         }
-        /// <summary>true: only the texts of the list can be chosen.</summary>
+        /// <summary>true: only the texts of the list can be chosen (the cell's menu never offers anything else).</summary>
         public bool listComboBox { get; set; }
     }
 
@@ -119,8 +115,6 @@ namespace IXRIRIO.MSGrid
             RowHeadersWidthSizeMode = DataGridViewRowHeadersWidthSizeMode.EnableResizing;
             columnHeaders = new CNotifyList<CGridColumnHeader>();
             rows = new CNotifyList<CGridRow>();
-            selectedRowIndexes = new CNotifyList<int>();
-            selectedRows = new CNotifyList<CGridRow>();
             CurrentCellDirtyStateChanged += (s, e) =>
             {
                 if (IsCurrentCellDirty && CurrentCell is DataGridViewComboBoxCell)
@@ -128,7 +122,6 @@ namespace IXRIRIO.MSGrid
             };
             CellValueChanged += OnViewValueChanged;
             DataError += (s, e) => e.ThrowException = false;
-            SelectionChanged += (s, e) => TakeSelection();
             // A double-click on a cell being edited is a double-click on the grid.
             EditingControlShowing += (s, e) => { e.Control.MouseDoubleClick -= OnEditDoubleClick; e.Control.MouseDoubleClick += OnEditDoubleClick; };
             // Mono's combo editing loses the value: a click on an editable combo cell shows its list as a menu.
@@ -179,9 +172,10 @@ namespace IXRIRIO.MSGrid
             }
         }
 
-        public CMSGridState gridState { get; set; } = new CMSGridState();
+        // Set by the designer code only; nothing reads them back.
+        public CMSGridState gridState { get; set; }
         public CGridRow selectedRow { get; set; }
-        public int selectedRowIndex { get; set; } = -1;
+        public int selectedRowIndex { get; set; }
         public CNotifyList<int> selectedRowIndexes { get; set; }
         public CNotifyList<CGridRow> selectedRows { get; set; }
 
@@ -290,14 +284,11 @@ namespace IXRIRIO.MSGrid
                     vRow.HeaderCell.Value = row.text;
                     Color rowColor = (Alternating && r % 2 == 1) ? m_alternateRowBackColor : m_rowBackColor;
                     for (int c = 0; c < Columns.Count; c++)
-                    {
-                        CGridCell cell = (c < m_columnHeaders.Count && c < row.cells.Count) ? row.cells[c] : null;
-                        vRow.Cells.Add(CreateViewCell(cell, row, rowColor));
-                    }
+                        vRow.Cells.Add(CreateViewCell(ModelCell(r, c), row, rowColor));
                     int idx = Rows.Add(vRow);
                     for (int c = 0; c < Columns.Count; c++)
                     {
-                        CGridCell cell = (c < m_columnHeaders.Count && c < row.cells.Count) ? row.cells[c] : null;
+                        CGridCell cell = ModelCell(r, c);
                         Rows[idx].Cells[c].ReadOnly = cell == null || !IsEditable(cell, row) || cell is CGridComboBoxCell;
                     }
                 }
@@ -321,7 +312,7 @@ namespace IXRIRIO.MSGrid
             {
                 cell.Owner = this;
                 cell.ViewCell = vCell;
-                vCell.Value = cell.Text;
+                vCell.Value = (cell as CGridTextCell)?.Value ?? "";
                 if (!cell.enabled) vCell.Style.ForeColor = SystemColors.GrayText;
                 if (!cell.selectable || !row.selectable)
                 {
@@ -384,24 +375,6 @@ namespace IXRIRIO.MSGrid
         {
             if (IsHandleCreated) BeginInvoke(action);
             else action();
-        }
-
-        private void TakeSelection()
-        {
-            var idx = new CNotifyList<int>();
-            var sel = new CNotifyList<CGridRow>();
-            foreach (DataGridViewCell c in SelectedCells)
-            {
-                if (!idx.Contains(c.RowIndex) && ModelRow(c.RowIndex) != null)
-                {
-                    idx.Add(c.RowIndex);
-                    sel.Add(ModelRow(c.RowIndex));
-                }
-            }
-            selectedRowIndexes = idx;
-            selectedRows = sel;
-            selectedRowIndex = idx.Count > 0 ? idx[0] : -1;
-            selectedRow = sel.Count > 0 ? sel[0] : null;
         }
     }
 

@@ -1,5 +1,4 @@
 // Stand-in for the host's control library dialogs (GProWpfCtrlLib), as plain WinForms dialogs.
-using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
@@ -32,17 +31,8 @@ namespace GProWpfCtrlLib
             FormBorderStyle = FormBorderStyle.SizableToolWindow;
             ClientSize = new Size(360, 300);
             foreach (CpuItem item in m_listCpu) m_list.Items.Add(item, item.Activated);
-
-            var ok = new Button { Text = "OK", DialogResult = DialogResult.OK, Anchor = AnchorStyles.Right | AnchorStyles.Top, Size = new Size(80, 26), Location = new Point(180, 6) };
-            var cancel = new Button { Text = "Abbrechen", DialogResult = DialogResult.Cancel, Anchor = AnchorStyles.Right | AnchorStyles.Top, Size = new Size(80, 26), Location = new Point(270, 6) };
-            // as wide as the dialog, so that the right-anchored buttons keep their places
-            var bottom = new Panel { Dock = DockStyle.Bottom, Height = 38, Width = ClientSize.Width };
-            bottom.Controls.Add(ok);
-            bottom.Controls.Add(cancel);
             Controls.Add(m_list);
-            Controls.Add(bottom);
-            AcceptButton = ok;
-            CancelButton = cancel;
+            SaPluginInterface.DlgUtil.AddButtons(this, true);
         }
 
         /// <summary>true when confirmed with OK; the check marks are then written to the CpuItems.</summary>

@@ -1,10 +1,8 @@
 // Stand-in for the host's plug-in contract (PluginAnlageVisualization, SaPluginInterface): the interfaces between the
 // host program and the visualisation plug-in, the selection notice payload and the web export result container.
 
-using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using IXRIRIO.E33_Utils.GrafPro;
@@ -14,27 +12,15 @@ using IXRIRIO.GrafPro.Bibliothek;
 namespace PluginAnlageVisualization
 {
     /// <summary>The plug-in entry point the host loads.</summary>
-    public partial interface IPluginAnlageVisualization
-    {
-        ITreeViewVisu CreateInstanceTreeView(object oICtlMain);
-        IFormAnlageVisualization CreateInstance(string strIdent, object oInitialValue);
-        StringBuilder CreateWebKonfigurationString(WebKonfigurationVisualization wkv, string strAnlagenName, object oItemVisu, bool bCreateFiles, uint uiStationBuild, DateTime dtCreationSymTab);
-        void DeleteVisuPageWebFiles_TabVisu();
-        void DataConsistencyCheck(object oEnumVisu, object oDpInfo, out List<string> listWarningError, out bool bRes);
-        void DoJob(string strJob, object oAnl, object oDpInfo, object oData, out bool bRes);
-    }
+    public partial interface IPluginAnlageVisualization { }
 
     /// <summary>A view the host opens for a plant, a configuration or a data sheet.</summary>
     public partial interface IFormAnlageVisualization
     {
         void Initialize();
-        void Terminate();
         object IFrmView { get; }
         void SetVisuCfgData(string strAnlage, string strIdent, object visuData);
-        object GetVisuCfgData();
-        bool VisuCfgDataChanged();
         void UpdateFormAnlageVisu();
-        void RestoreDataInView();
     }
 
     /// <summary>The tree control the host docks into its project pane.</summary>
@@ -72,13 +58,11 @@ namespace PluginAnlageVisualization
         public SaVisualCfgHint(EventHint hint, int iID, object oDaten, Keys keyPressed)
         {
             Hint = hint;
-            ID = iID;
             Daten = oDaten;
             KeyPressed = keyPressed;
         }
 
         public EventHint Hint { get; }
-        public int ID { get; }
         public object Daten { get; }
         public Keys KeyPressed { get; }
     }
@@ -133,20 +117,13 @@ namespace SaPluginInterface
     /// <summary>An MDI window of the host.</summary>
     public partial interface ISaFrmView
     {
-        int ID { get; }
-        string AnlageName { get; }
-        bool FrmRestoreInfo(ref PointF pos, ref float scale);
-        void FrmSelected();
         string FrmAccessString();
-        Image Image { get; }
     }
 
     /// <summary>An MDI window that shows a visualisation configuration or data sheet.</summary>
     public partial interface ISaFrmVisuView
     {
         string Ident { get; }
-        string KonfigurationsGuid { get; }
-        string DatenBlattGuid { get; }
     }
 
     /// <summary>A view whose data points can be edited with the host's property dialog.</summary>

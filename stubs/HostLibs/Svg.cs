@@ -316,16 +316,16 @@ namespace SvgNet.SvgElements
 {
     public class SvgSvgElement
     {
-        public SvgSvgElement(XElement elem) { Element = elem; }
+        private readonly XElement m_elem;
 
-        public XElement Element { get; }
-        public Dictionary<string, XElement> TabDefs { get; private set; } = new Dictionary<string, XElement>();
+        public SvgSvgElement(XElement elem) { m_elem = elem; }
+
+        public Dictionary<string, XElement> TabDefs { get; } = new Dictionary<string, XElement>();
 
         /// <summary>Collects the elements inside &lt;defs&gt; by their id.</summary>
         public void CreateDefsTab()
         {
-            TabDefs = new Dictionary<string, XElement>();
-            foreach (XElement d in Element.Descendants().Where(x => x.Name.LocalName == "defs"))
+            foreach (XElement d in m_elem.Descendants().Where(x => x.Name.LocalName == "defs"))
                 foreach (XElement x in d.Elements())
                 {
                     string id = (string)x.Attribute("id");
@@ -333,7 +333,7 @@ namespace SvgNet.SvgElements
                 }
         }
 
-        public void ConvertSvgTo(SL_SvgObjectLib.Bindings.SvgConverter converter) { converter.Convert(Element); }
+        public void ConvertSvgTo(SL_SvgObjectLib.Bindings.SvgConverter converter) { converter.Convert(m_elem); }
     }
 }
 
@@ -346,7 +346,7 @@ namespace SvgNet.SvgConvert
         private readonly Dictionary<string, XElement> m_tabDefs;
         private int m_nr;
 
-        public SvgJQueryConverter(Dictionary<string, XElement> tabDefs) { m_tabDefs = tabDefs ?? new Dictionary<string, XElement>(); }
+        public SvgJQueryConverter(Dictionary<string, XElement> tabDefs) { m_tabDefs = tabDefs; }
 
         public Dictionary<string, object> IgnoredGPAtt { get; } = new Dictionary<string, object>();
 

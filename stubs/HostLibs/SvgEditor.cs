@@ -98,7 +98,7 @@ namespace SVGLibEditor
         {
             var doc = new XDocument(new XDeclaration("1.0", "utf-8", null),
                 new XElement("GraphicWorkSheet",
-                    new XAttribute("Version", "1.0"), new XAttribute("Format", strFormat ?? ""),
+                    new XAttribute("Version", "1.0"), new XAttribute("Format", strFormat),
                     new XAttribute("Width", size.Width), new XAttribute("Height", size.Height),
                     new XAttribute("Background", "#FFFFFFFF")));
             return new StringBuilder(doc.Declaration + Environment.NewLine + doc.ToString());
@@ -128,7 +128,7 @@ namespace SVGLibEditor
 
     /// <summary>The graphic editor: shows a graphic's name, comment and work sheet for editing. On OK the name and
     /// comment go to the description provider, the animations (items and their data points) to the editor manager,
-    /// and GrafikData holds the checked new data (IsChanged: it differs from what was opened).</summary>
+    /// and GrafikData holds the checked new data.</summary>
     public class DlgXamlVecEditor : Form
     {
         private readonly TextBox m_txtData, m_txtName, m_txtComment;
@@ -150,8 +150,8 @@ namespace SVGLibEditor
             m_iManager = iManager;
             m_strOriginal = string.IsNullOrEmpty(strGrafikData) ? Display.GetEmptyGrafikDataWithFormat(Format).ToString() : strGrafikData;
             GrafikData = m_strOriginal;
-            m_strName = iDescription?.GetName(uiID) ?? "";
-            m_strComment = iDescription?.GetComment(uiID) ?? "";
+            m_strName = iDescription.GetName(uiID) ?? "";
+            m_strComment = iDescription.GetComment(uiID) ?? "";
 
             Text = (m_strName.Length > 0 ? m_strName : "0x" + uiID.ToString("X8")) + (Format.Length > 0 ? " - " + Display.GetDisplayText(Format) : "");
             ClientSize = new Size(760, 560);
@@ -160,8 +160,8 @@ namespace SVGLibEditor
             var head = new TableLayoutPanel { Dock = DockStyle.Top, Height = 84, ColumnCount = 2, RowCount = 3 };
             head.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 90));
             head.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
-            m_txtName = new TextBox { Dock = DockStyle.Fill, Text = m_strName, Enabled = iDescription != null };
-            m_txtComment = new TextBox { Dock = DockStyle.Fill, Text = m_strComment, Enabled = iDescription != null };
+            m_txtName = new TextBox { Dock = DockStyle.Fill, Text = m_strName };
+            m_txtComment = new TextBox { Dock = DockStyle.Fill, Text = m_strComment };
             m_lblInfo = new Label { Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft };
             head.Controls.Add(new Label { Text = "Name", TextAlign = ContentAlignment.MiddleLeft }, 0, 0);
             head.Controls.Add(m_txtName, 1, 0);
@@ -188,7 +188,6 @@ namespace SVGLibEditor
         public uint ID { get; }
         public string Format { get; }
         public string GrafikData { get; private set; }
-        public bool IsChanged { get { return GrafikData != m_strOriginal; } }
 
         private void ShowInfo()
         {
@@ -218,21 +217,18 @@ namespace SVGLibEditor
                 MessageBox.Show(this, ex.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
             }
-            if (m_iDescription != null)
+            if (m_txtName.Text != m_strName)
             {
-                if (m_txtName.Text != m_strName)
+                if (!m_iDescription.IsValidName(ID, m_txtName.Text))
                 {
-                    if (!m_iDescription.IsValidName(ID, m_txtName.Text))
-                    {
-                        MessageBox.Show(this, m_txtName.Text, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                        return;
-                    }
-                    m_iDescription.SetName(ID, m_txtName.Text);
+                    MessageBox.Show(this, m_txtName.Text, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    return;
                 }
-                if (m_txtComment.Text != m_strComment) m_iDescription.SetComment(ID, m_txtComment.Text);
+                m_iDescription.SetName(ID, m_txtName.Text);
             }
+            if (m_txtComment.Text != m_strComment) m_iDescription.SetComment(ID, m_txtComment.Text);
             GrafikData = m_txtData.Text;
-            m_iManager?.SetListConfiguredAnimation(IsChanged ? 1 : 0, BuildAnimations(doc));
+            m_iManager.SetListConfiguredAnimation(GrafikData != m_strOriginal ? 1 : 0, BuildAnimations(doc));
             DialogResult = DialogResult.OK;
             Close();
         }
@@ -269,7 +265,7 @@ namespace SVGLibEditor
             public DataCreator(string strNameAnlage, uint uiID, string strData, string strFileCompress, string strFilePlain, string strFormatID, string strRatio)
             {
                 NameAnlage = strNameAnlage; ID = uiID; Data = strData; FileCompress = strFileCompress; FilePlain = strFilePlain;
-                FormatID = strFormatID ?? ""; Ratio = strRatio ?? "";
+                FormatID = strFormatID; Ratio = strRatio;
             }
             public string NameAnlage { get; }
             public uint ID { get; }
@@ -293,7 +289,6 @@ namespace SVGLibEditor
         /// <summary>Writes both files; gives "" on success, otherwise the error text.</summary>
         public static string CreateWebDataForBrowser(DataCreator data, IniCreator ini)
         {
-            if (data == null || ini == null) return "no export data";
             if (string.IsNullOrWhiteSpace(data.Data)) return "graphic 0x" + data.ID.ToString("X8") + " has no data";
             XDocument doc;
             try
@@ -306,10 +301,10 @@ namespace SVGLibEditor
             }
 
             List<uint> used = WorkSheet.UsedDataPoints(doc);
-            foreach (uint dp in used) ini.IFRequestdatenpunkte?.SetUsedDPinSVG(dp, data.ID);
+            foreach (uint dp in used) ini.IFRequestdatenpunkte.SetUsedDPinSVG(dp, data.ID);
 
-            string script = Path.GetFileName(ini.VorlageJavaScript ?? "");
-            if ((ini.ConfigFlags & (uint)SFU.ConfigCompress.IniCompressJScriptAsSMX) != 0 && script.Length > 0)
+            string script = Path.GetFileName(ini.VorlageJavaScript);
+            if ((ini.ConfigFlags & (uint)SFU.ConfigCompress.IniCompressJScriptAsSMX) != 0)
                 script = Path.ChangeExtension(script, "smx");
 
             var pageIni = new XElement("PageIni",
@@ -318,7 +313,7 @@ namespace SVGLibEditor
                 new XAttribute("Name", ini.IFRequestDescription?.GetName(data.ID) ?? ""),
                 new XAttribute("Format", data.FormatID),
                 new XAttribute("Ratio", data.Ratio),
-                new XAttribute("DataExtension", ini.FileNameExtension ?? ""),
+                new XAttribute("DataExtension", ini.FileNameExtension),
                 new XAttribute("Script", script),
                 new XAttribute("ConfigFlags", "0x" + ini.ConfigFlags.ToString("X8")),
                 new XAttribute("UsedDP", string.Join(" ", used.Select(u => "0x" + u.ToString("X8")))));

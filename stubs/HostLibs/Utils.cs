@@ -49,25 +49,18 @@ namespace IXRIRIO.E33_Utils
     {
         private static readonly Dictionary<string, Image> s_cache = new Dictionary<string, Image>();
 
-        // Art is read from the "Images" folder beside the program; missing art gives a blank bitmap
-        // whose size follows the name's prefix ("24_..." -> 24 px, otherwise 16 px).
+        // The stand-in has no art: one blank bitmap per name, sized by the name's prefix
+        // ("24_..." -> 24 px, "32_..." -> 32 px, otherwise 16 px).
         public static Image GetInstanceImage(string strName)
         {
             strName = strName ?? "";
             lock (s_cache)
             {
-                if (s_cache.TryGetValue(strName, out Image img)) return img;
-                string strFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Images", strName);
-                if (strName.Length > 0 && File.Exists(strFile))
-                {
-                    using (var src = Image.FromFile(strFile)) img = new Bitmap(src);
-                }
-                else
+                if (!s_cache.TryGetValue(strName, out Image img))
                 {
                     int size = strName.StartsWith("24_") ? 24 : strName.StartsWith("32_") ? 32 : 16;
-                    img = new Bitmap(size, size);
+                    s_cache[strName] = img = new Bitmap(size, size);
                 }
-                s_cache[strName] = img;
                 return img;
             }
         }

@@ -18,13 +18,15 @@ namespace IXRIRIO.E33_Utils.GrafPro
 
         // Set by the host program.
         public static SaPluginInterface.IAppFormFunc AppForm { get; set; }
+
+        // Set by the project loader (Daten): name, units and ID manager of the current plant.
         public static string AnlageName { get; set; } = "";
         public static object DimensionList { get; set; }
+        public static ISaIdMgr IdMgr { get; set; }
+
+        // Online mode; the stand-in host stays offline, the tests switch it.
         public static bool OnlineBetrieb { get; set; }
         public static bool Online => OnlineBetrieb;
-
-        // ID manager of the current plant; the host replaces it with one that knows the plant's IDs.
-        public static ISaIdMgr IdMgr { get; set; } = new SaIdMgr();
     }
 
     #region Messenger
@@ -148,7 +150,8 @@ namespace IXRIRIO.E33_Utils.GrafPro
 
     #region Language
 
-    // Text table per language; a key with no text gives the key itself.
+    // Text table per language; a key with no text gives the key itself. The language is the fallback language
+    // (the stand-in host does not switch it, so doUpdateLanguage is never raised).
     public partial class CLanguageResourceManagerEx
     {
         public delegate void OnUpdateLanguage();
@@ -160,38 +163,16 @@ namespace IXRIRIO.E33_Utils.GrafPro
         {
             { "de", new Dictionary<string, string> { { "GrafPro.ViewVisuPM.ConfigDefaultName", "VKonf" } } },
         };
-        private string m_language = GrafProDpTextProperties.FallbackLanguage;
 
-        public string this[string key] => GetText(key, m_language);
+        public string this[string key] => GetText(key, Language);
 
-        public string Language
-        {
-            get => m_language;
-            set
-            {
-                if (m_language == value) return;
-                m_language = value;
-                doUpdateLanguage?.Invoke();
-            }
-        }
-
-        public void SetText(string language, string key, string text)
-        {
-            lock (m_texts)
-            {
-                if (!m_texts.TryGetValue(language, out var table)) m_texts[language] = table = new Dictionary<string, string>();
-                table[key] = text;
-            }
-        }
+        public string Language => GrafProDpTextProperties.FallbackLanguage;
 
         public string GetText(string key, string language)
         {
             if (key == null) return "";
-            lock (m_texts)
-            {
-                if (language != null && m_texts.TryGetValue(language, out var table) && table.TryGetValue(key, out string text))
-                    return text;
-            }
+            if (language != null && m_texts.TryGetValue(language, out var table) && table.TryGetValue(key, out string text))
+                return text;
             return key;
         }
     }
@@ -200,11 +181,7 @@ namespace IXRIRIO.E33_Utils.GrafPro
     {
         public static CLanguageResourceManagerEx Manager { get; } = new CLanguageResourceManagerEx();
 
-        public static string Language
-        {
-            get => Manager.Language;
-            set => Manager.Language = value;
-        }
+        public static string Language => Manager.Language;
 
         public static string LanguageWithoutUpdate => Manager.Language;
 
@@ -390,15 +367,13 @@ namespace IXRIRIO.E33_Utils.GrafPro
     {
         public const string WebVisu = "WebVisu";
 
-        // Set by the host (or the project loader) to the open project's folder.
+        // Set by the project loader (Daten.LoadProjekt) to the open project's folder.
         public static string ProjektOrdner { get; set; } = "";
-
-        // The program's visualisation elements (default configurations, scripts).
-        public static string VisuElementeOrdner { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VisuElemente");
 
         public static string ProjektPfad() => ProjektOrdner;
 
-        public static string VisuElementePfad() => VisuElementeOrdner;
+        // The program's visualisation elements (default configurations, scripts).
+        public static string VisuElementePfad() => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "VisuElemente");
 
         public static string VisuCfgSvg() => Path.Combine(ProjektPfad(), "VisuCfgSvg");
 
@@ -503,17 +478,9 @@ namespace IXRIRIO.E33_Utils.GrafPro
 
     public static partial class ZsUtils
     {
-        // "ZS_NAME": letters, digits, blank and _ - . ( ) +
-        public static SaZeichensatz Zeichensatz(string strIdent)
-        {
-            switch (strIdent)
-            {
-                case "ZS_NAME":
-                    return new SaZeichensatz(c => char.IsLetterOrDigit(c) || " _-.()+".IndexOf(c) >= 0);
-                default:
-                    return new SaZeichensatz(c => !char.IsControl(c));
-            }
-        }
+        // The plug-in asks only for "ZS_NAME": letters, digits, blank and _ - . ( ) +
+        public static SaZeichensatz Zeichensatz(string strIdent) =>
+            new SaZeichensatz(c => char.IsLetterOrDigit(c) || " _-.()+".IndexOf(c) >= 0);
     }
 
     #endregion

@@ -66,7 +66,7 @@ namespace IXRIRIO.E33_Utils.GrafPro
         private readonly Func<IEnumerable<uint>> m_usedIds;
         private readonly Dictionary<IDKenner, uint> m_issued = new Dictionary<IDKenner, uint>();
 
-        public SaIdMgr(Func<IEnumerable<uint>> usedIds = null)
+        public SaIdMgr(Func<IEnumerable<uint>> usedIds)
         {
             m_usedIds = usedIds;
         }
@@ -74,10 +74,9 @@ namespace IXRIRIO.E33_Utils.GrafPro
         public uint GetId(IDKenner kenner)
         {
             uint max = 0;
-            if (m_usedIds != null)
-                foreach (uint id in m_usedIds())
-                    if (IXRIRIO.GrafPro.DbUtils.IdMgr.GetKennerFromID(id) == kenner)
-                        max = Math.Max(max, IXRIRIO.GrafPro.DbUtils.IdMgr.LfdnrFromId(id));
+            foreach (uint id in m_usedIds())
+                if (IXRIRIO.GrafPro.DbUtils.IdMgr.GetKennerFromID(id) == kenner)
+                    max = Math.Max(max, IXRIRIO.GrafPro.DbUtils.IdMgr.LfdnrFromId(id));
             lock (m_issued)
             {
                 if (m_issued.TryGetValue(kenner, out uint issued)) max = Math.Max(max, issued);

@@ -6,11 +6,11 @@ using System.Windows.Forms;
 using Crownwood.DotNetMagic.Controls;
 using GProWpfCtrlLib;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DataBase;
 using ObsaNorHost;
 using Xunit;
+using static ObsaNor.Tests.TestUi;
 using RegDaten = IXRIRIO.GrafPro.Registry.Daten;
 
 namespace ObsaNor.Tests
@@ -21,8 +21,6 @@ namespace ObsaNor.Tests
         private const string Konf1 = "B0D9E417-C436-4EFA-9B85-E947F2322C61";
         private const string Konf2 = "BABF2E8E-A2B5-49F0-8313-21B6DB09766F";
         private const BindingFlags Priv = BindingFlags.NonPublic | BindingFlags.Instance;
-
-        private static void Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, Priv).Invoke(o, args);
 
         private static TreeViewVisuPM Open(HostMainForm host)
         {
@@ -37,9 +35,6 @@ namespace ObsaNor.Tests
 
         private static Node Konf(TreeViewVisuPM tree, string strGuid) => tree.Nodes[0].Nodes.First(n => ((VisuTag)n.Tag).Guid == strGuid);
 
-        private static string Shape(NodeCollection nc) =>
-            string.Join(",", nc.Select(n => n.Text + (n.Nodes.Count > 0 ? "(" + Shape(n.Nodes) + ")" : "")));
-
         private static void Raise(EventHint hint, string strName = "Anlage1", object daten = null) =>
             Globals.GrafProMessenger.RaiseSyncNotify(null, new SaPlugInEventArgs(hint, strName, 0, daten));
 
@@ -53,9 +48,7 @@ namespace ObsaNor.Tests
         private static bool MenuClick(TreeViewVisuPM tree, Node n, string strKey)
         {
             Click(tree, n, MouseButtons.Right);
-            // Mono keeps the created tool strips in ToolStripManager
-            var strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            var cm = strips.Select(w => w.Target).OfType<ContextMenuStrip>().LastOrDefault(c => c.Visible);
+            var cm = ShownContextMenu();
             var it = cm?.Items.Cast<ToolStripItem>().FirstOrDefault(i => i.Text == LangUtils.Manager[strKey]);
             cm?.Close();
             it?.PerformClick();
@@ -63,15 +56,6 @@ namespace ObsaNor.Tests
         }
 
         private static TextBox EditBox(TreeViewVisuPM tree) => (TextBox)typeof(TreeControl).GetField("_edit", Priv).GetValue(tree);
-
-        /// <summary>Ends the running label edit with the text typed (null: Escape).</summary>
-        private static void EndLabelEdit(TreeViewVisuPM tree, string text)
-        {
-            TextBox box = EditBox(tree);
-            Assert.NotNull(box);
-            if (text != null) box.Text = text;
-            typeof(TreeControl).GetMethod("EndEdit", Priv).Invoke(tree, new object[] { text != null });
-        }
 
         private static void Key(TreeViewVisuPM tree, Node n, Keys key)
         {

@@ -6,12 +6,12 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 using ObsaNorHost;
 using SA_GProManageDpLib;
 using SVGLibEditor;
 using Xunit;
+using static ObsaNor.Tests.TestUi;
 
 namespace ObsaNor.Tests
 {
@@ -27,8 +27,6 @@ namespace ObsaNor.Tests
         const string Own = "$VEC_Groups_Grafik", Plant = "$VEC_Groups_AnlagenGrafik";
 
         #region Helpers: the form as the user drives it
-        static object Call(object o, string name, params object[] args) =>
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
         static T Field<T>(object o, Type t, string name) => (T)t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(o);
         static ListView Lv(Form f) => Field<ListView>(f, typeof(FormVisuGrafik), "listViewVisuDP");
         static ListViewItem Row(Form f, string name) => Lv(f).Items.Cast<ListViewItem>().First(i => i.Text == name);
@@ -62,24 +60,6 @@ namespace ObsaNor.Tests
             Point pt = lv.PointToScreen(new Point(target.Bounds.X + 5, target.Bounds.Y + 3));
             var args = new DragEventArgs(new DataObject(), 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Move);
             t.GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { args });
-        }
-
-        /// <summary>Runs action; WinForms message boxes shown meanwhile are closed, their captions returned.</summary>
-        static List<string> ClosingMessageBoxes(Action action)
-        {
-            var shown = new List<string>();
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name.Contains("MessageBox")).ToList())
-                {
-                    shown.Add(f.Text);
-                    f.Close();
-                }
-            };
-            timer.Start();
-            try { action(); } finally { timer.Stop(); }
-            return shown;
         }
 
         static List<ItemDpSelector> Items(ItemDpSelectorList list) =>
@@ -149,7 +129,7 @@ namespace ObsaNor.Tests
             host.OpenEditor("Anlage1", WebInfo, null);
             lv.SelectedItems.Clear();
             Row(wg, "Web_Info").Selected = Row(wg, "Grafik7").Selected = true;
-            List<string> msgs = ClosingMessageBoxes(() => ((FormVisuGrafik)wg).DelDP_Click(new ToolStripMenuItem { Tag = lv.SelectedItems }, EventArgs.Empty));
+            List<string> msgs = ClosingMessageBoxes(() => ((FormVisuGrafik)wg).DelDP_Click(new ToolStripMenuItem { Tag = lv.SelectedItems }, EventArgs.Empty), f => f.Text);
             Assert.Equal(new[] { L("GrafPro.FullTitle") }, msgs);
             Assert.Equal("Grafik6,Web_Info", string.Join(",", Rows(wg, Own).Split(',').OrderBy(x => x)));
             host.Close();

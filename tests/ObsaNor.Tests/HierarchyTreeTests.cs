@@ -4,11 +4,10 @@ using System.Reflection;
 using System.Windows.Forms;
 using Crownwood.DotNetMagic.Controls;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 using ObsaNorHost;
-using PluginAnlageVisualization;
 using Xunit;
+using static ObsaNor.Tests.TestUi;
 
 namespace ObsaNor.Tests
 {
@@ -20,7 +19,6 @@ namespace ObsaNor.Tests
         private const BindingFlags Priv = BindingFlags.NonPublic | BindingFlags.Instance;
 
         private static object Field(object o, Type t, string name) => t.GetField(name, Priv).GetValue(o);
-        private static void Call(object o, string name, params object[] args) => o.GetType().GetMethod(name, Priv).Invoke(o, args);
 
         /// <summary>Shows the host and selects the configuration in the upper tree, as the user does.</summary>
         private static TreeViewVisuPMHierarchie Open(HostMainForm host)
@@ -43,22 +41,11 @@ namespace ObsaNor.Tests
 
         private static void Select(TreeViewVisuPMHierarchie tree, Node n) => Click(tree, "TreeViewVisuPMHierarchie_MouseUp", n, MouseButtons.Left);
 
-        /// <summary>Ends the running label edit with the text typed (null: Escape).</summary>
-        private static void EndLabelEdit(TreeViewVisuPMHierarchie tree, string text)
-        {
-            var box = (TextBox)Field(tree, typeof(TreeControl), "_edit");
-            Assert.NotNull(box);
-            if (text != null) box.Text = text;
-            typeof(TreeControl).GetMethod("EndEdit", Priv).Invoke(tree, new object[] { text != null });
-        }
-
         /// <summary>Right-clicks the node and gives the context menu the tree shows.</summary>
         private static ContextMenuStrip RightClick(TreeViewVisuPMHierarchie tree, Node n)
         {
             Click(tree, "TreeViewVisuPMHierarchie_MouseUp", n, MouseButtons.Right);
-            // Mono keeps the created tool strips in ToolStripManager
-            var strips = (System.Collections.Generic.List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return strips.Select(w => w.Target).OfType<ContextMenuStrip>().Last(c => c.Visible);
+            return ShownContextMenu();
         }
 
         /// <summary>Item of the menu level with the text of the key.</summary>
@@ -91,9 +78,6 @@ namespace ObsaNor.Tests
             }
             return null;
         }
-
-        private static string Shape(NodeCollection nc) =>
-            string.Join(",", nc.Select(n => n.Text + (n.Nodes.Count > 0 ? "(" + Shape(n.Nodes) + ")" : "")));
 
         private static Node Container(TreeViewVisuPMHierarchie tree) => tree.Nodes[0].Nodes[0];
 

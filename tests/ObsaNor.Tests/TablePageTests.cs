@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using IXRIRIO.E33_Utils;
 using IXRIRIO.E33_Utils.GrafPro;
-using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 using IXRIRIO.GrafPro.DataBase;
 using IXRIRIO.GrafPro.Datentypen;
@@ -18,6 +17,7 @@ using SA_GProManageDpLib;
 using SaPluginInterface;
 using SVGLibEditor;
 using Xunit;
+using static ObsaNor.Tests.TestUi;
 
 namespace ObsaNor.Tests
 {
@@ -55,8 +55,6 @@ namespace ObsaNor.Tests
             throw new MissingFieldException(name);
         }
         static void Set(object o, Type t, string name, object value) => t.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(o, value);
-        static object Call(object o, string name, params object[] args) =>
-            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
         static object CallOn(Type t, object o, string name, params object[] args) =>
             t.GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(o, args);
         static ListView Lv(Form f) => Field<ListView>(f, "listViewVisuDP");
@@ -83,8 +81,7 @@ namespace ObsaNor.Tests
             foreach (ListViewItem i in lv.Items) i.Selected = rows.Contains(i.Text);
             Point pt = rows.Length > 0 ? Center(Row(f, rows[0]).Bounds) : new Point(5, lv.ClientSize.Height - 5);
             Call(f, "listViewVisuDP_MouseUp", lv, new MouseEventArgs(MouseButtons.Right, 1, pt.X, pt.Y, 0));
-            var strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-            return strips.Select(w => w.Target).OfType<ContextMenuStrip>().Last(c => c.Visible);
+            return ShownContextMenu();
         }
         static Point Center(Rectangle r) => new Point(r.X + r.Width / 2, r.Y + r.Height / 2);
 

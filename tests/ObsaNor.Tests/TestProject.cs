@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
+using Crownwood.DotNetMagic.Controls;
 using IXRIRIO.E33_Utils.GrafPro;
 using IXRIRIO.GrafPro;
 using IXRIRIO.GrafPro.DataBase;
@@ -56,6 +60,53 @@ namespace ObsaNor.Tests
                 form.Dispose();
             }
             try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+    }
+
+    /// <summary>Helpers the tests share to drive the plug-in's controls.</summary>
+    public static class TestUi
+    {
+        /// <summary>Calls the instance method (mostly an event handler) of o by name.</summary>
+        public static object Call(object o, string name, params object[] args) =>
+            o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
+
+        /// <summary>The context menu shown last; null if none is shown.</summary>
+        public static ContextMenuStrip ShownContextMenu()
+        {
+            // Mono keeps the created tool strips in ToolStripManager
+            var strips = (List<WeakReference>)typeof(ToolStripManager).GetField("toolstrips", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            return strips.Select(w => w.Target).OfType<ContextMenuStrip>().LastOrDefault(c => c.Visible);
+        }
+
+        /// <summary>Ends the running label edit of the tree with the text typed (null: Escape).</summary>
+        public static void EndLabelEdit(TreeControl tree, string text)
+        {
+            var box = (TextBox)typeof(TreeControl).GetField("_edit", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tree);
+            Assert.NotNull(box);
+            if (text != null) box.Text = text;
+            typeof(TreeControl).GetMethod("EndEdit", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(tree, new object[] { text != null });
+        }
+
+        /// <summary>The node texts, children in brackets: "A(B,C),D".</summary>
+        public static string Shape(NodeCollection nc) =>
+            string.Join(",", nc.Select(n => n.Text + (n.Nodes.Count > 0 ? "(" + Shape(n.Nodes) + ")" : "")));
+
+        /// <summary>Runs action; the WinForms message boxes shown meanwhile are closed and what text gives of them returned.</summary>
+        public static List<string> ClosingMessageBoxes(Action action, Func<Form, string> text)
+        {
+            var shown = new List<string>();
+            var timer = new Timer { Interval = 50 };
+            timer.Tick += (s, e) =>
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
+                {
+                    shown.Add(text(f));
+                    f.Close();
+                }
+            };
+            timer.Start();
+            try { action(); } finally { timer.Stop(); timer.Dispose(); }
+            return shown;
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Windows.Forms;
 using IXRIRIO.E33_Utils.GrafPro;
 using IXRIRIO.GrafPro.Bibliothek;
 using Newtonsoft.Json.Linq;
@@ -20,22 +19,8 @@ namespace ObsaNor.Tests
         const string Konf1 = "B0D9E417-C436-4EFA-9B85-E947F2322C61";
 
         /// <summary>Runs action; the WinForms message boxes shown meanwhile are closed and their texts returned.</summary>
-        static List<string> ClosingMessageBoxes(Action action)
-        {
-            var shown = new List<string>();
-            var timer = new Timer { Interval = 50 };
-            timer.Tick += (s, e) =>
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList())
-                {
-                    shown.Add((string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
-                    f.Close();
-                }
-            };
-            timer.Start();
-            try { action(); } finally { timer.Stop(); timer.Dispose(); }
-            return shown;
-        }
+        static List<string> ClosingMessageBoxes(Action action) =>
+            TestUi.ClosingMessageBoxes(action, f => (string)f.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(f));
 
         /// <summary>The start's command line "export Anlage1 VKonf1 &lt;folder&gt;/out [station] [key ...]"; gives the files
         /// written (name to JSON) and the message boxes shown.</summary>
