@@ -242,6 +242,9 @@ namespace ObsaNor
                                     CSaGPItemVisuObjektGrafik item = (CSaGPItemVisuObjektGrafik)curAnlage.VISUAL_ENUM.GetItemGrafik((uint)uiNewIDGrafik);
 
                                     ListViewItem lviCopy = (m_listSelectedViewItem[0].Clone() as ListViewItem);
+                                    // Mono's Clone copies neither the group nor the subitems' tags: both are kept here
+                                    lviCopy.Group = m_listSelectedViewItem[0].Group;
+                                    lviCopy.SubItems[lviCopy.SubItems.Count - 1].Tag = GetSortColumn(m_listSelectedViewItem[0])?.Tag;
                                     // The copy gets a fresh tag for the new graphic. The cloned
                                     // subitems, including the sort column, are kept.
                                     lviCopy.Tag = new ItemDpVisuGrid(-1, item.ID, item.Name, "");

@@ -52,14 +52,16 @@ namespace ObsaNor.Tests
         }
 
         /// <summary>Drops the dragged rows on the target row (Ctrl: copy), as the list's drag and drop does.</summary>
-        static void Drop(ListView lv, ListViewItem drag, ListViewItem target)
+        static void Drop(ListView lv, ListViewItem drag, ListViewItem target, bool bCtrl = false)
         {
             Type t = typeof(ListViewWithReordering);
+            Field<List<ListViewItem>>(lv, t, "m_listSelectedViewItem").Clear();
             Field<List<ListViewItem>>(lv, t, "m_listSelectedViewItem").Add(drag);
             t.GetField("m_strDraggedGroups", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(lv, (string)drag.Group.Tag);
             Point pt = lv.PointToScreen(new Point(target.Bounds.X + 5, target.Bounds.Y + 3));
-            var args = new DragEventArgs(new DataObject(), 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.Move);
-            t.GetMethod("OnDragDrop", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { args });
+            var args = new DragEventArgs(new DataObject(), bCtrl ? 8 : 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+            foreach (string strStep in new[] { "OnDragOver", "OnDragDrop" })
+                t.GetMethod(strStep, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { args });
         }
 
         static List<ItemDpSelector> Items(ItemDpSelectorList list) =>
@@ -101,7 +103,7 @@ namespace ObsaNor.Tests
             host.Close();
         }
 
-        /// <summary>Job 2: insert, delete (refused while open in the editor), role of one and of many, reorder by drag;
+        /// <summary>Job 2: insert, delete (refused while open in the editor), role of one and of many, reorder by drag, copy by Ctrl-drag;
         /// all there after a restart.</summary>
         [Fact]
         public void InsertDeleteRoleAndReorderAreStored()
@@ -120,6 +122,8 @@ namespace ObsaNor.Tests
 
             Drop(lv, Row(wg, "Reserve"), Row(wg, "Anlagenbild"));
             Assert.Equal("Reserve,Anlagenbild,HK1_Grafik", Rows(wg, Plant));
+            Drop(lv, Row(wg, "Web_Info"), Row(wg, "Grafik6"), true);
+            Assert.StartsWith("Web_Info,CPY1_Web_Info,", Rows(wg, Own));         // the copy takes the target's place
 
             SetRole(wg, new KeyValuePair<ContextMenuStrip, CSaGPItemVisuObjektGrafik>(new ContextMenuStrip(), p.Plant.VISUAL_ENUM.GetItemGrafik(WebInfo)), "miSub__SelectedIndexChanged", 2);
             lv.SelectedItems.Clear();
@@ -131,7 +135,7 @@ namespace ObsaNor.Tests
             Row(wg, "Web_Info").Selected = Row(wg, "Grafik7").Selected = true;
             List<string> msgs = ClosingMessageBoxes(() => ((FormVisuGrafik)wg).DelDP_Click(new ToolStripMenuItem { Tag = lv.SelectedItems }, EventArgs.Empty), f => f.Text);
             Assert.Equal(new[] { L("GrafPro.FullTitle") }, msgs);
-            Assert.Equal("Grafik6,Web_Info", string.Join(",", Rows(wg, Own).Split(',').OrderBy(x => x)));
+            Assert.Equal("CPY1_Web_Info,Grafik6,Web_Info", string.Join(",", Rows(wg, Own).Split(',').OrderBy(x => x)));
             host.Close();
 
             p.Reload();
@@ -142,7 +146,7 @@ namespace ObsaNor.Tests
             host = new HostMainForm();
             host.Show();
             wg = Open(host, "WG", Konf1, Web);
-            Assert.Equal("Web_Info,Grafik6", Rows(wg, Own));
+            Assert.Equal("Web_Info,CPY1_Web_Info,Grafik6", Rows(wg, Own));
             Assert.Equal("Reserve,Anlagenbild,HK1_Grafik", Rows(wg, Plant));
             Assert.Equal(L(GrafProSecurityRoles.GetRoles[3].Key), Row(wg, "Reserve").SubItems[3].Text);
             host.Close();

@@ -59,6 +59,10 @@ namespace ObsaNor.Tests
                 form.Close();
                 form.Dispose();
             }
+            // the drawing objects the test left are finalized now and not while the next test draws:
+            // Mono's libgdiplus (pango) is not safe when its finalizer thread frees them meanwhile
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
     }
