@@ -55,8 +55,9 @@ namespace ObsaNor.Tests
         static void Drop(ListView lv, ListViewItem drag, ListViewItem target, bool bCtrl = false)
         {
             Type t = typeof(ListViewWithReordering);
-            Field<List<ListViewItem>>(lv, t, "m_listSelectedViewItem").Clear();
-            Field<List<ListViewItem>>(lv, t, "m_listSelectedViewItem").Add(drag);
+            var selected = Field<List<ListViewItem>>(lv, t, "m_listSelectedViewItem");
+            selected.Clear();                                               // as OnItemDrag does
+            selected.Add(drag);
             t.GetField("m_strDraggedGroups", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(lv, (string)drag.Group.Tag);
             Point pt = lv.PointToScreen(new Point(target.Bounds.X + 5, target.Bounds.Y + 3));
             var args = new DragEventArgs(new DataObject(), bCtrl ? 8 : 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);

@@ -60,7 +60,7 @@ namespace ObsaNor.Tests
                 form.Dispose();
             }
             // the drawing objects the test left are finalized now and not while the next test draws:
-            // Mono's libgdiplus (pango) is not safe when its finalizer thread frees them meanwhile
+            // Mono's libgdiplus has been seen to free a font twice when its finalizer thread deletes fonts meanwhile
             GC.Collect();
             GC.WaitForPendingFinalizers();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
