@@ -93,6 +93,7 @@ namespace ObsaNor.Tests
             Assert.Equal(new object[] { L("GrafPro.FormAnlageVisu.NichtZuordnet"), L("GrafPro.FormAnlageVisu.DefaultZuordnung"), "1", "2" }, combo.Items.Cast<object>());
             Assert.True(Grid(f).rows[2].cells[0].enabled);
             Assert.Equal("Anlage1 / VKonf2", f.Text);
+            Assert.Equal(f.ClientSize, Grid(f).Size);    // the designer's layout from the resx: the grid fills the form
         }
 
         // Job 2: a station chosen in the combo is written to this configuration; the configuration that had it is freed; stored.
