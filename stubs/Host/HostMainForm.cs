@@ -72,10 +72,12 @@ namespace ObsaNorHost
 
         #region Formulare öffnen
         /// <summary>Opens the form for ident with its data, as an MDI child; an already open form with the same
-        /// ident and data is brought to the front instead.</summary>
-        public IFormAnlageVisualization OpenForm(string strIdent, string strAnlage, object data)
+        /// ident and data is brought to the front instead. strDatenIdent (default: strIdent) is the ident handed to
+        /// SetVisuCfgData: the structure form gets the selected node's kind there.</summary>
+        public IFormAnlageVisualization OpenForm(string strIdent, string strAnlage, object data, string strDatenIdent = null)
         {
-            string strKey = strIdent + "|" + strAnlage + "|" + DataKey(data);
+            strDatenIdent = strDatenIdent ?? strIdent;
+            string strKey = strDatenIdent + "|" + strAnlage + "|" + DataKey(data);
             IFormAnlageVisualization existing = m_forms.Values.FirstOrDefault(f => (string)((Form)f.IFrmView).Tag == strKey);
             if (existing != null)
             {
@@ -86,7 +88,7 @@ namespace ObsaNorHost
             if (frm == null)
                 return null;
             frm.Initialize();
-            frm.SetVisuCfgData(strAnlage, strIdent, data);
+            frm.SetVisuCfgData(strAnlage, strDatenIdent, data);
             Form form = (Form)frm.IFrmView;
             form.Tag = strKey;
             form.MdiParent = this;
@@ -126,7 +128,7 @@ namespace ObsaNorHost
                         new SaVisualCfgHint(EventHint.Hint_ProzessView_ItemData, 0, tag, hint.KeyPressed)));
                     break;
                 case EventHint.Hint_ProzessView_ItemData:
-                    OpenForm("UTK", tag.NameAnlage, new HostVisuEnum(tag.NameAnlage, strKonfig));
+                    OpenForm("UTK", tag.NameAnlage, new HostVisuEnum(tag.NameAnlage, strKonfig), tag.TagNode.ToString());
                     break;
                 case EventHint.Hint_ProzessView_SelPlan:
                     if (blatt != null)
@@ -134,10 +136,10 @@ namespace ObsaNorHost
                     break;
                 case EventHint.Hint_ProzessView_SelGrafik:
                     if (tag.TagNode == VisuTag.tagNode.TN_GROUP || tag.TagNode == VisuTag.tagNode.TN_GRPFIXED)
-                        OpenForm("KGK", tag.NameAnlage, new HostVisuEnum(tag.NameAnlage, strKonfig));
+                        OpenForm("KGK", tag.NameAnlage, new HostVisuEnum(tag.NameAnlage, strKonfig), tag.TagNode.ToString());
                     break;
                 case EventHint.Hint_ProzessView_SelVisuStandardFolder:
-                    OpenForm("KTK", tag.NameAnlage, new HostVisuEnum(tag.NameAnlage, strKonfig));
+                    OpenForm("KTK", tag.NameAnlage, new HostVisuEnum(tag.NameAnlage, strKonfig), tag.TagNode.ToString());
                     break;
                 case EventHint.Hint_ProzessView_SelVisuSpecialFolder:
                     if (blatt != null)

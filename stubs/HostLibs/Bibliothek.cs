@@ -486,7 +486,7 @@ namespace IXRIRIO.GrafPro.Bibliothek
     {
         /// <summary>
         /// Node kinds. Several trees name one kind differently; those names are one value
-        /// (group, plan, graphic of the process view hierarchy).
+        /// (group, plan, graphic of the process view hierarchy, and its container folders).
         /// </summary>
         public enum tagNode
         {
@@ -495,10 +495,6 @@ namespace IXRIRIO.GrafPro.Bibliothek
             GFC_Config,
             Root,
             RootVisuOnline,
-            RootVisuOffline,
-            KnotenOffline,
-            AnsichtCustomHierarchy,
-            AnsichtShortcuts,
             TN_PLANGRP,
             TN_PLANGRP_GRAFIK,
             TN_STANDARD,
@@ -530,6 +526,12 @@ namespace IXRIRIO.GrafPro.Bibliothek
             GrafikOffline = TN_GRAFIK,
             NODE_ANLAGEN__VISUAL_DATAOBJECTS_DEFAULT__OBJECTS_TEXT = TN_GRAFIK,
             Blatt = TN_GRAFIK,
+
+            // the page hierarchy container, the dashboard folder and the shortcuts folder of the page tree
+            KnotenOffline = TN_PLANGRP,
+            AnsichtCustomHierarchy = TN_PLANGRP,
+            RootVisuOffline = TN_PLANGRP_GRAFIK,
+            AnsichtShortcuts = TN_STANDARD,
 
             GFC = GroupGFC,
             XamlVisuGFC = PlanGFC,

@@ -166,8 +166,7 @@ namespace ObsaNor.Tests
                 var frm = host.OpenForms.Last();
                 Form f = (Form)frm.IFrmView;
                 Assert.IsType<FormVisuStruct>(f);
-                Assert.Equal(pair.Key, ((SaPluginInterface.ISaFrmVisuView)frm).Ident);
-                Assert.Equal(new[] { "Anlage1", "VKonf1" }, Enumerable.Range(0, 2).Select(i => Cell(f, i)));
+                Assert.Equal(new[] { "Anlage1", "VKonf1", pair.Key == "KTK" ? "$ProzView_Shortcuts" : "" }, Enumerable.Range(0, 3).Select(i => Cell(f, i)));
                 Assert.StartsWith("Anlage1 / VKonf1 / ", f.Text);
             }
         }

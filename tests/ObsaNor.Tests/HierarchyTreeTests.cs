@@ -111,7 +111,16 @@ namespace ObsaNor.Tests
                     return ((SaPluginInterface.ISaFrmVisuView)f).Ident + " " + ((Form)f.IFrmView).Text;
                 }
                 Assert.Equal("PTK Anlage1 / VKonf1 / Heizung/Heizkreis 1", Opened("Heizkreis 1"));
-                Assert.Equal("KGK", Opened("Zuluft").Split(' ')[0]);
+                // the structure form (UTK, KTK, KGK) shows the level of the selected container
+                string Level(string text)
+                {
+                    Opened(text);
+                    var f = (FormVisuStruct)host.OpenForms.Last().IFrmView;
+                    return ((IXRIRIO.MSGrid.CGridTextCell)((IXRIRIO.MSGrid.CMSGrid)Field(f, typeof(FormVisuStruct), "m_cmsGrid")).rows[2].cells[0]).Value;
+                }
+                Assert.Equal("$ProzView_CoustomHierarchy", Level("$ProzView_CoustomHierarchy"));
+                Assert.Equal("$ProzView_Shortcuts", Level("$ProzView_Shortcuts"));
+                Assert.Equal("", Level("Zuluft"));
                 Assert.Equal("CTK", Opened("$ProzView_Shortcuts_KL").Split(' ')[0]);
                 Assert.Equal("WG", Opened("$ProzView_WebGrafiken").Split(' ')[0]);
 
