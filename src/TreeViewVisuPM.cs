@@ -525,6 +525,7 @@ namespace ObsaNor
                                         if (itemEnum.Name != strNewName)
                                         {
                                             itemEnum.Name = strNewName;
+                                            e.Node.Tag = new VisuTagKonfig(tag.TagNode, tag.NameAnlage, tag.Guid, strNewName);
                                             Daten.CurrentProjekt.store("VISU_KONFIG__DataChanged");
                                             ((NodeKonfig)e.Node).Inserting = false;
                                         }

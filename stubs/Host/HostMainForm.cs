@@ -53,11 +53,15 @@ namespace ObsaNorHost
             m_mailCli = Globals.GrafProMessenger.CreateClient(this);
         }
 
-        /// <summary>Fills the trees: one PlantDataChanged notice for each loaded plant.</summary>
+        /// <summary>Fills the trees: one PlantDataChanged notice for each loaded plant; the last one shown is the current plant.</summary>
         public void LoadPlants()
         {
             foreach (Anlage anl in Daten.Anlagen)
+            {
+                // the tree shows the plant of the last notice: that is the plant the host works on
+                Daten.CurrentProjekt = anl;
                 Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.PlantDataChanged, anl.Name, 0, anl));
+            }
         }
 
         public ITreeViewVisu Tree => m_tree;
@@ -120,6 +124,9 @@ namespace ObsaNorHost
                     Anlage anl = Daten.GetProjekt(tag.NameAnlage);
                     List<ISvgVisuEnum> list = anl.VISUAL_ENUM.GetListVisuObjects().Select(c => (ISvgVisuEnum)new HostVisuEnum(anl.Name, c.KonfigurationsGuid)).ToList();
                     OpenForm("AVS", tag.NameAnlage, list);
+                    // Die untere Baumansicht zeigt keine Konfiguration mehr.
+                    Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VISUAL_VisuCfgChanged, "Host", 0,
+                        new SaVisualCfgHint(EventHint.Hint_ProzessView_RemoveItem, 0, tag, hint.KeyPressed)));
                     break;
                 case EventHint.VisuPlanSelected:
                     OpenForm("CVS", tag.NameAnlage, new HostVisuEnum(tag.NameAnlage, tag.Guid));

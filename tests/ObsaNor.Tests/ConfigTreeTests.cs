@@ -185,6 +185,27 @@ namespace ObsaNor.Tests
             Assert.Equal("VKonf1,Halle 2", Names(p.Reload()));
         }
 
+        // With two plants the tree shows the last loaded; a change in it is stored in that plant's file.
+        [Fact]
+        public void TwoPlants_RenameIsStoredInTheShownPlant()
+        {
+            using var p = new TestProject();
+            System.IO.File.WriteAllText(System.IO.Path.Combine(p.Folder, "Anlage2.json"),
+                System.IO.File.ReadAllText(System.IO.Path.Combine(p.Folder, "Anlage1.json")).Replace("\"Name\": \"Anlage1\"", "\"Name\": \"Anlage2\""));
+            p.Reload();
+            var host = new HostMainForm();
+            try
+            {
+                var tree = Open(host);
+                Assert.Equal("Anlage2", tree.Nodes[0].Text);
+                Key(tree, Konf(tree, Konf2), Keys.F2);
+                EndLabelEdit(tree, "Nord");
+            }
+            finally { host.Close(); }
+            p.Reload();
+            Assert.Equal("VKonf1,Nord", Names(IXRIRIO.GrafPro.Daten.GetProjekt("Anlage2")));
+        }
+
         [Fact]
         public void Job4_DeleteByMenuAndKey_RefusedWhileGraphicOpenInEditor()
         {
@@ -229,6 +250,7 @@ namespace ObsaNor.Tests
 
                 Click(tree, tree.Nodes[0], MouseButtons.Left);
                 Assert.Equal("AVS", ((SaPluginInterface.ISaFrmVisuView)host.OpenForms.Last()).Ident);
+                Assert.Equal(0, Lower(host).Nodes.Count);   // the plant shows no configuration's pages
             }
             finally { host.Close(); }
         }
@@ -242,6 +264,8 @@ namespace ObsaNor.Tests
             try
             {
                 var tree = Open(host);
+                Key(tree, Konf(tree, Konf2), Keys.F2);
+                EndLabelEdit(tree, "Halle 2");      // the check names the configuration by its new name
                 texts = AnswerDialogs("$VEC_BtnYes");
                 Assert.True(MenuClick(tree, Konf(tree, Konf2), "GrafPro.ViewVisuPM.MenuCheckProcessview"));
             }
@@ -250,7 +274,7 @@ namespace ObsaNor.Tests
             // Alt_Plan is not in the hierarchy of VKonf2; the graphic Reserve is used by no configuration,
             // HK1_Grafik is used by VKonf1 only and stays
             string info = texts.Single();
-            Assert.Contains("VKonf2", info);
+            Assert.Contains("Halle 2", info);
             Assert.Contains("Alt_Plan", info);
             Assert.Contains("Reserve", info);
             Assert.DoesNotContain("HK1_Grafik", info);
