@@ -52,7 +52,8 @@ namespace IXRIRIO.TimeprogrammEditor
             return new SaValidCharSet();
         }
 
-        /// <summary>Writes the edited working copy into the plant's object with the same ID and stores the plant.</summary>
+        /// <summary>Writes the edited working copy into the plant's object with the same ID, stores the plant and tells
+        /// the views of the plant that the object's properties changed (ID → null).</summary>
         public bool UpdateObject(object obj)
         {
             Anlage anl = Plant;
@@ -62,6 +63,7 @@ namespace IXRIRIO.TimeprogrammEditor
                 return false;
             DlgUtil.CopyInto(obj, original);
             anl.store("Timeprogramm " + id.ToString("X8"));
+            Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, NameAnlage, 0, new Hashtable { { (int)id, null } }));
             return true;
         }
 

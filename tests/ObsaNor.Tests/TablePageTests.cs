@@ -374,6 +374,7 @@ namespace ObsaNor.Tests
 
             WithDialog<DlgEditCalendarEx>(d => ((CSaGPItemCalendar)d.WorkingCopy).Kommentar = "Feiertage 2025", DialogResult.OK,
                 () => Item(RightClick(zp, "KAL_Feiertage"), "GrafPro.BtnEinstellungen").PerformClick());
+            Assert.Equal("Feiertage 2025", Col(zp, "KAL_Feiertage", 1));    // the row shows the edit at once
 
             Anlage anl = p.Reload();
             Assert.Equal(new uint[] { 0x2A000001, 0x2A000002, 0x2B000002 }, Stored(anl, ShortTimepgm));
