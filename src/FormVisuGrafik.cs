@@ -332,6 +332,8 @@ namespace ObsaNor
             if (e.Button == MouseButtons.Right)
             {
                 var popup = new ContextMenuStrip();
+                // Mono nimmt den wiederverwendeten Menüpunkt beim Einfügen nicht aus dem alten Menü heraus: das alte holt ihn beim Layout zurück, im neuen bleibt er leer und tot
+                if (toolStripInsertGrafik.Owner != null) toolStripInsertGrafik.Owner.Items.Remove(toolStripInsertGrafik);
                 ToolStripMenuItem cmItem = null;
                 var conName = m_VisuData != null ? m_VisuData.NamePlan : "";
 

@@ -1555,6 +1555,9 @@ namespace ObsaNor
             {
                 // Neue Context-Menu-Strip
                 ContextMenuStrip miMenu = new ContextMenuStrip();
+                // Mono nimmt wiederverwendete Menüpunkte beim Einfügen nicht aus dem alten Menü heraus: das alte holt sie beim Layout zurück, im neuen bleiben sie leer und tot
+                foreach (ToolStripItem tsi in new ToolStripItem[] { toolStripInsertParaEx, toolStripInsertSigEx, toolStripInsertCalendar, toolStripInsertKennlinie, toolStripInsertGrafik })
+                    if (tsi.Owner != null) tsi.Owner.Items.Remove(tsi);
 
                 // Menü-Punkt
                 ToolStripMenuItem tmp = null;

@@ -1026,6 +1026,9 @@ namespace ObsaNor
             if (e.Button == MouseButtons.Right)
             {
                 ContextMenuStrip popup = new ContextMenuStrip();
+                // Mono nimmt wiederverwendete Menüpunkte beim Einfügen nicht aus dem alten Menü heraus: das alte holt sie beim Layout zurück, im neuen bleiben sie leer und tot
+                foreach (ToolStripItem tsi in new ToolStripItem[] { toolStripInsertParaEx, toolStripInsertSigEx, toolStripInsertScheduleRef, toolStripInsertCalendar, toolStripInsertKennlinie, toolStripInsertGrafik })
+                    if (tsi.Owner != null) tsi.Owner.Items.Remove(tsi);
                 ToolStripMenuItem menuItem = null;
                 string strShortcutItem = (m_VisuData != null) ? m_VisuData.NamePlan : "";
 

@@ -116,9 +116,12 @@ namespace ObsaNor.Tests
             ListView lv = Lv(wg);
             var insert = Field<ToolStripMenuItem>(wg, typeof(FormVisuGrafik), "toolStripInsertGrafik");
             Row(wg, "Web_Info").Selected = true;
-            insert.Tag = lv.SelectedItems;
-            Call(wg, "toolStripInsertGrafik_Click", insert, EventArgs.Empty);
-            Call(wg, "toolStripInsertGrafik_Click", insert, EventArgs.Empty);
+            Rectangle r = Row(wg, "Web_Info").Bounds;
+            for (int i = 0; i < 2; i++)                                     // the second popup's entry works too
+            {
+                Call(wg, "listViewVisuDP_MouseUp", lv, new MouseEventArgs(MouseButtons.Right, 1, r.X + 5, r.Y + 3, 0));
+                MouseClick(insert);
+            }
             Assert.Equal("Grafik6,Grafik7,Web_Info", string.Join(",", Rows(wg, Own).Split(',').OrderBy(x => x)));
 
             Drop(lv, Row(wg, "Reserve"), Row(wg, "Anlagenbild"));

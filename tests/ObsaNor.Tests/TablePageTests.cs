@@ -78,6 +78,7 @@ namespace ObsaNor.Tests
         static ContextMenuStrip RightClick(Form f, params string[] rows)
         {
             ListView lv = Lv(f);
+            ShownContextMenu()?.Close();                                    // the click closes the menu still shown
             foreach (ListViewItem i in lv.Items) i.Selected = rows.Contains(i.Text);
             Point pt = rows.Length > 0 ? Center(Row(f, rows[0]).Bounds) : new Point(5, lv.ClientSize.Height - 5);
             Call(f, "listViewVisuDP_MouseUp", lv, new MouseEventArgs(MouseButtons.Right, 1, pt.X, pt.Y, 0));
@@ -95,6 +96,7 @@ namespace ObsaNor.Tests
         {
             if (mi.OwnerItem is ToolStripMenuItem parent)
                 parent.ShowDropDown();                                      // "add data point" sub-menu
+            Assert.True(mi.Visible);                                        // shown, not a blank gap
             mi.ShowDropDown();
             InterfaceDpSelector sel = ((ToolStripDropDownContainer)mi.DropDown).Selector;
             ListView list = Field<ListView>(sel, "m_list");
@@ -166,6 +168,7 @@ namespace ObsaNor.Tests
             RightClick(f);
             Choose(Field<ToolStripMenuItem>(f, "toolStripInsertParaEx"), "LUE_TZU_SW");
             Choose(Field<ToolStripMenuItem>(f, "toolStripInsertSigEx"), "WMZ_Energie", "HK1_PU");
+            RightClick(f);                                              // the entries work in every later popup too
             Choose(Field<ToolStripMenuItem>(f, "toolStripInsertCalendar"), "KAL_Ferien");
             Choose(Field<ToolStripMenuItem>(f, "toolStripInsertKennlinie"), "HK2_KL");
             RightClick(f, "HK2_TVL");                                   // inserted before the clicked row
@@ -368,6 +371,7 @@ namespace ObsaNor.Tests
             ToolStripMenuItem add = Item(RightClick(zp), "GrafPro.VisuGrid.MenuAddDP");
             Assert.Equal(new[] { "toolStripInsertScheduleRef", "toolStripInsertCalendar" }, add.DropDownItems.Cast<ToolStripItem>().Select(i => i.Name));
             Choose(Field<ToolStripMenuItem>(zp, "toolStripInsertCalendar"), "KAL_Ferien");
+            RightClick(zp);                                             // the entries work in every later popup too
             Choose(Field<ToolStripMenuItem>(zp, "toolStripInsertScheduleRef"), "HK1_ZP");
             Assert.Equal(new[] { "KAL_Feiertage", "KAL_Ferien", "HK1_ZP" }, Names(zp));
             Assert.Equal(new[] { "Feiertage", L("$SecRole_Bediener") }, new[] { Col(zp, "KAL_Feiertage", 1), Col(zp, "KAL_Feiertage", 5) });

@@ -82,6 +82,14 @@ namespace ObsaNor.Tests
             return strips.Select(w => w.Target).OfType<ContextMenuStrip>().LastOrDefault(c => c.Visible);
         }
 
+        /// <summary>Clicks the menu entry with the mouse in the menu or drop-down it was put into (its owner).</summary>
+        public static void MouseClick(ToolStripItem item)
+        {
+            var args = new MouseEventArgs(MouseButtons.Left, 1, item.Bounds.X + item.Bounds.Width / 2, item.Bounds.Y + item.Bounds.Height / 2, 0);
+            foreach (string strStep in new[] { "OnMouseMove", "OnMouseDown", "OnMouseUp" })
+                typeof(ToolStrip).GetMethod(strStep, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(item.Owner, new object[] { args });
+        }
+
         /// <summary>Ends the running label edit of the tree with the text typed (null: Escape).</summary>
         public static void EndLabelEdit(TreeControl tree, string text)
         {
