@@ -53,6 +53,13 @@ namespace ObsaNor
                 return item.SubItems[iPos];
             return null;
         }
+        /// <summary>
+        /// KeyState bit 8 is the Ctrl key. Mono's drag loop under X11 leaves KeyState at 0: Ctrl is then read from ModifierKeys.
+        /// </summary>
+        protected static bool IsCtrl(DragEventArgs drgevent)
+        {
+            return ((drgevent.KeyState & 8) == 8) || ((drgevent.KeyState == 0) && ((ModifierKeys & Keys.Control) == Keys.Control));
+        }
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
             base.OnItemDrag(e);
@@ -130,7 +137,7 @@ namespace ObsaNor
                     if (drgevent.Data.GetFormats()[i].Equals("ObsaNor.FormVisuGrid+DataDragVisuGrid"))
                     {
                         // KeyState bit 8 is the Ctrl key. Ctrl asks for Copy, otherwise Move.
-                        if ((int)(drgevent.KeyState & 8) == 8)
+                        if (IsCtrl(drgevent))
                             drgevent.Effect = DragDropEffects.Copy;
                         else
                             drgevent.Effect = DragDropEffects.Move;
@@ -156,7 +163,7 @@ namespace ObsaNor
                     // single graphic can be copied.
                     if ((m_listSelectedViewItem.Count < 1) || (m_listSelectedViewItem.Count > 1))
                     {
-                        if ((int)(drgevent.KeyState & 8) == 8)
+                        if (IsCtrl(drgevent))
                             drgevent.Effect = DragDropEffects.None;
                         else
                             drgevent.Effect = DragDropEffects.Move;
@@ -168,7 +175,7 @@ namespace ObsaNor
                             bSrcIsSvgGrafik = ((m_listSelectedViewItem[0].Tag as ItemDpVisuGrid).ID >> 24 == 33);
                         if (dragToItem.Group == null)
                         {
-                            if ((int)(drgevent.KeyState & 8) == 8)
+                            if (IsCtrl(drgevent))
                                 drgevent.Effect = bSrcIsSvgGrafik ? DragDropEffects.Copy : DragDropEffects.None;
                             else
                                 drgevent.Effect = DragDropEffects.Move;
@@ -178,7 +185,7 @@ namespace ObsaNor
                             // siehe  FormVisuGrid.PrepareTabPageDPs()
                             if (m_strDraggedGroups == "$VEC_Groups_Grafik")
                             {
-                                if (bSrcIsSvgGrafik && ((int)(drgevent.KeyState & 8) == 8))
+                                if (bSrcIsSvgGrafik && IsCtrl(drgevent))
                                     drgevent.Effect = DragDropEffects.Copy;
                                 else
                                     drgevent.Effect = DragDropEffects.Move;
@@ -187,7 +194,7 @@ namespace ObsaNor
                             {
                                 // In groups other than graphics, a copy of a graphic is refused
                                 // even with Ctrl.
-                                if (bSrcIsSvgGrafik && ((int)(drgevent.KeyState & 8) == 8))
+                                if (bSrcIsSvgGrafik && IsCtrl(drgevent))
                                     drgevent.Effect = DragDropEffects.None;
                                 else
                                     drgevent.Effect = DragDropEffects.Move;
@@ -393,7 +400,8 @@ namespace ObsaNor
                         {
                             foreach (ListViewItem lvItem in m_listSelectedViewItem)
                             {
-                                listCloneViewItem.Add(lvItem.Clone() as ListViewItem);
+                                // Mono's Clone leaves the subitems with the removed item, so their cells are not shown: the item itself is moved
+                                listCloneViewItem.Add(lvItem);
                                 if (lvItem.Group != null)
                                     lvItem.Group.Items.Remove(lvItem);
                                 Items.Remove(lvItem);
@@ -403,13 +411,13 @@ namespace ObsaNor
                             if (groupTo != null)
                             {
                                 // The drop position is the target's index inside its group. The
-                                // clones are inserted one after another from there, so they keep
+                                // items are inserted one after another from there, so they keep
                                 // their selection order in front of the target.
                                 int iPos = groupTo.Items.IndexOf(dragToItem);
                                 int iDropPosNext = iPos;
                                 foreach (ListViewItem lvItem in listCloneViewItem)
                                 {
-                                    // The clone is added to the list first, then placed in the
+                                    // The item is added to the list first, then placed in the
                                     // group at the drop position.
                                     Items.Add(lvItem);
 
@@ -423,7 +431,7 @@ namespace ObsaNor
                                 int iDropPosNext = iPos;
                                 foreach (ListViewItem lvItem in listCloneViewItem)
                                 {
-                                    // Ungrouped targets use the Items index. The clones are
+                                    // Ungrouped targets use the Items index. The items are
                                     // inserted in order in front of the target.
                                     Items.Insert(iDropPosNext, lvItem);
                                     iDropPosNext++;

@@ -170,6 +170,9 @@ namespace Crownwood.DotNetMagic.Controls
     {
         internal TreeControl Owner;
 
+        /// <summary>Hides the node tooltip shown, as the mouse leaving the tree does.</summary>
+        internal void HideNodeToolTip() { OnMouseLeave(EventArgs.Empty); }
+
         protected override void WndProc(ref Message m)
         {
             base.WndProc(ref m);
@@ -254,7 +257,11 @@ namespace Crownwood.DotNetMagic.Controls
             {
                 Node n = (e.Item as TreeNode)?.Tag as Node;
                 if (n != null && e.Button == MouseButtons.Left)
+                {
+                    // a node's tooltip left up would cover the rows below it in Mono's drag loop (which shows none anew): hidden first
+                    Tree.HideNodeToolTip();
                     NodeDrag?.Invoke(this, new StartDragEventArgs(n));
+                }
             };
             Tree.DragEnter += (s, e) => { e.Effect = DragDropEffects.None; RaiseNodeDrag(NodeDragOver, e); };
             Tree.DragOver += (s, e) => { e.Effect = DragDropEffects.None; RaiseNodeDrag(NodeDragOver, e); };

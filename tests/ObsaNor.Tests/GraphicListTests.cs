@@ -51,7 +51,7 @@ namespace ObsaNor.Tests
             cb.SelectedIndex = iRole;
         }
 
-        /// <summary>Drops the dragged rows on the target row (Ctrl: copy), as the list's drag and drop does.</summary>
+        /// <summary>Drops the dragged rows on the target row (Ctrl held: copy), as Mono's drag loop calls the list.</summary>
         static void Drop(ListView lv, ListViewItem drag, ListViewItem target, bool bCtrl = false)
         {
             Type t = typeof(ListViewWithReordering);
@@ -60,9 +60,13 @@ namespace ObsaNor.Tests
             selected.Add(drag);
             t.GetField("m_strDraggedGroups", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(lv, (string)drag.Group.Tag);
             Point pt = lv.PointToScreen(new Point(target.Bounds.X + 5, target.Bounds.Y + 3));
-            var args = new DragEventArgs(new DataObject(), bCtrl ? 8 : 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
-            foreach (string strStep in new[] { "OnDragOver", "OnDragDrop" })
-                t.GetMethod(strStep, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { args });
+            var args = new DragEventArgs(new DataObject(), 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+            Action drop = () =>
+            {
+                foreach (string strStep in new[] { "OnDragOver", "OnDragDrop" })
+                    t.GetMethod(strStep, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(lv, new object[] { args });
+            };
+            if (bCtrl) WithCtrl(drop); else drop();
         }
 
         static List<ItemDpSelector> Items(ItemDpSelectorList list) =>

@@ -243,6 +243,34 @@ namespace ObsaNor.Tests
                 ShapeAfterRestart(p));
         }
     
+        // A drag started on a node whose tooltip shows (the pointer rested on it): no tooltip is up in the drag loop, where it
+        // would cover the rows below.
+        [Fact]
+        public void Job3_DragOfHoveredNode_ItsTooltipHiddenForTheDrag()
+        {
+            using var p = new TestProject();
+            var host = new HostMainForm();
+            try
+            {
+                var tree = Open(host);
+                var inner = (TreeView)Field(tree, typeof(TreeControl), "Tree");
+                FieldInfo shown = typeof(TreeView).GetField("tooltip_currently_showing", Priv);  // Mono's TreeView
+                var node = (TreeNode)typeof(Node).GetField("TN", Priv).GetValue(Find(tree.Nodes, "Heizkreis 1"));
+                node.Parent.Expand();
+                Application.DoEvents();
+                typeof(Control).GetMethod("OnMouseMove", Priv).Invoke(inner, new object[] { new MouseEventArgs(MouseButtons.None, 0, node.Bounds.X + 5, node.Bounds.Y + 2, 0) });
+                Assert.NotNull(shown.GetValue(inner));
+
+                // the tree's own handler calls DoDragDrop, which waits for the mouse: a handler in its place looks into the drag
+                tree.NodeDrag -= (StartDragEventHandler)Delegate.CreateDelegate(typeof(StartDragEventHandler), tree, typeof(TreeViewVisuPMHierarchie).GetMethod("TreeViewPM_NodeDrag", Priv));
+                object inDrag = "";
+                tree.NodeDrag += (tc, e) => inDrag = shown.GetValue(inner);
+                typeof(TreeView).GetMethod("OnItemDrag", Priv).Invoke(inner, new object[] { new ItemDragEventArgs(MouseButtons.Left, node) });
+                Assert.Null(inDrag);
+            }
+            finally { host.Close(); }
+        }
+
         /// <summary>Runs work on the next dialog of type T once it is shown (modal dialogs block the caller).</summary>
         private static void OnDialog<T>(Action<T> work) where T : Form
         {

@@ -290,6 +290,8 @@ namespace ObsaNor.Tests
 
             Drag(f, new[] { "Anlagenbild" }, "HK1_TVL", false);
             Assert.Equal(new uint[] { Bild, TVL, TVL_SW, 0x18000003, KL, 0x04000001 }, Stored(p.Plant, SheetHK1));
+            ListViewItem moved = Row(f, "Anlagenbild");                    // its cells are drawn on its row
+            Assert.All(moved.SubItems.Cast<ListViewItem.ListViewSubItem>(), s => Assert.Equal(moved.Bounds.Y, s.Bounds.Y));
 
             Drag(f, new[] { "Anlagenbild" }, "HK1_KL", true);
             uint idCopy = Stored(p.Plant, SheetHK1)[4];
@@ -306,8 +308,8 @@ namespace ObsaNor.Tests
 
         /// <summary>
         /// A drag from the rows onto the target row: the list's drag state as its ItemDrag sets it (DoDragDrop itself
-        /// waits for the mouse), then DragEnter, DragOver and, unless DragOver refused, DragDrop as the drag loop calls
-        /// them. Gives the effect of the drag.
+        /// waits for the mouse), then DragEnter, DragOver and, unless DragOver refused, DragDrop as Mono's drag loop calls
+        /// them (KeyState 0, Ctrl only in the keyboard state). Gives the effect of the drag.
         /// </summary>
         static DragDropEffects Drag(Form f, string[] rows, string target, bool bCtrl)
         {
@@ -318,11 +320,15 @@ namespace ObsaNor.Tests
             Set(lv, t, "m_strDraggedGroups", "");
             var data = new FormVisuGrid.DataDragVisuGrid { ListDP = dragged.Select(i => new ItemDpVisuGrid((ItemDpVisuGrid)i.Tag)).ToList() };
             Point pt = lv.PointToScreen(Center(Row(f, target).Bounds));
-            var args = new DragEventArgs(new DataObject(data), bCtrl ? 8 : 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
-            CallOn(t, lv, "OnDragEnter", args);
-            CallOn(t, lv, "OnDragOver", args);
-            if (args.Effect != DragDropEffects.None)
-                CallOn(t, lv, "OnDragDrop", args);
+            var args = new DragEventArgs(new DataObject(data), 0, pt.X, pt.Y, DragDropEffects.Copy | DragDropEffects.Move, DragDropEffects.None);
+            Action drag = () =>
+            {
+                CallOn(t, lv, "OnDragEnter", args);
+                CallOn(t, lv, "OnDragOver", args);
+                if (args.Effect != DragDropEffects.None)
+                    CallOn(t, lv, "OnDragDrop", args);
+            };
+            if (bCtrl) WithCtrl(drag); else drag();
             return args.Effect;
         }
 

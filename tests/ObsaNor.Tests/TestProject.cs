@@ -74,6 +74,16 @@ namespace ObsaNor.Tests
         public static object Call(object o, string name, params object[] args) =>
             o.GetType().GetMethod(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(o, args);
 
+        /// <summary>Runs action with Ctrl held as Mono's keyboard state has it (Control.ModifierKeys): its drag loop under X11 gives KeyState 0.</summary>
+        public static void WithCtrl(Action action)
+        {
+            object driver = typeof(Control).Assembly.GetType("System.Windows.Forms.XplatUI").GetField("driver", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            object keyboard = driver.GetType().GetField("Keyboard", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+            var keys = (byte[])keyboard.GetType().GetField("key_state_table", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(keyboard);
+            keys[(int)Keys.ControlKey] = 0x80;
+            try { action(); } finally { keys[(int)Keys.ControlKey] = 0; }
+        }
+
         /// <summary>The context menu shown last; null if none is shown.</summary>
         public static ContextMenuStrip ShownContextMenu()
         {
