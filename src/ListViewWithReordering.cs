@@ -60,6 +60,17 @@ namespace ObsaNor
         {
             return ((drgevent.KeyState & 8) == 8) || ((drgevent.KeyState == 0) && ((ModifierKeys & Keys.Control) == Keys.Control));
         }
+        /// <summary>
+        /// Copy of the row with subitems of its own: Mono's Clone leaves the subitems with the original row, so the
+        /// copy's cells are not shown, and drops their tags.
+        /// </summary>
+        protected static ListViewItem CloneItem(ListViewItem item)
+        {
+            ListViewItem lviCopy = new ListViewItem(item.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => new ListViewItem.ListViewSubItem(null, s.Text, s.ForeColor, s.BackColor, s.Font) { Tag = s.Tag }).ToArray(), item.ImageIndex);
+            lviCopy.UseItemStyleForSubItems = item.UseItemStyleForSubItems;
+            lviCopy.Tag = item.Tag;
+            return lviCopy;
+        }
         protected override void OnItemDrag(ItemDragEventArgs e)
         {
             base.OnItemDrag(e);
@@ -248,10 +259,9 @@ namespace ObsaNor
                                 {
                                     CSaGPItemVisuObjektGrafik item = (CSaGPItemVisuObjektGrafik)curAnlage.VISUAL_ENUM.GetItemGrafik((uint)uiNewIDGrafik);
 
-                                    ListViewItem lviCopy = (m_listSelectedViewItem[0].Clone() as ListViewItem);
-                                    // Mono's Clone copies neither the group nor the subitems' tags: both are kept here
+                                    ListViewItem lviCopy = CloneItem(m_listSelectedViewItem[0]);
+                                    // Mono's Clone does not copy the group: it is kept here
                                     lviCopy.Group = m_listSelectedViewItem[0].Group;
-                                    lviCopy.SubItems[lviCopy.SubItems.Count - 1].Tag = GetSortColumn(m_listSelectedViewItem[0])?.Tag;
                                     // The copy gets a fresh tag for the new graphic. The cloned
                                     // subitems, including the sort column, are kept.
                                     lviCopy.Tag = new ItemDpVisuGrid(-1, item.ID, item.Name, "");
@@ -379,7 +389,7 @@ namespace ObsaNor
                                 {
                                     CSaGPItemVisuObjektGrafik item = (CSaGPItemVisuObjektGrafik)curAnlage.VISUAL_ENUM.GetItemGrafik((uint)uiNewIDGrafik);
 
-                                    ListViewItem lviCopy = (m_listSelectedViewItem[0].Clone() as ListViewItem);
+                                    ListViewItem lviCopy = CloneItem(m_listSelectedViewItem[0]);
                                     lviCopy.Tag = new ItemDpVisuGrid(-1, item.ID, item.Name, "");
 
                                     // In V1 the copy is inserted directly before the target in the

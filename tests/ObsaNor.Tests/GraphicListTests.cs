@@ -132,6 +132,8 @@ namespace ObsaNor.Tests
             Assert.Equal("Reserve,Anlagenbild,HK1_Grafik", Rows(wg, Plant));
             Drop(lv, Row(wg, "Web_Info"), Row(wg, "Grafik6"), true);
             Assert.StartsWith("Web_Info,CPY1_Web_Info,", Rows(wg, Own));         // the copy takes the target's place
+            ListViewItem copy = Row(wg, "CPY1_Web_Info");                        // its cells are drawn on its row
+            Assert.All(copy.SubItems.Cast<ListViewItem.ListViewSubItem>(), s => Assert.Equal(copy.Bounds.Y, s.Bounds.Y));
 
             SetRole(wg, new KeyValuePair<ContextMenuStrip, CSaGPItemVisuObjektGrafik>(new ContextMenuStrip(), p.Plant.VISUAL_ENUM.GetItemGrafik(WebInfo)), "miSub__SelectedIndexChanged", 2);
             lv.SelectedItems.Clear();

@@ -291,14 +291,16 @@ namespace ObsaNor.Tests
             using var p = new TestProject();
             Form f = Open(Host(), "PTK", SheetHK1);
 
+            // the cells of a moved or copied row are drawn on its row
+            void CellsOnRow(ListViewItem row) => Assert.All(row.SubItems.Cast<ListViewItem.ListViewSubItem>(), s => Assert.Equal(row.Bounds.Y, s.Bounds.Y));
             Drag(f, new[] { "Anlagenbild" }, "HK1_TVL", false);
             Assert.Equal(new uint[] { Bild, TVL, TVL_SW, 0x18000003, KL, 0x04000001 }, Stored(p.Plant, SheetHK1));
-            ListViewItem moved = Row(f, "Anlagenbild");                    // its cells are drawn on its row
-            Assert.All(moved.SubItems.Cast<ListViewItem.ListViewSubItem>(), s => Assert.Equal(moved.Bounds.Y, s.Bounds.Y));
+            CellsOnRow(Row(f, "Anlagenbild"));
 
             Drag(f, new[] { "Anlagenbild" }, "HK1_KL", true);
             uint idCopy = Stored(p.Plant, SheetHK1)[4];
             Assert.Equal("CPY1_Anlagenbild", Names(f)[4]);
+            CellsOnRow(Row(f, "CPY1_Anlagenbild"));
 
             Lv(f).GetType().GetMethod("OnColumnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(Lv(f), new object[] { new ColumnClickEventArgs(0) });
 
