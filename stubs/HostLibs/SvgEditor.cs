@@ -175,6 +175,8 @@ namespace SVGLibEditor
             var ok = new Button { Text = "OK", Width = 90 };
             var cancel = new Button { Text = "Cancel", Width = 90, DialogResult = DialogResult.Cancel };
             ok.Click += (s, e) => Accept();
+            // Das Fenster ist nicht modal: DialogResult allein schließt es nicht.
+            cancel.Click += (s, e) => Close();
             var buttons = new FlowLayoutPanel { Dock = DockStyle.Bottom, Height = 36, FlowDirection = FlowDirection.RightToLeft };
             buttons.Controls.Add(cancel);
             buttons.Controls.Add(ok);
