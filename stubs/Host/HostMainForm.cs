@@ -76,7 +76,7 @@ namespace ObsaNorHost
 
         #region Formulare öffnen
         /// <summary>Opens the form for ident with its data, as an MDI child; an already open form with the same
-        /// ident and data is brought to the front instead. strDatenIdent (default: strIdent) is the ident handed to
+        /// ident and data re-reads its data and is brought to the front instead. strDatenIdent (default: strIdent) is the ident handed to
         /// SetVisuCfgData: the structure form gets the selected node's kind there.</summary>
         public IFormAnlageVisualization OpenForm(string strIdent, string strAnlage, object data, string strDatenIdent = null)
         {
@@ -85,6 +85,7 @@ namespace ObsaNorHost
             IFormAnlageVisualization existing = m_forms.Values.FirstOrDefault(f => (string)((Form)f.IFrmView).Tag == strKey);
             if (existing != null)
             {
+                existing.RestoreDataInView();
                 ((Form)existing.IFrmView).Activate();
                 return existing;
             }
@@ -166,6 +167,14 @@ namespace ObsaNorHost
                 OpenFromHint(args.Daten as SaVisualCfgHint);
                 // Der Baum behält die Tastatur (F2, Entf), auch wenn ein Formular geöffnet wurde.
                 (source as Control)?.Focus();
+            }
+            else if (args.Hint == EventHint.PROJEKT_CHANGED)
+            {
+                // Die Konfigurationen im Baum zeigen ihre Zuordnung neu, die anderen Formulare der Anlage lesen neu.
+                string strAnlage = Daten.CurrentProjekt.Name;
+                m_mailCli.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.SaPlantNodeName_Changed, strAnlage));
+                foreach (IFormAnlageVisualization frm in m_forms.Values.Where(f => f.IFrmView != source && ((string)((Form)f.IFrmView).Tag).Split('|')[1] == strAnlage).ToList())
+                    frm.RestoreDataInView();
             }
             return 0;
         }

@@ -21,6 +21,7 @@ namespace PluginAnlageVisualization
         object IFrmView { get; }
         void SetVisuCfgData(string strAnlage, string strIdent, object visuData);
         void UpdateFormAnlageVisu();
+        void RestoreDataInView();
     }
 
     /// <summary>The tree control the host docks into its project pane.</summary>
