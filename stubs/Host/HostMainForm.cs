@@ -76,8 +76,8 @@ namespace ObsaNorHost
 
         #region Formulare öffnen
         /// <summary>Opens the form for ident with its data, as an MDI child; an already open form with the same
-        /// ident and data re-reads its data and is brought to the front instead. strDatenIdent (default: strIdent) is the ident handed to
-        /// SetVisuCfgData: the structure form gets the selected node's kind there.</summary>
+        /// ident and data re-reads its data and is brought to the front instead. strDatenIdent (default: strIdent)
+        /// is the ident handed to SetVisuCfgData: the structure form gets the selected node's kind there.</summary>
         public IFormAnlageVisualization OpenForm(string strIdent, string strAnlage, object data, string strDatenIdent = null)
         {
             strDatenIdent = strDatenIdent ?? strIdent;
@@ -173,7 +173,9 @@ namespace ObsaNorHost
                 // Die Konfigurationen im Baum zeigen ihre Zuordnung neu, die anderen Formulare der Anlage lesen neu.
                 string strAnlage = Daten.CurrentProjekt.Name;
                 m_mailCli.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.SaPlantNodeName_Changed, strAnlage));
-                foreach (IFormAnlageVisualization frm in m_forms.Values.Where(f => f.IFrmView != source && ((string)((Form)f.IFrmView).Tag).Split('|')[1] == strAnlage).ToList())
+                // der Schlüssel eines Formulars (Form.Tag) ist "Ident|Anlage|Daten"
+                foreach (IFormAnlageVisualization frm in m_forms.Values
+                    .Where(f => f.IFrmView != source && ((string)((Form)f.IFrmView).Tag).Split('|')[1] == strAnlage).ToList())
                     frm.RestoreDataInView();
             }
             return 0;
