@@ -118,8 +118,8 @@ namespace ObsaNor
                             // For dpId 4660 the text becomes "Name [0x00001234]"; it must match
                             // the list entry format exactly, since matching below compares text
                             // only.
-                            uint dpId = GpConvert.ToUInt(xaDPId.Value);
-                            IBACnet_Object oBacObj = oDpInfo.Value(dpId);
+                            uint dpId = (xaDPId != null) ? GpConvert.ToUInt(xaDPId.Value) : 0;
+                            IBACnet_Object oBacObj = (xaDPId != null) ? oDpInfo.Value(dpId) : null;
                             // An id unknown to oDpInfo yields "---", which matches the
                             // placeholder, so no warning appears in that case.
                             sSelDP = (oBacObj != null) ?
