@@ -2011,6 +2011,7 @@ namespace ObsaNor
                                 if (item != null && item.Tag != null && item.Tag is ItemDpVisuGrid)
                                 {
                                     object obj = objAnl.FbCfg.DP(((ItemDpVisuGrid)item.Tag).ID);
+                                    if (obj == null && IdMgr.GetKennerFromID(((ItemDpVisuGrid)item.Tag).ID) == IDKenner.GrafProKennlinie) obj = objAnl.FbCfg.Kennlinie[((ItemDpVisuGrid)item.Tag).ID];
                                     if (obj != null)
                                     {
                                         if (obj is IXRIRIO.GrafPro.BACnet.IBACnet_Object)
