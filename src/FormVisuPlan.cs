@@ -256,6 +256,7 @@ namespace ObsaNor
 						// Elements added before the failure stay on the canvas. Width and height
 						// keep their previous values.
 						xDoc = null;
+						cfgCanvas.XDoc = null;
 						string strDescr = "Exception: " + exc.Message + "\r\n";
 						strDescr += "\r\nIf this exception mentions an invalid 'x' character, it may well be that a (presumed) bug in the XML libraries is preventing the specified DTD from being parsed properly.  Removing the DTD from the document's DOCTYPE tag may help.";
 						System.Windows.MessageBox.Show(strDescr, "Unable to load document.", System.Windows.MessageBoxButton.OK);
