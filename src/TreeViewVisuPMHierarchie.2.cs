@@ -100,6 +100,7 @@ namespace ObsaNor
                 {
                     System.IO.FileStream stream = new System.IO.FileStream(strPathFileName, System.IO.FileMode.OpenOrCreate);
                     SoapFormatter objSoapFormat = new SoapFormatter();
+                    objSoapFormat.Binder = new LastImportTabBinder();
                     tab = (System.Collections.Hashtable)objSoapFormat.Deserialize(stream);
                     stream.Close();
                     return true;
@@ -112,6 +113,21 @@ namespace ObsaNor
 
             }
             return false;
+        }
+
+        private sealed class LastImportTabBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type t = Type.GetType(typeName + ", " + assemblyName, false);
+                Type e = t;
+                while (e != null && e.IsArray)
+                    e = e.GetElementType();
+                if (e != null && (e == typeof(System.Collections.Hashtable) || e == typeof(object) || e.IsPrimitive || e.IsEnum
+                    || e == typeof(string) || e == typeof(decimal) || e == typeof(DateTime) || e == typeof(Guid)))
+                    return t;
+                throw new System.Runtime.Serialization.SerializationException("Typ nicht zulässig: " + typeName);
+            }
         }
        
 
