@@ -362,9 +362,13 @@ namespace ObsaNor
                 this.ReleaseMouseCapture();
                 // The rectangle's geometry is read before it is removed from the canvas and
                 // dropped.
-                Rect rectSel = new Rect(Canvas.GetLeft(m_rectSelection), Canvas.GetTop(m_rectSelection), m_rectSelection.Width, m_rectSelection.Height);
-                this.Children.Remove(m_rectSelection);
-                m_rectSelection = null;
+                Rect rectSel = Rect.Empty;
+                if (m_rectSelection != null)
+                {
+                    rectSel = new Rect(Canvas.GetLeft(m_rectSelection), Canvas.GetTop(m_rectSelection), m_rectSelection.Width, m_rectSelection.Height);
+                    this.Children.Remove(m_rectSelection);
+                    m_rectSelection = null;
+                }
 
                 this.InvalidateVisual();
                 this.UpdateLayout();
