@@ -468,9 +468,9 @@ namespace ObsaNor
                 if (itemHierarchie != null)
                 {
                     #region PreWriteNote
-                    // The separator is written before an entry is checked, so an entry that turns
-                    // out to be unknown later can leave a trailing comma.
-                    if (iLfdNrHierarchieTempWrite > 1)
+                    // The separator is written only for an entry whose data sheet is known, so
+                    // skipped entries leave no extra comma.
+                    if (iLfdNrHierarchieTempWrite > 1 && tabDatenBlaetter[itemHierarchie.DatenBlattGUID] is CSaGPItemVisuObjektData)
                         sbJsonFile.AppendLine(",");
                     #endregion
 
