@@ -171,8 +171,8 @@ namespace ObsaNor
                                                                         // Every shortcut array ends in "],". The hierarchy
                                                                         // entries that follow do not start with a comma,
                                                                         // because cntHir begins at 1. If there are no
-                                                                        // hierarchy entries, the last comma stays in front
-                                                                        // of the closing brace of visu.
+                                                                        // hierarchy entries, the last comma is removed in
+                                                                        // front of the closing brace of visu.
                                                                         jsonNoVisu.AppendLine("],");
 
                                                                 }
@@ -230,7 +230,7 @@ namespace ObsaNor
                                 // cntHir.
                                 foreach (TreeViewVisuPMHierarchie.ItemVisuHierarchie tmpTreeItem in listHierachie)
                                 {
-                                        if (cntHir > 1)
+                                        if ((cntHir > 1) && (tabNeedDBInStation[tmpTreeItem.DatenBlattGUID] is CSaGPItemVisuObjektData))
                                                 json.AppendLine(",");
 
                                         if (tmpTreeItem is TreeViewVisuPMHierarchie.ItemNodeVisuHierarchie)
@@ -377,6 +377,10 @@ namespace ObsaNor
 
                                 json.AppendLine();
                         }
+
+                        string strVisuEnd = json.ToString().TrimEnd();
+                        if (strVisuEnd.EndsWith(","))
+                                json.Remove(strVisuEnd.Length - 1, 1);
 
                         json.AppendLine("},");
 
@@ -1044,10 +1048,11 @@ namespace ObsaNor
 
                                                 if (kennerId == IXRIRIO.E33_Utils.GrafPro.IDKenner.Grafik_1)
                                                 {
-                                                        // This assumes the info table resolves every
-                                                        // graphics ID to a CSaGProItemVisuObjektGrafik. A
-                                                        // null result would throw at tmpItemV.Name.
+                                                        // When the info table does not resolve the graphics
+                                                        // ID, the name and comment stored in the grid item
+                                                        // are used.
                                                         CSaGPItemVisuObjektGrafik tmpItemV = info.GetTabInfoObject(tmpItemDpVisuGrid.ID) as CSaGPItemVisuObjektGrafik;
+                                                        string strNameV = tmpItemV != null ? tmpItemV.Name : tmpItemDpVisuGrid.Name;
 
 
                                                         if (cnt > 1)
@@ -1056,11 +1061,11 @@ namespace ObsaNor
                                                         json.Append(strForm);
                                                         json.Append("\"0x" + tmp_id_1.ToString("X8") + "\":");
                                                         json.Append(" [ \"");
-                                                        json.Append(tmpItemV.Name);
+                                                        json.Append(strNameV);
                                                         json.Append("\", \"");
 
-                                                        string strKommentar = IXRIRIO.E33_Utils.GrafPro.LangUtils.TranslateCond(tmpItemV.Text.GetFromJsonString("DefaultKommentar", IXRIRIO.E33_Utils.GrafPro.LangUtils.Language));
-                                                        string rcDummyArt = strKommentar.Trim().Length > 0 ? strKommentar : tmpItemV.Name;
+                                                        string strKommentar = tmpItemV != null ? IXRIRIO.E33_Utils.GrafPro.LangUtils.TranslateCond(tmpItemV.Text.GetFromJsonString("DefaultKommentar", IXRIRIO.E33_Utils.GrafPro.LangUtils.Language)) : tmpItemDpVisuGrid.Kommentar;
+                                                        string rcDummyArt = strKommentar.Trim().Length > 0 ? strKommentar : strNameV;
                                                         rcDummyArt = rcDummyArt.ConvertToJsonStringInProjectJsonFile();
 
                                                         json.Append(rcDummyArt);
