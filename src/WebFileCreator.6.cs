@@ -36,7 +36,7 @@ namespace ObsaNor
             {
                 if (item != null)
                 {
-                    if (iWriteDelimiter > 1)
+                    if (iWriteDelimiter > 1 && tabDatenBlaetter[item.DatenBlattGUID] is CSaGPItemVisuObjektData)
                         sbJsonFile.AppendLine(",");
 
                     if (item is ItemNodeVisuHierarchie)
