@@ -1096,23 +1096,25 @@ namespace ObsaNor
                             IDKenner kenn = IdMgr.GetKennerFromID(uiId);
                             // Graphics have no BACnet object. Their name, comment and tooltip come
                             // from the graphic's JSON text, and the web ident is "PV_" plus the
-                            // running number. For example running number 12 gives "PV_12". objGra
-                            // is dereferenced before its null check, so a missing graphic throws.
+                            // running number. For example running number 12 gives "PV_12". A
+                            // graphic without an object in the info table takes the name and
+                            // comment stored in its item.
                             if (kenn == IDKenner.VARIABLE)
                             {
                                 // Grafik-Id
                                 CSaGPItemVisuObjektGrafik objGra = info.GetTabInfoObject(Itm.ID) as CSaGPItemVisuObjektGrafik;
+                                string strNameGra = objGra != null ? objGra.Name : Itm.Name;
                                 // -----
                                 if (cnt5 > 1) sbJson.AppendLine(",");
                                 sbJson.Append(indentTxt4);
                                 sbJson.Append("\"0x" + uiId.ToString("X8") + "\":");
                                 sbJson.Append(" [ \"");
-                                sbJson.Append(objGra.Name);
+                                sbJson.Append(strNameGra);
                                 sbJson.Append("\", \"");
                                 // Kommentar aus dem Grafik-JSON holen
-                                string strKommentar = SaTextExt.GetFromJsonString(objGra.Text, "DefaultKommentar", instLang.Language);
+                                string strKommentar = objGra != null ? SaTextExt.GetFromJsonString(objGra.Text, "DefaultKommentar", instLang.Language) : Itm.Kommentar;
                                 strKommentar = LangUtils.TranslateCond(strKommentar);
-                                sbJson.Append(strKommentar.Trim().Length > 0 ? strKommentar : objGra.Name);
+                                sbJson.Append(strKommentar.Trim().Length > 0 ? strKommentar : strNameGra);
                                 sbJson.Append("\"");
                                 sbJson.Append(", \"" + "" + "\", \"");
                                 // Manuell zugeordneten WebIdent
@@ -1124,7 +1126,7 @@ namespace ObsaNor
                                 sbJson.Append(", \"" + "" + "\", \"" + "" + "\", \"" + "" + "\", \"" + "" + "\", \"" + (objGra != null ? objGra.SecurityRole.Value.ToString() : "0" ) + "\"");
                                 // Beschreibung der Variablen aus dem Grafik-JSON holen...
                                 sbJson.Append(", \"");
-                                string strIdentTxt = SaTextExt.GetFromJsonString(objGra.Text, "Beschreibung", instLang.Language);
+                                string strIdentTxt = objGra != null ? SaTextExt.GetFromJsonString(objGra.Text, "Beschreibung", instLang.Language) : "";
                                 strIdentTxt = LangUtils.TranslateCond(strIdentTxt);
                                 sbJson.Append(strIdentTxt);
                                 sbJson.Append("\"");
@@ -1427,8 +1429,8 @@ namespace ObsaNor
                             sbJson.Append(" [ \"");
                             sbJson.Append(((IBACnet_Object)i_data.Value).Object_Name);
                             sbJson.Append("\", \"");
-                            // The description is inserted without escaping.
-                            sbJson.Append(((IBACnet_Object)i_data.Value).Object_Description);
+                            // The description is inserted with JSON escaping.
+                            sbJson.Append(((IBACnet_Object)i_data.Value).Object_Description.ConvertToJsonStringInProjectJsonFile());
 
                             sbJson.Append("\"");
                             sbJson.Append(", \"" + "" + "\", \"" + "" + "\", " + "0" + ", " + web_Filter + ", \"" + web_Ext + "\", \"" + station.ToString() + "\", " + "\"\"");
