@@ -135,7 +135,7 @@ namespace ObsaNor
                 if (DriveUtil.CreateDirectoryGP(dir))
                 {
                     string strFilename = Path.Combine(dir, "GeneratedGrafikFileTab.dat");
-                    System.IO.FileStream stream = new System.IO.FileStream(strFilename, System.IO.FileMode.OpenOrCreate);
+                    System.IO.FileStream stream = new System.IO.FileStream(strFilename, System.IO.FileMode.Create);
                     System.Runtime.Serialization.Formatters.Soap.SoapFormatter binFormat = new System.Runtime.Serialization.Formatters.Soap.SoapFormatter();
                     binFormat.Serialize(stream, tab);
                     stream.Close();
@@ -601,8 +601,6 @@ namespace ObsaNor
 
         private void WriteDPinJasonFromConfig(ref int iIdx, string strEinschub, ItemDpVisuGrid itemDP, IDpInfo info, Dictionary<uint, object> tabIdsDP, StringBuilder sbJsonFile, LangUtilsDyn instLang = null)
         {
-            if (iIdx > 1)
-                sbJsonFile.AppendLine(",");
             IDKenner kenner = IdMgr.GetKennerFromID(itemDP.ID);
             if (kenner == IDKenner.Var_32Bit_AX || kenner == IDKenner.Var_32Bit_MX || kenner == IDKenner.Par_32Bit_Ersatzwert)
             {
@@ -620,6 +618,8 @@ namespace ObsaNor
                         TabParaField paraValues = itemPara.WerteFeld;
                         if (paraValues.Count > 0)
                         {
+                            if (iIdx > 1)
+                                sbJsonFile.AppendLine(",");
                             iIdx++;
                             sbJsonFile.Append(strEinschub);
                             sbJsonFile.AppendLine("  {");
@@ -668,6 +668,8 @@ namespace ObsaNor
             }
             else
             {
+                if (iIdx > 1)
+                    sbJsonFile.AppendLine(",");
                 sbJsonFile.Append(strEinschub);
                 sbJsonFile.Append("  \"0x" + itemDP.ID.ToString("X8") + "\"");
                 iIdx++;
