@@ -263,7 +263,7 @@ namespace ObsaNor
                     // cnt goes up only when an entry is actually written. A skipped sheet
                     // therefore adds no separator, and a comma comes before every entry after the
                     // first one written.
-                    if (cnt > 1) sbJson.AppendLine(",");
+                    if (cnt > 1 && tabChanges[item.DatenBlattGUID] is CSaGPItemVisuObjektData) sbJson.AppendLine(",");
 
                     if (item is TreeViewVisuPMHierarchie.ItemNodeVisuHierarchie)
                     {
