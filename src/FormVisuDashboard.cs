@@ -595,6 +595,7 @@ namespace ObsaNor
 				m_MailCli = Globals.GrafProMessenger.CreateClient(this);
 
 			//----------------
+			LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
 			LangUtils.Manager.doUpdateLanguage += new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
 			UpdateLanguage();
 			//----------------
@@ -613,6 +614,7 @@ namespace ObsaNor
 				m_MailCli.Terminate();
 				m_MailCli = null;
 			}
+			LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
 		}
 
 		#endregion

@@ -83,6 +83,7 @@ namespace ObsaNor
             if (m_MailCli == null)
                 m_MailCli = Globals.GrafProMessenger.CreateClient(this);
             
+            LangUtils.Manager.doUpdateLanguage -= UpdateLanguage;
             LangUtils.Manager.doUpdateLanguage += UpdateLanguage;
             UpdateLanguage();
         }
@@ -94,6 +95,7 @@ namespace ObsaNor
                 m_MailCli.Terminate();
                 m_MailCli = null;
             }
+            LangUtils.Manager.doUpdateLanguage -= UpdateLanguage;
         }
 
         /// Hilfsfunktion fuer VECtoBG

@@ -1317,6 +1317,7 @@ namespace ObsaNor
         {
             if (m_MailCli == null)
                 m_MailCli = Globals.GrafProMessenger.CreateClient(this);
+            LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
             LangUtils.Manager.doUpdateLanguage += new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
             UpdateLanguage();
         }
@@ -1329,6 +1330,7 @@ namespace ObsaNor
                 m_MailCli.Terminate();
                 m_MailCli = null;
             }
+            LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
         }
 
         // ---------------------------------------------------------------------------------------

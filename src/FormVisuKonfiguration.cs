@@ -57,6 +57,7 @@ namespace ObsaNor
         {
             // The check prevents a second messenger client when Initialize runs more than once.
             if (m_MailCli == null) m_MailCli = Globals.GrafProMessenger.CreateClient(this);
+            LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
             LangUtils.Manager.doUpdateLanguage += new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
             UpdateLanguage();
         }
@@ -68,6 +69,7 @@ namespace ObsaNor
                 m_MailCli.Terminate();
                 m_MailCli = null;  // Rückmeldung abmelden
             }
+            LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
         }
 
         protected override void OnClosed(EventArgs evt)

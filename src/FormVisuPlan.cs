@@ -96,6 +96,7 @@ namespace ObsaNor
 				m_MailCli = Globals.GrafProMessenger.CreateClient(this);
 
 			// every view needs this: automatically update GUI when language changes
+			IXRIRIO.E33_Utils.GrafPro.LangUtils.Manager.doUpdateLanguage -= new IXRIRIO.E33_Utils.GrafPro.CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
 			IXRIRIO.E33_Utils.GrafPro.LangUtils.Manager.doUpdateLanguage += new IXRIRIO.E33_Utils.GrafPro.CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
 
 			UpdateLanguage();  // update GUI with current language
@@ -111,6 +112,7 @@ namespace ObsaNor
 				m_MailCli.Terminate();
 				m_MailCli = null;
 			}
+			IXRIRIO.E33_Utils.GrafPro.LangUtils.Manager.doUpdateLanguage -= new IXRIRIO.E33_Utils.GrafPro.CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
 		}
 
 		/// <summary>

@@ -2630,6 +2630,7 @@ namespace ObsaNor
             if (m_MailCli == null)
                 m_MailCli = Globals.GrafProMessenger.CreateClient(this);
 
+            LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
             LangUtils.Manager.doUpdateLanguage += new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
             UpdateLanguage();
         }
@@ -2641,6 +2642,7 @@ namespace ObsaNor
                 m_MailCli.Terminate();
                 m_MailCli = null;
             }
+            LangUtils.Manager.doUpdateLanguage -= new CLanguageResourceManagerEx.OnUpdateLanguage(UpdateLanguage);
         }
         #endregion: Initialize / Terminate
 
