@@ -21,7 +21,7 @@ namespace ObsaNor.Tests
                 new XAttribute(XNamespace.Xmlns + "ixririo", ns), new XAttribute(ns + "guid", "G1"), new XAttribute(ns + "size", "10 20 50 30"),
                 new XElement(svg + "rect", new XAttribute(ns + "eleNr", "1"), new XAttribute("width", "40"), new XAttribute("height", "20"), new XAttribute("fill", "grey")),
                 new XElement(svg + "text", new XAttribute(ns + "eleNr", "2"), "0.0"),
-                new XElement(ns + "cfg", new XAttribute(ns + "typDP", strTypDP), new XAttribute(ns + "canEdit", strCanEdit), new XAttribute(ns + "id", strId),
+                new XElement(ns + "cfg", new XAttribute(ns + "typDP", strTypDP), new XAttribute(ns + "canEdit", strCanEdit), strId == null ? null : new XAttribute(ns + "id", strId),
                     new XAttribute(ns + "kommentar", ""), new XAttribute(ns + "formatList", FormatList), new XAttribute(ns + "formatUse", "Normal:{1-[fill]-[grey]}"))), false);
         }
 
@@ -32,6 +32,12 @@ namespace ObsaNor.Tests
         public void Dialog_LinksParameterAndAppliesFormat()
         {
             using var p = new TestProject();
+            // An element not linked yet has no id: its dialog shows the placeholder.
+            using (var dlgNew = new DlgFrmPropCfgItem(Element("ANALOG_VALUE", "1", null), p.Plant))
+            {
+                dlgNew.Show();
+                Assert.Equal("---", Find<IXRIRIO.MSGrid.CMSGrid>(dlgNew, g => true).Rows[0].Cells[0].Value);
+            }
             SvgCfgElementXml elem = Element("ANALOG_VALUE", "1", "0x17000002");
             // The canvas opens the dialog on a copy of its element.
             using var dlg = new DlgFrmPropCfgItem(new SvgCfgElementXml(elem.XElem, true), p.Plant);

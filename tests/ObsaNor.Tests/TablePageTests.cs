@@ -228,7 +228,7 @@ namespace ObsaNor.Tests
             combo.SelectedItem = L("$SecRole_Service");
             Assert.Equal(L("$SecRole_Service"), Col(f, "Anlagenbild", 5));
 
-            combo = (ToolStripComboBox)Item(RightClick(f, "HK1_TVL", "HK1_BA", "Anlagenbild"), "GrafPro.FormVisuGrid.Benutzerrolle").DropDownItems[0];
+            combo = (ToolStripComboBox)Item(RightClick(f, "HK1_TVL", "HK1_BA", "HK1_KL", "Anlagenbild"), "GrafPro.FormVisuGrid.Benutzerrolle").DropDownItems[0];
             combo.SelectedItem = L("$SecRole_Bediener");
             Assert.Equal(new[] { L("$SecRole_Bediener"), L("$SecRole_Bediener") }, new[] { Col(f, "HK1_TVL", 5), Col(f, "Anlagenbild", 5) });
 
@@ -236,6 +236,7 @@ namespace ObsaNor.Tests
             Assert.Equal(1, ((CSaGPItemDatenpunkt)anl.FbCfg.DP(TVL)).Benutzerrolle);
             Assert.Equal(1, ((CSaGPItemDatenpunkt)anl.FbCfg.DP(0x18000003)).Benutzerrolle);
             Assert.Equal("$SecRole_Bediener", anl.VISUAL_ENUM.GetItemGrafik(Bild).SecurityRole.Key);
+            Assert.Equal("$SecRole_Bediener", anl.FbCfg.Kennlinie[0x22000001].SecurityRole.Key);   // the curve HK1_KL
         }
 
         // Job 5: delete rows (a graphic open in the editor stays), delete one display format.

@@ -124,6 +124,44 @@ namespace ObsaNor.Tests
             Assert.Equal("LUE_EIN", Row(files["GE6611_Deutsch.json"], "0x18000002")[0]);
         }
 
+        // Stored data the export meets: the last page of a level whose sheet is gone, a list parameter without values,
+        // a shortcut row of a graphic that the plant no longer has, and then a configuration with shortcuts but no
+        // pages. Every JSON text written stays valid, read by a parser that refuses stray commas (Json.NET takes them),
+        // and the graphic's row keeps the name stored with it.
+        [Fact]
+        public void Export_SkippedPagesEmptyListParameterAndRowOfDeletedGraphic_GiveValidJson()
+        {
+            using var p = new TestProject();
+            void AssertStrictJson()
+            {
+                foreach (string strFile in Directory.GetFiles(Path.Combine(p.Folder, "out")))
+                    new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(File.ReadAllText(strFile));
+            }
+            CSaGPItemVisuObjektEnum cfg = p.Plant.VISUAL_ENUM.GetItemEnum(Konf1);
+            cfg.DeleteItemData("15D09D04-6CB2-47F6-B400-DFD25AE0D6DD");     // HK1_Grafik, last page below Heizung
+            cfg.DeleteItemData("80F949ED-5773-4AE5-B60E-B84F6C13D1EE");     // Anlagenbild, last page of the top level
+            ((CSaGPItemListenParameter)p.Plant.FbCfg.PARA.GetParameter(0x04000001)).WerteFeld.Clear();
+            CSaGPItemVisuObjektData sheet = cfg.GetListDatenBlaetter().Single(d => d.Name == "$ProzView_Shortcuts_SollIst");
+            var rows = FormVisuGrid.DeserializeVisuData(sheet.VisuCfgValue);
+            rows.Add(new ItemDpVisuGrid(-1, 0x21000009, "Altbild", ""));
+            sheet.VisuCfgValue = FormVisuGrid.SerializeVisuData(rows);
+
+            var (files, shown) = Export(p);
+
+            Assert.Empty(shown);
+            AssertStrictJson();
+            Assert.Equal(new[] { "Gruppe Heizung", "Gruppe Lueftung", "Uebersicht" }, files["6610.json"]["visu"].Select(t => ((JProperty)t).Name).Skip(3));   // after the shortcuts
+            Assert.Equal("Altbild", Row(files["6610.json"], "0x21000009")[0]);
+            Assert.Equal("Altbild", Row(files["GE6611_Deutsch.json"], "0x21000009")[0]);
+
+            cfg.Hierachie = "";
+            (files, shown) = Export(p);
+
+            Assert.Empty(shown);
+            AssertStrictJson();
+            Assert.Equal(3, files["6610.json"]["visu"].Count());     // the shortcuts alone
+        }
+
         // Issue 10, job 3: a "GF" configuration is refused with nothing made; so is bCreateFiles=true.
         [Fact]
         public void CreateWebKonfigurationString_RefusesGFConfigurationAndCreateFiles()
