@@ -103,16 +103,16 @@ namespace ObsaNor
                         // object, ahead of the hierarchy entries.
                         if ((tabShortcuts != null) && (tabShortcuts.Count > 0))
                         {
-                                int numZuppel;
+                                int numEinschubShortcut;
                                 string strFormat;
                                 CSaGPItemVisuObjektData objDataDB;
                                 ArrayList listDP;
                                 int cntDP;
                                 ItemDpVisuGrid tmpItemDpVisuGrid;
                                 object objTabInfoData;
-                                numZuppel = 3;
+                                numEinschubShortcut = 3;
                                 strFormat = "";
-                                strFormat = strFormat.PadLeft(numZuppel, ' ');
+                                strFormat = strFormat.PadLeft(numEinschubShortcut, ' ');
                                 foreach (KeyValuePair<string, string> strShortcut in tabShortcuts)
                                 {
                                         if (tabNeedDBInStation.ContainsKey(strShortcut.Key))
@@ -132,8 +132,8 @@ namespace ObsaNor
                                                                 // shorter than 3 characters, or one whose first two
                                                                 // characters are not digits, throws here. A number
                                                                 // of 0 or less skips the shortcut.
-                                                                int numProt = int.Parse(strShortcut.Value.Substring(0, 2));
-                                                                if (numProt > 0)
+                                                                int numShortcut = int.Parse(strShortcut.Value.Substring(0, 2));
+                                                                if (numShortcut > 0)
                                                                 {
                                                                         // The returned idHier is never used. The call is
                                                                         // made for its effect on tabMenuNode.
@@ -194,7 +194,7 @@ namespace ObsaNor
                         // shortcut arrays.
                         if (strHierachie.Length > 0)
                         {
-                                int numZupp;
+                                int numEinschubHier;
                                 string strFrm;
                                 ArrayList listHierachie;
                                 string strDiffHierachieName;
@@ -204,17 +204,17 @@ namespace ObsaNor
 
                                 CSaGPItemVisuObjektGrafik objTmpGrafik;
                                 string strLabel0;
-                                uint idLenz;
-                                ItemDpVisuGrid typKennz;
+                                uint idGrafik;
+                                ItemDpVisuGrid tmpItemDpVisuGrid;
                                 int cntElem;
-                                string titleLenz;
-                                ArrayList szProtElem1;
+                                string titleBlatt;
+                                ArrayList listDP;
                                 IDKenner IdKennerTyp;
                                 object objTabInfoData;
 
-                                numZupp = 3;
+                                numEinschubHier = 3;
                                 strFrm = "";
-                                strFrm = strFrm.PadLeft(numZupp, ' ');
+                                strFrm = strFrm.PadLeft(numEinschubHier, ' ');
                                 listHierachie = TreeViewVisuPMHierarchie.DeserializeVisuHierarchie(strHierachie);
                                 // The hash code of the deserialised list is used as a per-run
                                 // suffix to tell apart hierarchy names that would otherwise
@@ -274,7 +274,7 @@ namespace ObsaNor
                                                         sw1.Start();
                                                         // Writes the children of the node into json, inside
                                                         // the braces that were opened here.
-                                                        HelperCreateJsonFromConfig6610(objAnl, info, tabNeedDBInStation, tabAllDP, numZupp,
+                                                        HelperCreateJsonFromConfig6610(objAnl, info, tabNeedDBInStation, tabAllDP, numEinschubHier,
                                                                 tmpNode, json);
 
                                                         dSw1 += sw1.GetSplitTimeInMilliseconds();
@@ -312,16 +312,16 @@ namespace ObsaNor
                                                                 json.Append(strFrm);
                                                                 json.AppendLine("[");
 
-                                                                idLenz = objDatenBlatt.IdGrafik;
+                                                                idGrafik = objDatenBlatt.IdGrafik;
                                                                 // The -1 and the empty comment are passed as they
                                                                 // stand. The ItemDpVisuGrid constructor is not
                                                                 // shown, so what they mean is not stated here.
-                                                                typKennz = new ItemDpVisuGrid(-1, idLenz, objDatenBlatt.Name, "");
-                                                                if (!tabAllDP.ContainsKey(idLenz))
-                                                                        tabAllDP.Add(idLenz, typKennz);
+                                                                tmpItemDpVisuGrid = new ItemDpVisuGrid(-1, idGrafik, objDatenBlatt.Name, "");
+                                                                if (!tabAllDP.ContainsKey(idGrafik))
+                                                                        tabAllDP.Add(idGrafik, tmpItemDpVisuGrid);
 
                                                                 cntElem = 1;
-                                                                WriteDPinJasonFromConfig(ref cntElem, strFrm, typKennz, info, tabAllDP, json, null);
+                                                                WriteDPinJasonFromConfig(ref cntElem, strFrm, tmpItemDpVisuGrid, info, tabAllDP, json, null);
                                                                 json.Append(strFrm);
                                                                 json.Append("]");
 
@@ -329,36 +329,36 @@ namespace ObsaNor
                                                         }
                                                         else
                                                         {
-                                                                titleLenz = objDatenBlatt.Text.GetFromJsonStringEx("DefaultKommentar", objDatenBlatt.Name, IXRIRIO.E33_Utils.GrafPro.LangUtils.Language);
-                                                                if ((titleLenz.Trim() == "-") || (titleLenz.Trim().Length <= 0))
-                                                                        titleLenz = objDatenBlatt.Name;
+                                                                titleBlatt = objDatenBlatt.Text.GetFromJsonStringEx("DefaultKommentar", objDatenBlatt.Name, IXRIRIO.E33_Utils.GrafPro.LangUtils.Language);
+                                                                if ((titleBlatt.Trim() == "-") || (titleBlatt.Trim().Length <= 0))
+                                                                        titleBlatt = objDatenBlatt.Name;
 
-                                                                titleLenz = titleLenz.ConvertToJsonStringInProjectJsonFile();
-                                                                titleLenz = HandleDuplicateHierarchieName(titleLenz, strDiffHierachieName);
+                                                                titleBlatt = titleBlatt.ConvertToJsonStringInProjectJsonFile();
+                                                                titleBlatt = HandleDuplicateHierarchieName(titleBlatt, strDiffHierachieName);
                                                                 json.Append(strFrm);
-                                                                json.AppendLine("\"" + titleLenz + "\":");
+                                                                json.AppendLine("\"" + titleBlatt + "\":");
                                                                 json.Append(strFrm);
                                                                 json.AppendLine("[");
 
                                                                 sw1.Start();
-                                                                szProtElem1 = GetListDPFromCache(objDatenBlatt, info);
+                                                                listDP = GetListDPFromCache(objDatenBlatt, info);
                                                                 // When GetListDPFromCache returns null, the array
                                                                 // stays empty and the closing bracket follows
                                                                 // directly without a blank line.
-                                                                if (szProtElem1 != null)
+                                                                if (listDP != null)
                                                                 {
                                                                         cntElem = 1;
-                                                                        numBlockDP += szProtElem1.Count;
-                                                                        foreach (object objData in szProtElem1)
+                                                                        numBlockDP += listDP.Count;
+                                                                        foreach (object objData in listDP)
                                                                         {
-                                                                                typKennz = ItemDpVisuGrid.ConvertTo(objData, typeof(ItemDpVisuGrid)) as ItemDpVisuGrid;
-                                                                                if (typKennz != null)
+                                                                                tmpItemDpVisuGrid = ItemDpVisuGrid.ConvertTo(objData, typeof(ItemDpVisuGrid)) as ItemDpVisuGrid;
+                                                                                if (tmpItemDpVisuGrid != null)
                                                                                 {
-                                                                                        IdKennerTyp = IXRIRIO.GrafPro.DbUtils.IdMgr.GetKennerFromID(typKennz.ID);
-                                                                                        objTabInfoData = info.GetTabInfoObject(typKennz.ID);
+                                                                                        IdKennerTyp = IXRIRIO.GrafPro.DbUtils.IdMgr.GetKennerFromID(tmpItemDpVisuGrid.ID);
+                                                                                        objTabInfoData = info.GetTabInfoObject(tmpItemDpVisuGrid.ID);
                                                                                         if (objTabInfoData != null || IdKennerTyp == IXRIRIO.E33_Utils.GrafPro.IDKenner.Grafik_1)
                                                                                         {
-                                                                                                WriteDPinJasonFromConfig(ref cntElem, strFrm, typKennz, info, tabAllDP, json, null);
+                                                                                                WriteDPinJasonFromConfig(ref cntElem, strFrm, tmpItemDpVisuGrid, info, tabAllDP, json, null);
                                                                                         }
                                                                                 }
                                                                         }
@@ -409,8 +409,8 @@ namespace ObsaNor
                                 {
                                         if (idMgr.KennerFromID(itemList.Key) == IXRIRIO.E33_Utils.GrafPro.IDKenner.Grafik_1)
                                         {
-                                                ItemDpVisuGrid tmgItemGrid = itemList.Value as ItemDpVisuGrid;
-                                                if ((tmgItemGrid != null) && (tmgItemGrid.ID == itemList.Key))
+                                                ItemDpVisuGrid tmpItemGrid = itemList.Value as ItemDpVisuGrid;
+                                                if ((tmpItemGrid != null) && (tmpItemGrid.ID == itemList.Key))
                                                         tabGrafik.Add(new ItemDpVisuGrid(itemList.Value as ItemDpVisuGrid));
                                         }
                                 }
@@ -779,9 +779,9 @@ namespace ObsaNor
                         json.AppendLine("\"id\":");
                         json.AppendLine("{");
 
-                        int numZuppe = 3;
+                        int numEinschub = 3;
                         string strForm = "";
-                        strForm = strForm.PadLeft(numZuppe, ' ');
+                        strForm = strForm.PadLeft(numEinschub, ' ');
 
                         int cnt = 1;
                         int numMultiState = 0;
@@ -791,19 +791,19 @@ namespace ObsaNor
                         {
                                 uint tmp_id_1 = item1.Key;
 
-                                IBACnet_Object objSam = null;
+                                IBACnet_Object objBACnet = null;
 
                                 IDpData objData = info.GetTabInfoObject(tmp_id_1) as IDpData;
 
                                 if (objData != null)
                                 {
-                                        objSam = objData.Value as IBACnet_Object;
+                                        objBACnet = objData.Value as IBACnet_Object;
                                 }
 
                                 if (item1.Value != null && item1.Value is ItemDpVisuGrid)
                                 {
                                         ItemDpVisuGrid tmpItemDpVisuGrid = (ItemDpVisuGrid)item1.Value;
-                                        // The list-parameter element check comes before the objSam
+                                        // The list-parameter element check comes before the objBACnet
                                         // check. A list element is always written in this form,
                                         // even when its ID also resolves to a BACnet object.
                                         if (tmpItemDpVisuGrid is ItemLParaElemVisuGrid)
@@ -840,7 +840,7 @@ namespace ObsaNor
 
                                                         if ((tmpDP != null) && (tmpDP.Value != null) && (tmpDP.Value is CSaGPItemParameter))
                                                         {
-                                                                CSaGPItemParameter tmpVisuItemDpVisuGrid = (CSaGPItemParameter)tmpDP.Value;
+                                                                CSaGPItemParameter tmpParaParent = (CSaGPItemParameter)tmpDP.Value;
 
                                                                 uint tmpIdxStation = 0;
                                                                 // Prefers the station being built. Otherwise it
@@ -867,7 +867,7 @@ namespace ObsaNor
                                                                         if (!tabPara.ContainsKey(tmpIdxStation))
                                                                                 tabPara.Add(tmpIdxStation, null);
 
-                                                                        if (tmpVisuItemDpVisuGrid.Object_Type == BACnet_Object_Type.ANALOG_LIST)
+                                                                        if (tmpParaParent.Object_Type == BACnet_Object_Type.ANALOG_LIST)
                                                                         {
                                                                                 Ixririo_BACnetXmlAtt tmpLPara_Property = new IXRIRIO.GrafPro.BACnet.Ixririo_BACnetXmlAtt(((ItemLParaElemVisuGrid)tmpItemDpVisuGrid).PropLParaElem);
 
@@ -876,7 +876,7 @@ namespace ObsaNor
                                                                                         case BACnet_Object_Type.ANALOG_VALUE:
                                                                                                 {
                                                                                                         //DP in L-PARA
-                                                                                                        Ixririo_BACnetXmlAtt tmpItem_Property = new IXRIRIO.GrafPro.BACnet.Ixririo_BACnetXmlAtt(tmpVisuItemDpVisuGrid.Eigenschaften);
+                                                                                                        Ixririo_BACnetXmlAtt tmpItem_Property = new IXRIRIO.GrafPro.BACnet.Ixririo_BACnetXmlAtt(tmpParaParent.Eigenschaften);
 
                                                                                                         // The element's own max, min and units take
                                                                                                         // precedence, and the parent parameter's properties
@@ -964,7 +964,7 @@ namespace ObsaNor
                                                                                                 }
                                                                                 }
                                                                         }
-                                                                        else if (tmpVisuItemDpVisuGrid.Object_Type == BACnet_Object_Type.BINARY_LIST)
+                                                                        else if (tmpParaParent.Object_Type == BACnet_Object_Type.BINARY_LIST)
                                                                         {
                                                                                 Ixririo_BACnetXmlAtt tmpLPara_Property = new IXRIRIO.GrafPro.BACnet.Ixririo_BACnetXmlAtt(((ItemLParaElemVisuGrid)tmpItemDpVisuGrid).PropLParaElem);
 
@@ -1002,7 +1002,7 @@ namespace ObsaNor
                                                 json.Append(" ]");
                                                 cnt++;
                                         }
-                                        else if (objSam != null)
+                                        else if (objBACnet != null)
                                         {
                                                 if (cnt > 1)
                                                         json.AppendLine(",");
@@ -1010,25 +1010,25 @@ namespace ObsaNor
                                                 json.Append(strForm);
                                                 json.Append("\"0x" + tmp_id_1.ToString("X8") + "\":");
                                                 json.Append(" [ \"");
-                                                json.Append(objSam.Object_Name);
+                                                json.Append(objBACnet.Object_Name);
                                                 json.Append("\", \"");
 
-                                                String strDummyArt = "";
+                                                String strKommentarEST = "";
 
                                                 // When a curve comment collected for this object
                                                 // exists, its Key wins, then its Value, and only
                                                 // then the object's own description.
-                                                if (tabTexteEST.ContainsKey(objSam.Object_Identifier))
+                                                if (tabTexteEST.ContainsKey(objBACnet.Object_Identifier))
                                                 {
-                                                        strDummyArt = tabTexteEST[objSam.Object_Identifier].Key.Trim();
-                                                        if (strDummyArt.Length <= 0)
-                                                                strDummyArt = tabTexteEST[objSam.Object_Identifier].Value.Trim();
+                                                        strKommentarEST = tabTexteEST[objBACnet.Object_Identifier].Key.Trim();
+                                                        if (strKommentarEST.Length <= 0)
+                                                                strKommentarEST = tabTexteEST[objBACnet.Object_Identifier].Value.Trim();
                                                 }
 
-                                                string rcDummyArt = strDummyArt.Length > 0 ? strDummyArt : objSam.Object_Description;
-                                                rcDummyArt = rcDummyArt.ConvertToJsonStringInProjectJsonFile();
+                                                string strKommentarJson = strKommentarEST.Length > 0 ? strKommentarEST : objBACnet.Object_Description;
+                                                strKommentarJson = strKommentarJson.ConvertToJsonStringInProjectJsonFile();
 
-                                                json.Append(rcDummyArt);
+                                                json.Append(strKommentarJson);
                                                 json.Append("\"");
 
                                                 sw2_1.Start();
@@ -1065,10 +1065,10 @@ namespace ObsaNor
                                                         json.Append("\", \"");
 
                                                         string strKommentar = tmpItemV != null ? IXRIRIO.E33_Utils.GrafPro.LangUtils.TranslateCond(tmpItemV.Text.GetFromJsonString("DefaultKommentar", IXRIRIO.E33_Utils.GrafPro.LangUtils.Language)) : tmpItemDpVisuGrid.Kommentar;
-                                                        string rcDummyArt = strKommentar.Trim().Length > 0 ? strKommentar : strNameV;
-                                                        rcDummyArt = rcDummyArt.ConvertToJsonStringInProjectJsonFile();
+                                                        string strKommentarJson = strKommentar.Trim().Length > 0 ? strKommentar : strNameV;
+                                                        strKommentarJson = strKommentarJson.ConvertToJsonStringInProjectJsonFile();
 
-                                                        json.Append(rcDummyArt);
+                                                        json.Append(strKommentarJson);
                                                         json.Append("\"");
                                                         json.Append(", \"");
                                                         json.Append("");
@@ -1116,10 +1116,9 @@ namespace ObsaNor
                                                         string rcStr = (tmpItemK != null ?
                                                            IXRIRIO.E33_Utils.GrafPro.LangUtils.TranslateCond(tmpItemK.Text.GetFromJsonString("DefaultKommentar", IXRIRIO.E33_Utils.GrafPro.LangUtils.Language)) : tmpItemDpVisuGrid.Kommentar);
 
-                                                        string rcDummyArt = rcStr;
-                                                        rcDummyArt = rcDummyArt.ConvertToJsonStringInProjectJsonFile();
+                                                        string strKommentarJson = rcStr.ConvertToJsonStringInProjectJsonFile();
 
-                                                        json.Append(rcDummyArt);
+                                                        json.Append(strKommentarJson);
                                                         json.Append("\"");
                                                         json.Append(", \"");
                                                         json.Append("");
@@ -1173,13 +1172,13 @@ namespace ObsaNor
                                                         if (!tabPara.ContainsKey(tmpIndex2))
                                                                 tabPara.Add(tmpIndex2, null);
 
-                                                        double dTmp = GpConvert.ToDouble(tmpItemVirtualLParameter.Max);
-                                                        double dTmp1 = GpConvert.ToDouble(tmpItemVirtualLParameter.Min);
-                                                        string Text3 = "";
+                                                        double dMax = GpConvert.ToDouble(tmpItemVirtualLParameter.Max);
+                                                        double dMin = GpConvert.ToDouble(tmpItemVirtualLParameter.Min);
+                                                        string strEinheit = "";
                                                         string szEinheit = tmpItemVirtualLParameter.Units;
 
                                                         if (szEinheit.IndexOf("$dim_no-units") < 0)
-                                                                Text3 = IXRIRIO.E33_Utils.GrafPro.LangUtils.Translate(szEinheit, 2);
+                                                                strEinheit = IXRIRIO.E33_Utils.GrafPro.LangUtils.Translate(szEinheit, 2);
 
                                                         if (cnt > 1)
                                                                 json.AppendLine(",");
@@ -1192,21 +1191,20 @@ namespace ObsaNor
 
                                                         string strKommentar = IXRIRIO.E33_Utils.GrafPro.LangUtils.TranslateCond(tmpItemVirtualLParameter.Text.GetFromJsonString("DefaultKommentar",
                                                                                                             IXRIRIO.E33_Utils.GrafPro.LangUtils.Language));
-                                                        string rcDummyArt = strKommentar;
-                                                        rcDummyArt = rcDummyArt.ConvertToJsonStringInProjectJsonFile();
+                                                        string strKommentarJson = strKommentar.ConvertToJsonStringInProjectJsonFile();
 
-                                                        json.Append(rcDummyArt);
+                                                        json.Append(strKommentarJson);
                                                         json.Append("\"");
                                                         json.Append(", \"");
                                                         json.Append("");
                                                         json.Append("\", \"");
 
-                                                        json.Append(Text3);
+                                                        json.Append(strEinheit);
                                                         json.Append("\", ");
 
-                                                        json.Append(dTmp1.ToString("F5").Replace(',', '.'));
+                                                        json.Append(dMin.ToString("F5").Replace(',', '.'));
                                                         json.Append(", ");
-                                                        json.Append(dTmp.ToString("F5").Replace(',', '.'));
+                                                        json.Append(dMax.ToString("F5").Replace(',', '.'));
                                                         json.Append(", \"");
                                                         json.Append(tmpItemVirtualLParameter.WebIdent);
                                                         json.Append("\", \"");
@@ -1266,10 +1264,9 @@ namespace ObsaNor
 
                                                         string strKommentar = IXRIRIO.E33_Utils.GrafPro.LangUtils.TranslateCond(tmpItemVirtualLPara.Text.GetFromJsonString("DefaultKommentar",
                                                                                                             IXRIRIO.E33_Utils.GrafPro.LangUtils.Language));
-                                                        string rcDummyArt = strKommentar;
-                                                        rcDummyArt = rcDummyArt.ConvertToJsonStringInProjectJsonFile();
+                                                        string strKommentarJson = strKommentar.ConvertToJsonStringInProjectJsonFile();
 
-                                                        json.Append(rcDummyArt);
+                                                        json.Append(strKommentarJson);
                                                         json.Append("\"");
                                                         json.Append(", \"");
                                                         json.Append("");
@@ -1317,9 +1314,9 @@ namespace ObsaNor
                         json.AppendLine("\"IP\":");
                         json.AppendLine("{");
 
-                        numZuppe = 3;
+                        numEinschub = 3;
                         strForm = "";
-                        strForm = strForm.PadLeft(numZuppe, ' ');
+                        strForm = strForm.PadLeft(numEinschub, ' ');
 
                         cnt = 1;
 
