@@ -217,8 +217,7 @@ namespace ObsaNor
 		public string FrmAccessString()
 		{
 			// Diese Forms referenzieren
-			string KKName = "KK :" + m_strGUID;
-			return KKName;
+			return "KK :" + m_strGUID;
 		}
 
 		public System.Drawing.Image Image

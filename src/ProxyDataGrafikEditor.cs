@@ -718,8 +718,8 @@ namespace ObsaNor
                         case BACnet_Object_Type.OBJECT_LISTENPARAB:
                         case BACnet_Object_Type.OBJECT_BINARY_VALUE_Multistate: {
                             Dictionary<int, string> tabErstzext = new Dictionary<int, string>();
-                            string Erstzext0 = ManageEST.TranslateEST((int)0, ixririo_BACnetXmlAtt.txt0, null);
-                            string Erstzext1 = ManageEST.TranslateEST((int)1, ixririo_BACnetXmlAtt.txt1, null);
+                            string Erstzext0 = ManageEST.TranslateEST(0, ixririo_BACnetXmlAtt.txt0, null);
+                            string Erstzext1 = ManageEST.TranslateEST(1, ixririo_BACnetXmlAtt.txt1, null);
                             // Binary states always produce keys 0 and 1. A missing translation
                             // falls back to "(0)" or "(1)".
                             tabErstzext.Add(0, Erstzext0 != null ? Erstzext0 : "(0)");
@@ -737,8 +737,8 @@ namespace ObsaNor
                                     // Positions that GetAt cannot read are left out, so the key
                                     // set can have gaps.
                                     if (oBACnetAttList.GetAt(ref txt, (uint)i)) {
-                                        string strErstzext = ManageEST.TranslateEST((int)i, txt, null);
-                                        tabErstzext.Add((int)i, strErstzext);
+                                        string strErstzext = ManageEST.TranslateEST(i, txt, null);
+                                        tabErstzext.Add(i, strErstzext);
                                     }
                                 }
                             }

@@ -848,8 +848,8 @@ namespace ObsaNor
                                                                 // usage table, in hash order. If no station is
                                                                 // non-zero, the value stays 0 and the generic block
                                                                 // is used.
-                                                                if (tmpDP.TabValueUsedInStation.ContainsKey((UInt32)uiStationBuild))
-                                                                        tmpIdxStation = (UInt32)uiStationBuild;
+                                                                if (tmpDP.TabValueUsedInStation.ContainsKey(uiStationBuild))
+                                                                        tmpIdxStation = uiStationBuild;
                                                                 else
                                                                 {
                                                                         IDictionaryEnumerator tmpEnum = tmpDP.TabValueUsedInStation.GetEnumerator();
@@ -1153,8 +1153,8 @@ namespace ObsaNor
                                         if (tmpVisu != null)
                                         {
                                                 uint tmpIndex2 = 0;
-                                                if (tmpVisu.TabValueUsedInStation.ContainsKey((UInt32)uiStationBuild))
-                                                        tmpIndex2 = (UInt32)uiStationBuild;
+                                                if (tmpVisu.TabValueUsedInStation.ContainsKey(uiStationBuild))
+                                                        tmpIndex2 = uiStationBuild;
                                                 else
                                                 {
                                                         IDictionaryEnumerator tmpEnum = tmpVisu.TabValueUsedInStation.GetEnumerator();
@@ -1226,8 +1226,8 @@ namespace ObsaNor
                                         if (tmpVisu != null)
                                         {
                                                 uint tmpIndex2 = 0;
-                                                if (tmpVisu.TabValueUsedInStation.ContainsKey((UInt32)uiStationBuild))
-                                                        tmpIndex2 = (UInt32)uiStationBuild;
+                                                if (tmpVisu.TabValueUsedInStation.ContainsKey(uiStationBuild))
+                                                        tmpIndex2 = uiStationBuild;
                                                 else
                                                 {
                                                         IDictionaryEnumerator tmpEnum = tmpVisu.TabValueUsedInStation.GetEnumerator();

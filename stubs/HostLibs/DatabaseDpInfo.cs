@@ -149,7 +149,7 @@ namespace IXRIRIO.GrafPro.DataBase
         public object GetListenParameterItemObject(uint uiId)
         {
             TabParaFieldItem item = Fb.PARA.GetItemListenParameter(out uint uiParaId, out _, uiId);
-            return item != null ? (object)new KeyValuePair<uint, TabParaFieldItem>(uiParaId, item) : null;
+            return item != null ? new KeyValuePair<uint, TabParaFieldItem>(uiParaId, item) : null;
         }
 
         public string TranslateEST(int iIndex, string strText, LangUtilsDyn lang) => ManageEST.TranslateEST(iIndex, strText, lang);
