@@ -29,12 +29,12 @@ namespace ObsaNor
         private System.Text.StringBuilder CreateJsonFromConfigGE6611(IXRIRIO.E33_Utils.GrafPro.LangUtilsDyn instLang, IXRIRIO.GrafPro.DataBase.Anlage objAnl, SaPluginInterface.IDpInfo info, IXRIRIO.GrafPro.Bibliothek.CSaGPItemVisuObjektEnum oVisu, uint uiStationBuild, DateTime dtCreationSymTab)
         {
             // Zähler für die Mehrfachzustände (werden per ref an TranslateEST übergeben)
-            int noColMin = 0;
-            // Kept apart from noColMin so the parameter-list and the alarm-value multi-state
+            int numMultiState = 0;
+            // Kept apart from numMultiState so the parameter-list and the alarm-value multi-state
             // branches count on their own. Both are passed by ref to TranslateEST and never reset,
             // so within one call the value builds up across all data points that go through that
             // branch.
-            int noColMin2 = 0;
+            int numMultiStateAlarm = 0;
             // StringBuilder für die Rückgabe, Cache für benötigte Daten und Liste für die Sichtbarkeits-Abhängigkeiten
             StringBuilder sbJson = new StringBuilder();
             // Key is the data point ID and value is its display item, either an ItemDpVisuGrid, an
@@ -743,7 +743,7 @@ namespace ObsaNor
                 // a null tmp.
                 Ixririo_BACnetXmlAtt baclist = new Ixririo_BACnetXmlAtt(tmp.Eigenschaften);
                 // -----------------------
-                JsonSerializerSettings jasonSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Include, TypeNameHandling = TypeNameHandling.None, TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple };
+                JsonSerializerSettings jsonSettings = new JsonSerializerSettings { NullValueHandling = NullValueHandling.Include, TypeNameHandling = TypeNameHandling.None, TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple };
                 //
                 string visibilityDependency = baclist.GetBACnetProp("VisibilityDependency");
                 if (!string.IsNullOrWhiteSpace(visibilityDependency))
@@ -753,7 +753,7 @@ namespace ObsaNor
                         // The dependency is stored as hex-encoded JSON. Decoding or parsing errors
                         // are swallowed, and the menu is then written with no dependency.
                         string o = SFU.DecodeFromHexString(visibilityDependency);
-                        tabDepItem = JsonConvert.DeserializeObject(o, typeof(SourceDpVisibilityDependency), jasonSettings) as SourceDpVisibilityDependency;
+                        tabDepItem = JsonConvert.DeserializeObject(o, typeof(SourceDpVisibilityDependency), jsonSettings) as SourceDpVisibilityDependency;
                     }
                     catch (Exception) { }
                     // Abhängigkeits-Datenpunkt für den Oskar-Block merken
@@ -899,13 +899,13 @@ namespace ObsaNor
                                 if (OskarDataEck.Object_Type == IXRIRIO.GrafPro.BACnet.BACnet_Object_Type.OBJECT_PARAMETER_LIST)
                                 {
                                     // Eigenschaften des Elements, sonst die des Listenparameters
-                                    Ixririo_BACnetXmlAtt clsPose;
+                                    Ixririo_BACnetXmlAtt propElem;
                                     // If the element has its own properties they win. Otherwise it
                                     // inherits those of the list parameter.
-                                    if (itmLPara.PropLParaElem.Trim().Length > 0) clsPose = new Ixririo_BACnetXmlAtt(itmLPara.PropLParaElem);
-                                    else clsPose = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
+                                    if (itmLPara.PropLParaElem.Trim().Length > 0) propElem = new Ixririo_BACnetXmlAtt(itmLPara.PropLParaElem);
+                                    else propElem = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
                                     //--------
-                                    switch (clsPose.GetBACnetTyp())
+                                    switch (propElem.GetBACnetTyp())
                                     {
                                         case BACnet_Object_Type.OBJECT_ANALOG_VALUE:
                                         case BACnet_Object_Type.OBJECT_PARAMETER_LIST:
@@ -919,13 +919,13 @@ namespace ObsaNor
                                             // For example 0.0250000001 becomes "0.025".
                                             double dScrollSchritt = 0.01;
                                             if (dicTabScroll.ContainsKey(itmLPara.ID)) dScrollSchritt = dicTabScroll[itmLPara.ID];
-                                            Ixririo_BACnetXmlAtt origBacObj1 = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
+                                            Ixririo_BACnetXmlAtt propListPara = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
                                             // Each limit and the unit come from the element when
                                             // it sets them, and from the list parameter otherwise.
-                                            double fMax = clsPose.Have_Max_Pres_Value ? clsPose.Max_Pres_Value : origBacObj1.Max_Pres_Value;
-                                            double fMin = clsPose.Have_Min_Pres_Value ? clsPose.Min_Pres_Value : origBacObj1.Min_Pres_Value;
+                                            double fMax = propElem.Have_Max_Pres_Value ? propElem.Max_Pres_Value : propListPara.Max_Pres_Value;
+                                            double fMin = propElem.Have_Min_Pres_Value ? propElem.Min_Pres_Value : propListPara.Min_Pres_Value;
                                             string strDimTxt = "";
-                                            string strDim = clsPose.Have_Units ? clsPose.Units : origBacObj1.Units;
+                                            string strDim = propElem.Have_Units ? propElem.Units : propListPara.Units;
                                             // A unit containing the "$dim_no-units" marker stays
                                             // empty. Other units are translated.
                                             if (strDim.IndexOf("$dim_no-units") < 0)
@@ -948,8 +948,8 @@ namespace ObsaNor
                                         case BACnet_Object_Type.OBJECT_BINARY_VALUE:
                                             Dictionary<uint, int> dicTab2 = info.CreateTabDpToRole(false);
                                             int iSecRole2 = (dicTab2.ContainsKey(itmLPara.ID) ? dicTab2[itmLPara.ID] : GrafProSecurityRoles.GetSecRoleDefault.Value);
-                                            string strLangText0 = clsPose.Have_txt0 ? clsPose.txt0 : "(0)";
-                                            string strLangText1 = clsPose.Have_txt1 ? clsPose.txt1 : "(1)";
+                                            string strLangText0 = propElem.Have_txt0 ? propElem.txt0 : "(0)";
+                                            string strLangText1 = propElem.Have_txt1 ? propElem.txt1 : "(1)";
                                             string strLangText0Web = info.TranslateEST(0, strLangText0, instLang);
                                             string strLangText1Web = info.TranslateEST(1, strLangText1, instLang);
                                             // <--- 
@@ -969,14 +969,14 @@ namespace ObsaNor
                                         case BACnet_Object_Type.OBJECT_MULTI_STATE_VALUE:
                                             Dictionary<uint, int> dicTab3 = info.CreateTabDpToRole(false);
                                             int iSecRole3 = (dicTab3.ContainsKey(itmLPara.ID) ? dicTab3[itmLPara.ID] : GrafProSecurityRoles.GetSecRoleDefault.Value);
-                                            StringBuilder sbTotalColTxt = info.TranslateEST(ref noColMin, clsPose.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
+                                            StringBuilder sbMultiStateTxt = info.TranslateEST(ref numMultiState, propElem.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
                                             // WebTyp = PM
                                             sbData = new StringBuilder();
                                             sbData.Append(", \"" + "" + "\", ");
-                                            // The upper limit is noColMin - 1. This is right only
-                                            // while TranslateEST leaves noColMin at the number of
+                                            // The upper limit is numMultiState - 1. This is right only
+                                            // while TranslateEST leaves numMultiState at the number of
                                             // states, for example 4 states give a maximum of 3.
-                                            sbData.Append("\"" + sbTotalColTxt.ToString() + "\", " + "0" + ", " + (noColMin - 1) + ", \"" + "PM" + "\", \"" + idSta.ToString() + "\", " + "\"\"");
+                                            sbData.Append("\"" + sbMultiStateTxt.ToString() + "\", " + "0" + ", " + (numMultiState - 1) + ", \"" + "PM" + "\", \"" + idSta.ToString() + "\", " + "\"\"");
                                             // Oskar-Data....
                                             KeyValuePair<string, string> kkOskarData3 = CalcOskarComplete(myParentOskarData, itmLPara.ID, tabVisibilityDependency);
                                             sbData.Append(", \"" + "" + "\", \"" + "" + "\", \"" + kkOskarData3.Key + "\", \"" + kkOskarData3.Value + "\", \"" + iSecRole3.ToString() + "\", \"" + strIdentTxt + "\"");
@@ -986,18 +986,18 @@ namespace ObsaNor
                                 else if (OskarDataEck.Object_Type == IXRIRIO.GrafPro.BACnet.BACnet_Object_Type.OBJECT_FILE_FORMAT)
                                 {
                                     // Eigenschaften des Elements, sonst die des Listenparameters
-                                    Ixririo_BACnetXmlAtt clsPose;
-                                    if (itmLPara.PropLParaElem.Trim().Length > 0) clsPose = new Ixririo_BACnetXmlAtt(itmLPara.PropLParaElem);
-                                    else clsPose = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
+                                    Ixririo_BACnetXmlAtt propElem;
+                                    if (itmLPara.PropLParaElem.Trim().Length > 0) propElem = new Ixririo_BACnetXmlAtt(itmLPara.PropLParaElem);
+                                    else propElem = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
                                     //--------
-                                    switch (clsPose.GetBACnetTyp())
+                                    switch (propElem.GetBACnetTyp())
                                     {
                                         case BACnet_Object_Type.OBJECT_BINARY_VALUE:
                                         case BACnet_Object_Type.OBJECT_FILE_FORMAT:
                                             Dictionary<uint, int> dicTab2 = info.CreateTabDpToRole(false);
                                             int iSecRole2 = (dicTab2.ContainsKey(itmLPara.ID) ? dicTab2[itmLPara.ID] : GrafProSecurityRoles.GetSecRoleDefault.Value);
-                                            string strLangText0 = clsPose.Have_txt0 ? clsPose.txt0 : "(0)";
-                                            string strLangText1 = clsPose.Have_txt1 ? clsPose.txt1 : "(1)";
+                                            string strLangText0 = propElem.Have_txt0 ? propElem.txt0 : "(0)";
+                                            string strLangText1 = propElem.Have_txt1 ? propElem.txt1 : "(1)";
                                             string strLangText0Web = info.TranslateEST(0, strLangText0, instLang);
                                             string strLangText1Web = info.TranslateEST(1, strLangText1, instLang);
                                             // <--- 
@@ -1016,21 +1016,21 @@ namespace ObsaNor
                                 else if (OskarDataEck.Object_Type == IXRIRIO.GrafPro.BACnet.BACnet_Object_Type.OBJECT_ALARM_VALUE)
                                 {
                                     // Eigenschaften des Elements, sonst die des Listenparameters
-                                    Ixririo_BACnetXmlAtt clsPose;
-                                    if (itmLPara.PropLParaElem.Trim().Length > 0) clsPose = new Ixririo_BACnetXmlAtt(itmLPara.PropLParaElem);
-                                    else clsPose = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
+                                    Ixririo_BACnetXmlAtt propElem;
+                                    if (itmLPara.PropLParaElem.Trim().Length > 0) propElem = new Ixririo_BACnetXmlAtt(itmLPara.PropLParaElem);
+                                    else propElem = new Ixririo_BACnetXmlAtt(OskarDataEck.Eigenschaften);
                                     //--------
-                                    switch (clsPose.GetBACnetTyp())
+                                    switch (propElem.GetBACnetTyp())
                                     {
                                         case BACnet_Object_Type.OBJECT_MULTI_STATE_VALUE:
                                         case BACnet_Object_Type.OBJECT_ALARM_VALUE:
                                             Dictionary<uint, int> dicTab3 = info.CreateTabDpToRole(false);
                                             int iSecRole3 = (dicTab3.ContainsKey(itmLPara.ID) ? dicTab3[itmLPara.ID] : GrafProSecurityRoles.GetSecRoleDefault.Value);
-                                            StringBuilder sbTotalColTxt = info.TranslateEST(ref noColMin2, clsPose.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
+                                            StringBuilder sbMultiStateTxt = info.TranslateEST(ref numMultiStateAlarm, propElem.GetBACnetPropMultiStateTxtList(), StrSepEST, instLang);
                                             // WebTyp = PM
                                             sbData = new StringBuilder();
                                             sbData.Append(", \"" + "" + "\", ");
-                                            sbData.Append("\"" + sbTotalColTxt.ToString() + "\", " + "0" + ", " + (noColMin2 - 1) + ", \"" + "PM" + "\", \"" + idSta.ToString() + "\", " + "\"\"");
+                                            sbData.Append("\"" + sbMultiStateTxt.ToString() + "\", " + "0" + ", " + (numMultiStateAlarm - 1) + ", \"" + "PM" + "\", \"" + idSta.ToString() + "\", " + "\"\"");
 
                                             // Oskar-Data....
                                             KeyValuePair<string, string> kkOskarData = CalcOskarComplete(myParentOskarData, itmLPara.ID, tabVisibilityDependency);
