@@ -547,10 +547,10 @@ namespace ObsaNor
                                     tabIdsDP.Add(uiGrafikID, iDPVisuGrid);
 
                                 // The running number starts at 1 for each array;
-                                // WriteDPinJasonFromConfig gets it by reference so it can advance
+                                // WriteDPinJsonFromConfig gets it by reference so it can advance
                                 // it.
                                 int iHelperWriteLfdBasedOne = 1;
-                                WriteDPinJasonFromConfig(ref iHelperWriteLfdBasedOne, strEinr, iDPVisuGrid, info, tabIdsDP, sbJsonFile);
+                                WriteDPinJsonFromConfig(ref iHelperWriteLfdBasedOne, strEinr, iDPVisuGrid, info, tabIdsDP, sbJsonFile);
 
                                 sbJsonFile.Append(strEinr);
                                 sbJsonFile.Append("]");
@@ -588,7 +588,7 @@ namespace ObsaNor
                                             // of kind MB, which are written anyway.
                                             if (((oBakItemInfo != null) || (iKenner == IDKenner.MB)))
                                             {
-                                                WriteDPinJasonFromConfig(ref iLfdNrDP, strEinr, dpDVG, info, tabIdsDP, sbJsonFile);
+                                                WriteDPinJsonFromConfig(ref iLfdNrDP, strEinr, dpDVG, info, tabIdsDP, sbJsonFile);
                                             }
                                         }
                                     }

@@ -105,7 +105,7 @@ namespace ObsaNor
                                             // info object, so such entries are not dropped.
                                             if (objGetTabInfoObject != null || idKenner == IDKenner.keTextReferenz/*für "SPARE"-Adernr*/)
                                             {
-                                                WriteDPinJasonFromConfig(ref iWriteDelimiterElem, sEinschubSpaces, itemDPLocal, info, tabIdsDP, sbJsonFile, instLang);
+                                                WriteDPinJsonFromConfig(ref iWriteDelimiterElem, sEinschubSpaces, itemDPLocal, info, tabIdsDP, sbJsonFile, instLang);
                                             }
                                         }
                                     }

@@ -144,7 +144,7 @@ namespace ObsaNor
                                                                         jsonNoVisu.Append(strFormat);
                                                                         jsonNoVisu.AppendLine("[");
                                                                         // cntDP starts at 1 for each array and is passed by
-                                                                        // reference, so WriteDPinJasonFromConfig can decide
+                                                                        // reference, so WriteDPinJsonFromConfig can decide
                                                                         // which element still needs a leading comma.
                                                                         cntDP = 1;
                                                                         numBlockDP += listDP.Count;
@@ -161,7 +161,7 @@ namespace ObsaNor
                                                                                         // in the info table and must still be listed.
                                                                                         if (objTabInfoData != null || kenner == IXRIRIO.E33_Utils.GrafPro.IDKenner.Grafik_1)
                                                                                         {
-                                                                                                WriteDPinJasonFromConfig(ref cntDP, strFormat, tmpItemDpVisuGrid, info, tabAllDP, jsonNoVisu, null);
+                                                                                                WriteDPinJsonFromConfig(ref cntDP, strFormat, tmpItemDpVisuGrid, info, tabAllDP, jsonNoVisu, null);
                                                                                         }
                                                                                 }
                                                                         }
@@ -321,7 +321,7 @@ namespace ObsaNor
                                                                         tabAllDP.Add(idGrafik, tmpItemDpVisuGrid);
 
                                                                 cntElem = 1;
-                                                                WriteDPinJasonFromConfig(ref cntElem, strFrm, tmpItemDpVisuGrid, info, tabAllDP, json, null);
+                                                                WriteDPinJsonFromConfig(ref cntElem, strFrm, tmpItemDpVisuGrid, info, tabAllDP, json, null);
                                                                 json.Append(strFrm);
                                                                 json.Append("]");
 
@@ -358,7 +358,7 @@ namespace ObsaNor
                                                                                         objTabInfoData = info.GetTabInfoObject(tmpItemDpVisuGrid.ID);
                                                                                         if (objTabInfoData != null || IdKennerTyp == IXRIRIO.E33_Utils.GrafPro.IDKenner.Grafik_1)
                                                                                         {
-                                                                                                WriteDPinJasonFromConfig(ref cntElem, strFrm, tmpItemDpVisuGrid, info, tabAllDP, json, null);
+                                                                                                WriteDPinJsonFromConfig(ref cntElem, strFrm, tmpItemDpVisuGrid, info, tabAllDP, json, null);
                                                                                         }
                                                                                 }
                                                                         }

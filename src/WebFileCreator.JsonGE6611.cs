@@ -198,7 +198,7 @@ namespace ObsaNor
                                     sbAssoziierungen.AppendLine("\"0x" + idAssoSpecialDatablock.ToString("X8") + "\":");
                                     sbAssoziierungen.Append(indentTxt);
                                     sbAssoziierungen.AppendLine("[");
-                                    // Starts at 1 and is passed by ref so WriteDPinJasonFromConfig
+                                    // Starts at 1 and is passed by ref so WriteDPinJsonFromConfig
                                     // can decide the commas between entries.
                                     int cnt = 1;
                                     // -----
@@ -215,7 +215,7 @@ namespace ObsaNor
                                             // without a table object.
                                             if (tmpObj != null || kenn == IDKenner.VARIABLE)
                                             {
-                                                WriteDPinJasonFromConfig(ref cnt, indentTxt, tmpOskarData, info, dicUsedValueInVisu, sbAssoziierungen, instLang);
+                                                WriteDPinJsonFromConfig(ref cnt, indentTxt, tmpOskarData, info, dicUsedValueInVisu, sbAssoziierungen, instLang);
                                             }
                                         }
                                     }
@@ -329,7 +329,7 @@ namespace ObsaNor
                                             object tmpObj = info.GetTabInfoObject(tmpOskarData.ID);
                                             if (tmpObj != null || kenn == IDKenner.VARIABLE)
                                             {
-                                                WriteDPinJasonFromConfig(ref cnt2, indentTxt, tmpOskarData, info, dicUsedValueInVisu, sbJson, instLang);
+                                                WriteDPinJsonFromConfig(ref cnt2, indentTxt, tmpOskarData, info, dicUsedValueInVisu, sbJson, instLang);
                                             }
                                         }
                                     }

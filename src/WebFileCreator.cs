@@ -599,7 +599,7 @@ namespace ObsaNor
             }
         }
 
-        private void WriteDPinJasonFromConfig(ref int iIdx, string strEinschub, ItemDpVisuGrid itemDP, IDpInfo info, Dictionary<uint, object> tabIdsDP, StringBuilder sbJsonFile, LangUtilsDyn instLang = null)
+        private void WriteDPinJsonFromConfig(ref int iIdx, string strEinschub, ItemDpVisuGrid itemDP, IDpInfo info, Dictionary<uint, object> tabIdsDP, StringBuilder sbJsonFile, LangUtilsDyn instLang = null)
         {
             IDKenner kenner = IdMgr.GetKennerFromID(itemDP.ID);
             if (kenner == IDKenner.Var_32Bit_AX || kenner == IDKenner.Var_32Bit_MX || kenner == IDKenner.Par_32Bit_Ersatzwert)
