@@ -1344,17 +1344,17 @@ namespace ObsaNor
                         {
                             if (item != null)
                             {
-                                var mieAs = item.Tag as ItemDpVisuGrid;
-                                if(mieAs != null)
+                                var dp = item.Tag as ItemDpVisuGrid;
+                                if(dp != null)
                                 {
-                                    var kenner = IdMgr.GetKennerFromID(mieAs.ID);
+                                    var kenner = IdMgr.GetKennerFromID(dp.ID);
                                     switch (kenner)
                                     {
                                         case IDKenner.Grafik:
-                                            if (tie != null && tie.ContainsKey((int)mieAs.ID))
+                                            if (tie != null && tie.ContainsKey((int)dp.ID))
                                             {
-                                                object tieItem = tie[(int)mieAs.ID];
-                                                if (tieItem == null) tieItem = pm.VISUAL_ENUM.GetItemGrafik(mieAs.ID);
+                                                object tieItem = tie[(int)dp.ID];
+                                                if (tieItem == null) tieItem = pm.VISUAL_ENUM.GetItemGrafik(dp.ID);
 
                                                 // Fall: CSaGPItemVisuObjektGrafik
                                                 if (tieItem is CSaGPItemVisuObjektGrafik)
@@ -1399,7 +1399,7 @@ namespace ObsaNor
                                                     strStatistik = statistik.ToString();
 
                                                     Color colCell = iCntError > 0 ? Color.FromArgb(255, 247, 124, 124) : Color.White;
-                                                    UpdateGrafik1(item, mieAs.ID, item1.Name, strName, strStatistik, colCell, strChangeInfo != null ? strChangeInfo.Replace("$arg1$", item1.Name) : null);
+                                                    UpdateGrafik1(item, dp.ID, item1.Name, strName, strStatistik, colCell, strChangeInfo != null ? strChangeInfo.Replace("$arg1$", item1.Name) : null);
                                                     item.ToolTipText = strChangeInfo != null ? strChangeInfo.Replace("$arg1$", item1.Name) : null;
                                                 }
                                                 // Fall: KeyValuePair<string, int

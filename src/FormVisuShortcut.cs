@@ -768,11 +768,11 @@ namespace ObsaNor
               }            
             }
 
-            string cutomerIdent = "";
+            string strTrace = "";
             if (m_VisuData != null)
-                cutomerIdent = m_VisuData.NameKonfiguration + "|" + m_VisuData.NamePlan;
+                strTrace = m_VisuData.NameKonfiguration + "|" + m_VisuData.NamePlan;
 
-            Debug.Send(" *FormVisuShortcut::DoUpdateVisibleDP: [" + cutomerIdent + "] " + sw.GetSplitTimeInMilliseconds().ToString("f3") + " [ms]");
+            Debug.Send(" *FormVisuShortcut::DoUpdateVisibleDP: [" + strTrace + "] " + sw.GetSplitTimeInMilliseconds().ToString("f3") + " [ms]");
         }
         #endregion: Update visible datapoints
 
@@ -2317,9 +2317,9 @@ namespace ObsaNor
                         if (changed > 0)
                         {
                             // information an Interessierte senden (derzeit angezeigte Tabelle)
-                            Hashtable test = new Hashtable();
-                            test.Add((int)item.ID, null);
-                            Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, test));
+                            Hashtable tabChanged = new Hashtable();
+                            tabChanged.Add((int)item.ID, null);
+                            Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, tabChanged));
 
                             // Änderungen im Datenblock speichern.
                             Daten.CurrentProjekt.store("Properties Para");
@@ -2329,9 +2329,9 @@ namespace ObsaNor
                     else if (obj is CSaGPItemSchedule )
                     {
                         // information an Interessierte senden (derzeit angezeigte Tabelle)
-                        Hashtable test = new Hashtable();
-                        test.Add((int)((CSaGPItemSchedule)obj).ID, null);
-                        Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, test));
+                        Hashtable tabChanged = new Hashtable();
+                        tabChanged.Add((int)((CSaGPItemSchedule)obj).ID, null);
+                        Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, tabChanged));
 
                         // Änderungen im Datenblock speichern.
                         Daten.CurrentProjekt.store("Properties Schedule");
@@ -2340,9 +2340,9 @@ namespace ObsaNor
                     else if (obj is CSaGPItemCalendar )
                     {
                         // information an Interessierte senden (derzeit angezeigte Tabelle)
-                        Hashtable test = new Hashtable();
-                        test.Add((int)((CSaGPItemCalendar)obj).ID, null);
-                        Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, test));
+                        Hashtable tabChanged = new Hashtable();
+                        tabChanged.Add((int)((CSaGPItemCalendar)obj).ID, null);
+                        Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, tabChanged));
 
                         // Änderungen im Datenblock speichern.
                         Daten.CurrentProjekt.store("Properties Calendar");
@@ -2351,9 +2351,9 @@ namespace ObsaNor
                     else if (obj is CSaGProItemKennlinie)
                     {
                         // information an Interessierte senden (derzeit angezeigte Tabelle)
-                        Hashtable test = new Hashtable();
-                        test.Add((int)((CSaGProItemKennlinie)obj).ID, null);
-                        Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, test));
+                        Hashtable tabChanged = new Hashtable();
+                        tabChanged.Add((int)((CSaGProItemKennlinie)obj).ID, null);
+                        Globals.GrafProMessenger.RaiseSyncNotify(this, new SaPlugInEventArgs(EventHint.VisuUpdateEigenschaften, this.m_strNameAnlage, 0, tabChanged));
 
                         // Änderungen im Datenblock speichern.
                         Daten.CurrentProjekt.store("Properties Kennlinie");

@@ -58,10 +58,10 @@ namespace ObsaNor
                 JavaScriptPlan jsp = iter.Current.Value;
                 // Every link draws into the canvas with id svgCanvas1. The page name is inserted
                 // unescaped, so a quote in it ends the JavaScript string early.
-                string strWDealanten = "$('#'+NavTag).append (\"<div><a href=# onclick=\\\"$$GP_DrawPage$$('svgCanvas1')\\\"># $$PAGE_NAME$$</div>\");";
-                strWDealanten = strWDealanten.Replace("$$GP_DrawPage$$", JavaScriptPlan.Create_GP_DrawPageText(uiBNr));
-                strWDealanten = strWDealanten.Replace("$$PAGE_NAME$$", jsp.PlanName);
-                sbScript.AppendLine(strWDealanten);
+                string strNavLink = "$('#'+NavTag).append (\"<div><a href=# onclick=\\\"$$GP_DrawPage$$('svgCanvas1')\\\"># $$PAGE_NAME$$</div>\");";
+                strNavLink = strNavLink.Replace("$$GP_DrawPage$$", JavaScriptPlan.Create_GP_DrawPageText(uiBNr));
+                strNavLink = strNavLink.Replace("$$PAGE_NAME$$", jsp.PlanName);
+                sbScript.AppendLine(strNavLink);
             }
             sbScript.AppendLine("}");
         }

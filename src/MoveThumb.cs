@@ -89,11 +89,11 @@ namespace ObsaNor
                     this.canvas = VisualTreeHelper.GetParent(this.designerItem) as Canvas;
                     if (this.canvas != null)
                     {
-                        AdornerLayer adornerLength = AdornerLayer.GetAdornerLayer(this.canvas);
-                        if (adornerLength != null)
+                        AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(this.canvas);
+                        if (adornerLayer != null)
                         {
                             this.adorner = new MoveAdorner(this.designerItem);
-                            adornerLength.Add(this.adorner);
+                            adornerLayer.Add(this.adorner);
                         }
                     }
                 }
@@ -116,10 +116,10 @@ namespace ObsaNor
         {
             if (this.adorner != null)
             {
-                AdornerLayer adornerLength = AdornerLayer.GetAdornerLayer(this.canvas);
-                if (adornerLength != null)
+                AdornerLayer adornerLayer = AdornerLayer.GetAdornerLayer(this.canvas);
+                if (adornerLayer != null)
                 {
-                    adornerLength.Remove(this.adorner);
+                    adornerLayer.Remove(this.adorner);
                 }
                 this.adorner = null;
             }

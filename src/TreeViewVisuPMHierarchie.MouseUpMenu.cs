@@ -377,30 +377,30 @@ namespace ObsaNor
                                         // target translated, so menu texts appear in the UI
                                         // language. The copy, not the shared definition from
                                         // Display, is what gets handed on.
-                                        Definition perhaps = new Definition(df.ID,
+                                        Definition defTranslated = new Definition(df.ID,
                                         LangUtils.TranslateCond(df.Format), df.Size, df.Medium != null ? new Definition.Browser(LangUtils.TranslateCond(df.Medium.Target), df.Medium.Size) : null, df.UsedAsNewContainer);
 
-                                        if (perhaps != null && perhaps.UsedAsNewContainer == true)
+                                        if (defTranslated != null && defTranslated.UsedAsNewContainer == true)
                                         {
                                             // Without a graphic or extended configuration, nothing
                                             // counts as already present, so every qualifying
                                             // format is offered.
                                             if (objGrafik != null && objGrafik.VisuCfgExt != null)
                                             {
-                                                ManageMultiDisplayFormatObjectGrafik.ItemMultiDisplayFormatObjectGrafik item_MultiDisp = objGrafik.VisuCfgExt.GetMultiDisplayFormatObjectGrafik(perhaps.ID);
+                                                ManageMultiDisplayFormatObjectGrafik.ItemMultiDisplayFormatObjectGrafik item_MultiDisp = objGrafik.VisuCfgExt.GetMultiDisplayFormatObjectGrafik(defTranslated.ID);
                                                 if (item_MultiDisp == null)
                                                 {
-                                                    if (perhaps.Medium != null)
+                                                    if (defTranslated.Medium != null)
                                                     {
-                                                        lstEditGrafikFormatMoegl.Add(perhaps);
+                                                        lstEditGrafikFormatMoegl.Add(defTranslated);
                                                     }
                                                 }
                                             }
                                             else
                                             {
-                                                if (perhaps.Medium != null)
+                                                if (defTranslated.Medium != null)
                                                 {
-                                                    lstEditGrafikFormatMoegl.Add(perhaps);
+                                                    lstEditGrafikFormatMoegl.Add(defTranslated);
                                                 }
                                             }
                                         }
@@ -417,9 +417,9 @@ namespace ObsaNor
                                             Definition def = Display.GetDisplayDefinition(idFormat);
                                             if (def != null && def.UsedAsNewContainer == true)
                                             {
-                                                Definition perhaps = new Definition(def.ID,
+                                                Definition defTranslated = new Definition(def.ID,
                                                 LangUtils.TranslateCond(def.Format), def.Size, new Definition.Browser(LangUtils.TranslateCond(def.Medium.Target), def.Medium.Size), def.UsedAsNewContainer);
-                                                manageMultiDisplayFormatGrafikFormats.Add(perhaps);
+                                                manageMultiDisplayFormatGrafikFormats.Add(defTranslated);
                                             }
                                         }
                                     }

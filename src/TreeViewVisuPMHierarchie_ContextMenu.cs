@@ -187,9 +187,9 @@ namespace ObsaNor
                                 }
                                 else
                                 {
-                                    var tmpGray1024 = FormVisuGrafik.GetAllGrafikObjectInFolder(anlage.VISUAL_ENUM.GetDatenBlatt(items.KonfigurationsGuid, "DBF3B77F-D0B1-41ED-B576-941584FD984D"));
-                                    tmpGray1024.Add(new ItemDpVisuGrid(-1, objGrafic.ID, objGrafic.Name, ""));
-                                    FormVisuGrafik.SetAllGrafikObjectInFolder(anlage.VISUAL_ENUM.GetDatenBlatt(items.KonfigurationsGuid, "DBF3B77F-D0B1-41ED-B576-941584FD984D"), tmpGray1024);
+                                    var tmpWEB = FormVisuGrafik.GetAllGrafikObjectInFolder(anlage.VISUAL_ENUM.GetDatenBlatt(items.KonfigurationsGuid, "DBF3B77F-D0B1-41ED-B576-941584FD984D"));
+                                    tmpWEB.Add(new ItemDpVisuGrid(-1, objGrafic.ID, objGrafic.Name, ""));
+                                    FormVisuGrafik.SetAllGrafikObjectInFolder(anlage.VISUAL_ENUM.GetDatenBlatt(items.KonfigurationsGuid, "DBF3B77F-D0B1-41ED-B576-941584FD984D"), tmpWEB);
                                 }
                             }
 
@@ -603,7 +603,7 @@ namespace ObsaNor
                             {
                                 Dictionary<string, ListConfiguredAnimation.DataConfiguredAnimation> tmp = list.Data;
 
-                                var modiFy = 0;
+                                var iCountModifyGrafik = 0;
 
                                 foreach (var roS in tmp)
                                 {
@@ -655,7 +655,7 @@ namespace ObsaNor
                                                 if (!roItem.Deleted)
                                                 {
                                                     roItem.Deleted = !false;
-                                                    ++modiFy;
+                                                    ++iCountModifyGrafik;
                                                 }
                                             }
                                         }
@@ -665,11 +665,11 @@ namespace ObsaNor
                                 // The graphic is rewritten only if at least one of its animations
                                 // was newly flagged, and the whole list is stored back as zipped
                                 // JSON.
-                                if (modiFy > 0)
+                                if (iCountModifyGrafik > 0)
                                 {
                                     var grafic = anlage.VISUAL_ENUM.GetItemGrafik(item.Value.ID);
                                     grafic.VisuConfiguredDP = list.GetZippedJsonString(true);
-                                    iCountModify += modiFy;
+                                    iCountModify += iCountModifyGrafik;
                                 }
                             }
                         }

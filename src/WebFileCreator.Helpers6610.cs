@@ -189,9 +189,9 @@ namespace ObsaNor
                             else if (nDP.Object_Type == BACnet_Object_Type.BINARY_VALUE)
                             {
                                 int iValueOfDP = GpConvert.ToInt(objAtt.GetBACnetProp("IniValue"));
-                                string strZweiText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
+                                string strNullText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
                                 string strEinsText = info.TranslateEST(1, objAtt.GetBACnetProp("txt1"), null);
-                                string strInOutMBTxt = strZweiText + StrSepEST + strEinsText;
+                                string strInOutMBTxt = strNullText + StrSepEST + strEinsText;
                                 bool bArch = GpConvert.ToBool(objAtt.GetBACnetProp("Arch"));
 
                                 sbResult.Append(", \"");
@@ -237,9 +237,9 @@ namespace ObsaNor
                             else if (nDP.Object_Type == BACnet_Object_Type.IXRIRIO_PROP_ZEITPLANZEIT)
                             {
                                 int iValueOfDP = GpConvert.ToInt(objAtt.GetBACnetProp("IniValue"));
-                                string strZweiText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
+                                string strNullText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
                                 string strEinsText = info.TranslateEST(1, objAtt.GetBACnetProp("txt1"), null);
-                                string strInOutMBTxt = strZweiText + StrSepEST + strEinsText;
+                                string strInOutMBTxt = strNullText + StrSepEST + strEinsText;
                                 bool bArch = GpConvert.ToBool(objAtt.GetBACnetProp("Arch"));
 
                                 sbResult.Append(", \"");
@@ -322,9 +322,9 @@ namespace ObsaNor
                             }
                             else if (nPara.Object_Type == BACnet_Object_Type.BINARY_VALUE)
                             {
-                                string strZweiText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
+                                string strNullText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
                                 string strEinsText = info.TranslateEST(1, objAtt.GetBACnetProp("txt1"), null);
-                                string strInOutMBTxt = strZweiText + StrSepEST + strEinsText;
+                                string strInOutMBTxt = strNullText + StrSepEST + strEinsText;
 
                                 sbResult.Append(", \"");
                                 sbResult.Append("");
@@ -375,9 +375,9 @@ namespace ObsaNor
                             }
                             else if (nPara.Object_Type == BACnet_Object_Type.IXRIRIO_PROP_BASIS_PA_BINARY)
                             {
-                                string strZweiText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
+                                string strNullText = info.TranslateEST(0, objAtt.GetBACnetProp("txt0"), null);
                                 string strEinsText = info.TranslateEST(1, objAtt.GetBACnetProp("txt1"), null);
-                                string strInOutMBTxt = strZweiText + StrSepEST + strEinsText;
+                                string strInOutMBTxt = strNullText + StrSepEST + strEinsText;
 
                                 sbResult.Append(", \"");
                                 sbResult.Append("");
@@ -583,10 +583,10 @@ namespace ObsaNor
                                         if (dpDVG != null)
                                         {
                                             IDKenner iKenner = IdMgr.GetKennerFromID(dpDVG.ID);
-                                            object oBakItemInfo = info.GetTabInfoObject(dpDVG.ID);
+                                            object objTabInfoData = info.GetTabInfoObject(dpDVG.ID);
                                             // Items without an info object are skipped, except IDs
                                             // of kind MB, which are written anyway.
-                                            if (((oBakItemInfo != null) || (iKenner == IDKenner.MB)))
+                                            if (((objTabInfoData != null) || (iKenner == IDKenner.MB)))
                                             {
                                                 WriteDPinJsonFromConfig(ref iLfdNrDP, strEinr, dpDVG, info, tabIdsDP, sbJsonFile);
                                             }

@@ -527,8 +527,8 @@ namespace ObsaNor
                         NullValueHandling = NullValueHandling.Include,
                         TypeNameHandling = TypeNameHandling.None
                     };
-                    Ixririo_BACnetXmlAtt csplData = new Ixririo_BACnetXmlAtt(itemCfg.Eigenschaften);
-                    string dep = csplData.GetBACnetProp("VisibilityDependency");
+                    Ixririo_BACnetXmlAtt attVisu = new Ixririo_BACnetXmlAtt(itemCfg.Eigenschaften);
+                    string dep = attVisu.GetBACnetProp("VisibilityDependency");
                     if (!string.IsNullOrWhiteSpace(dep))
                     {
                         string strOrg = SFU.DecodeFromHexString(dep);
@@ -545,8 +545,8 @@ namespace ObsaNor
         private List<uint> GetSortReihenfolgeFrom(string strIdent, CSaGPItemVisuObjektEnum oVisu)
         {
             List<uint> listSortReihe = new List<uint>();
-            Ixririo_BACnetXmlAtt csplData = new Ixririo_BACnetXmlAtt(oVisu.Eigenschaften);
-            string strReihenfolge = csplData.GetBACnetProp(strIdent);
+            Ixririo_BACnetXmlAtt attVisu = new Ixririo_BACnetXmlAtt(oVisu.Eigenschaften);
+            string strReihenfolge = attVisu.GetBACnetProp(strIdent);
             strReihenfolge = strReihenfolge.Replace(" ", "");
             if (strReihenfolge.StartsWith("(") && strReihenfolge.EndsWith(")") && strReihenfolge.Length - 2 > 0)
             {
