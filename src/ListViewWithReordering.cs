@@ -183,7 +183,7 @@ namespace ObsaNor
                     {
                         bool bSrcIsSvgGrafik = false;
                         if (m_listSelectedViewItem[0].Tag as ItemDpVisuGrid != null)
-                            bSrcIsSvgGrafik = ((m_listSelectedViewItem[0].Tag as ItemDpVisuGrid).ID >> 24 == 33);
+                            bSrcIsSvgGrafik = ((m_listSelectedViewItem[0].Tag as ItemDpVisuGrid).ID >> 24 == (uint)IDKenner.Grafik);
                         if (dragToItem.Group == null)
                         {
                             if (IsCtrl(drgevent))
@@ -273,7 +273,7 @@ namespace ObsaNor
                                     // becomes 100006 and the later item 100007, so after Sort()
                                     // the copy sits just before the target. Without a sort column
                                     // on the target, 199999 is used.
-                                    int iMaxSort = (lvsiDropPos != null) ? ((int)lvsiDropPos.Tag) : 199999;
+                                    int iMaxSort = (lvsiDropPos != null) ? ((int)lvsiDropPos.Tag) : FormVisuGrafik.EndIndexBereichGrafik;
                                     ListViewItem.ListViewSubItem lvsiNew = GetSortColumn(lviCopy);
                                     lvsiNew.Tag = iMaxSort;
 
@@ -324,10 +324,10 @@ namespace ObsaNor
                             // are left unsorted.
                             int iStartSortID = -1;
                             if (m_strDraggedGroups == "$VEC_Groups_Grafik")
-                                iStartSortID = 100000;
+                                iStartSortID = FormVisuGrafik.StartIndexBereichGrafik;
                             else
                             if (m_strDraggedGroups == "$VEC_Groups_AnlagenGrafik")
-                                iStartSortID = 200000;
+                                iStartSortID = FormVisuGrafik.StartIndexBereichAnlageGrafik;
 
                             if (iStartSortID >= 0)
                             {

@@ -59,7 +59,7 @@ namespace ObsaNor
         private string m_strDefaultNameGrafik = "Grafik";
 
         private CDrawPlaceHolder m_DPH = new CDrawPlaceHolder();
-        private StringBuilder NewNodeMap = new StringBuilder(128);
+        private StringBuilder NewNodeMap = new StringBuilder(MAPSIZE);
 
 
 

@@ -316,7 +316,7 @@ namespace ObsaNor
                             else
                             #endregion
                             #region ZP_REF
-                            if ((int)dp.Object_Type == 430)
+                            if (dp.Object_Type == BACnet_Object_Type.IXRIRIO_PROP_ZEITPLANZEIT)
                             {
                                 if (manager != null)
                                     data = manager.GetRelevantOskarData();
@@ -552,7 +552,7 @@ namespace ObsaNor
                             else
                             #endregion
                             #region ANALOG_LOCAL
-                            if ((int)param.Object_Type == 400)
+                            if (param.Object_Type == BACnet_Object_Type.IXRIRIO_PROP_BASIS_PA_ANALOG)
                             {
                                 if (manager != null)
                                     data = manager.GetRelevantOskarData();
@@ -601,7 +601,7 @@ namespace ObsaNor
                             #endregion
                             #region BINARY_LOCAL
 
-                            if ((int)param.Object_Type == 401)
+                            if (param.Object_Type == BACnet_Object_Type.IXRIRIO_PROP_BASIS_PA_BINARY)
                             {
                                 if (manager != null)
                                     data = manager.GetRelevantOskarData();
@@ -639,7 +639,7 @@ namespace ObsaNor
                             else
                             #endregion
                             #region MULTI_STATE_LOCAL
-                            if ((int)param.Object_Type == 402)
+                            if (param.Object_Type == BACnet_Object_Type.IXRIRIO_PROP_BASIS_PA_MULTISTATE)
                             {
                                 if (manager != null)
                                     data = manager.GetRelevantOskarData();
