@@ -95,7 +95,7 @@ namespace ObsaNor.Tests
         private static string Names(Anlage anl) => string.Join(",", anl.VISUAL_ENUM.GetListVisuObjects().Select(c => c.Name));
 
         [Fact]
-        public void Job1_TreeFollowsPlantNotices_AndOnlineSwitchesEditAndDragOff()
+        public void TreeFollowsPlantNotices_AndOnlineSwitchesEditAndDragOff()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -135,7 +135,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job2_AddConfiguration_NumberedAfterHighest_StoredAndOfferedOnlyBelowLimit()
+        public void AddConfiguration_NumberedAfterHighest_StoredAndOfferedOnlyBelowLimit()
         {
             using var p = new TestProject();
             p.Plant.VISUAL_ENUM.GetItemEnum(Konf2).Name = "VKonf7";
@@ -158,7 +158,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job3_Rename_BadNameRefused_GoodNameTrimmedAndStored_PlantNotEditable()
+        public void Rename_BadNameRefused_GoodNameTrimmedAndStored_PlantNotEditable()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -207,7 +207,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job4_DeleteByMenuAndKey_RefusedWhileGraphicOpenInEditor()
+        public void DeleteByMenuAndKey_RefusedWhileGraphicOpenInEditor()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -234,7 +234,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job5_SelectConfiguration_HostOpensItsFormAndLowerTreeShowsItsPages()
+        public void SelectConfiguration_HostOpensItsFormAndLowerTreeShowsItsPages()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -256,7 +256,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job6_CheckProcessView_ListsUnusedOfClickedConfiguration_YesDeletesAndStores()
+        public void CheckProcessView_ListsUnusedOfClickedConfiguration_YesDeletesAndStores()
         {
             using var p = new TestProject();
             var host = new HostMainForm();

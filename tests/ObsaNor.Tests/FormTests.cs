@@ -81,7 +81,7 @@ namespace ObsaNor.Tests
         }
         #endregion
 
-        // Job 1: plant, configuration, station assignment (with the plant's stations to choose) and active CPUs.
+        // Plant, configuration, station assignment (with the plant's stations to choose) and active CPUs.
         [Fact]
         public void Cvs_ShowsPlantConfigurationAssignmentAndActiveCpus()
         {
@@ -96,7 +96,7 @@ namespace ObsaNor.Tests
             Assert.Equal(f.ClientSize, Grid(f).Size);    // the designer's layout from the resx: the grid fills the form
         }
 
-        // Job 2: a station chosen in the combo is written to this configuration; the configuration that had it is freed; stored.
+        // A station chosen in the combo is written to this configuration; the configuration that had it is freed; stored.
         [Fact]
         public void Cvs_ChoosingStation_WritesAssignmentAndFreesOtherConfiguration()
         {
@@ -110,7 +110,7 @@ namespace ObsaNor.Tests
             Assert.Equal("0", Prop(anl, Konf2, "AssocToStation"));
         }
 
-        // Job 3: double-click on the active CPUs opens the station dialog with the plant's CPUs; the choice is stored.
+        // Double-click on the active CPUs opens the station dialog with the plant's CPUs; the choice is stored.
         [Fact]
         public void Cvs_DoubleClickActiveCpus_EditsActivatedStationInStationDialog()
         {
@@ -124,7 +124,7 @@ namespace ObsaNor.Tests
             Assert.Equal("1", Prop(p.Reload(), Konf1, "ActivatedStation"));
         }
 
-        // Job 4: AVS shows the plant, UTK plant, configuration and level; both take the notices they handle.
+        // AVS shows the plant, UTK plant, configuration and level; both take the notices they handle.
         [Fact]
         public void AvsAndUtk_ShowTheirDataAndReloadOnNotices()
         {
@@ -147,7 +147,7 @@ namespace ObsaNor.Tests
             Assert.Equal("Anlage1", Cell(avs, 0));
         }
 
-        // Job 5: selecting a group (KGK) or the standard objects (KTK) in the page tree opens the node form with its data.
+        // Selecting a group (KGK) or the standard objects (KTK) in the page tree opens the node form with its data.
         [Fact]
         public void KgkAndKtk_OpenNodeFormFromPageTree()
         {

@@ -73,7 +73,7 @@ namespace ObsaNor.Tests
             (List<ItemDpSelector>)typeof(ItemDpSelectorList).GetField("Items", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list);
         #endregion
 
-        /// <summary>Job 1: DSBE lists the dashboard sheet's graphics and the plant's GE6611 graphics, WG the web sheet's
+        /// <summary>DSBE lists the dashboard sheet's graphics and the plant's GE6611 graphics, WG the web sheet's
         /// and all other plant graphics, in the stored order, with the statistics column and the title.</summary>
         [Fact]
         public void ListsShowSheetAndPlantGraphicsSortedWithStatistics()
@@ -108,7 +108,7 @@ namespace ObsaNor.Tests
             host.Close();
         }
 
-        /// <summary>Job 2: insert, delete (refused while open in the editor), role of one and of many, reorder by drag, copy by Ctrl-drag;
+        /// <summary>Insert, delete (refused while open in the editor), role of one and of many, reorder by drag, copy by Ctrl-drag;
         /// all there after a restart.</summary>
         [Fact]
         public void InsertDeleteRoleAndReorderAreStored()
@@ -162,7 +162,7 @@ namespace ObsaNor.Tests
             host.Close();
         }
 
-        /// <summary>Job 3: a double click opens the graphic in the host's editor with its GE6611 drawing; on OK the
+        /// <summary>A double click opens the graphic in the host's editor with its GE6611 drawing; on OK the
         /// drawing, the name and the proxy's export of the changed animations are written back, stored and shown.</summary>
         [Fact]
         public void EditorOpensGraphicAndWritesBackWhatTheProxyExports()
@@ -195,7 +195,7 @@ namespace ObsaNor.Tests
             Assert.True(anim.Data.ContainsKey(""));
         }
 
-        /// <summary>Job 3 through the proxy's public calls: data-point lists, look-ups, properties, replacement texts,
+        /// <summary>The editor's data through the proxy's public calls: data-point lists, look-ups, properties, replacement texts,
         /// number formats, name, animations and multi-language items; GetEditorManagerData exports only what changed.</summary>
         [Fact]
         public void ProxyAnswersTheEditorAndExportsOnlyChanges()
@@ -239,7 +239,7 @@ namespace ObsaNor.Tests
             Assert.Equal(new[] { "Aus", "Ein" }, new VecEditorMultiLanguage(strML).Data[""].Tab["T1"].ErsatzTexte);
         }
 
-        /// <summary>Job 4: the statics other files use.</summary>
+        /// <summary>The statics other files use.</summary>
         [Fact]
         public void StaticsReadWriteFoldersAndFilterPlantGraphics()
         {

@@ -91,7 +91,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job1_SelectingConfigurationShowsPagesAndSelectingPageOpensItsForm()
+        public void SelectingConfigurationShowsPagesAndSelectingPageOpensItsForm()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -134,7 +134,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job2_AddDuplicateAndNameNodes_StoredAndShownAfterRestart()
+        public void AddDuplicateAndNameNodes_StoredAndShownAfterRestart()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -188,7 +188,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job2_DeleteByMenuAndKey_RefusedWhileSheetOpenInEditor()
+        public void DeleteByMenuAndKey_RefusedWhileSheetOpenInEditor()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -226,7 +226,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job3_MoveByDragAndDrop_MarkerShown_OwnSubtreeAndOutsideRefused()
+        public void MoveByDragAndDrop_MarkerShown_OwnSubtreeAndOutsideRefused()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -255,7 +255,7 @@ namespace ObsaNor.Tests
         // A drag started on a node whose tooltip shows (the pointer rested on it): no tooltip is up in the drag loop, where it
         // would cover the rows below.
         [Fact]
-        public void Job3_DragOfHoveredNode_ItsTooltipHiddenForTheDrag()
+        public void DragOfHoveredNode_ItsTooltipHiddenForTheDrag()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -303,7 +303,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job4_RolesVisibilityRuleAndComment_Stored()
+        public void RolesVisibilityRuleAndComment_Stored()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -345,7 +345,7 @@ namespace ObsaNor.Tests
         }
 
         [Fact]
-        public void Job5_AutoConfigurationItsUpdateAndGraphicCheck()
+        public void AutoConfigurationItsUpdateAndGraphicCheck()
         {
             using var p = new TestProject();
             var host = new HostMainForm();
@@ -384,7 +384,7 @@ namespace ObsaNor.Tests
         }
     
         [Fact]
-        public void Job6_GraphicEditFormatsMoveIntoFolderAndDelete()
+        public void GraphicEditFormatsMoveIntoFolderAndDelete()
         {
             using var p = new TestProject();
             var host = new HostMainForm();

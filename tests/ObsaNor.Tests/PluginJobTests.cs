@@ -51,7 +51,7 @@ namespace ObsaNor.Tests
             public uint ClientMessengerNotify(object source, SaPlugInEventArgs args, bool b) { Got.Add(args.Hint); return 0; }
         }
 
-        // Issue 11, job 1: one warning for the row whose data point the project does not know.
+        // One warning for the row whose data point the project does not know.
         [Fact]
         public void DataConsistencyCheck_WarnsForRowWithUnknownDataPoint()
         {
@@ -65,7 +65,7 @@ namespace ObsaNor.Tests
             Assert.False(bWrongArgs);
         }
 
-        // Issue 11, job 2: CLEANUP removes the row, stores, notifies and shows the count; an unknown job gives false.
+        // CLEANUP removes the row, stores, notifies and shows the count; an unknown job gives false.
         [Fact]
         public void DoJob_Cleanup_RemovesUnknownRowsStoresNotifiesAndShowsCount()
         {
@@ -83,7 +83,7 @@ namespace ObsaNor.Tests
             Assert.False(Cleanup("UNKNOWN").ok);
         }
 
-        // Issue 11, job 3: subfolders of VisuCfgSvg (but CACHE ones) and Web are deleted, files lying directly in them stay.
+        // Subfolders of VisuCfgSvg (but CACHE ones) and Web are deleted, files lying directly in them stay.
         [Fact]
         public void DeleteVisuPageWebFiles_DeletesSubfoldersButCacheAndTopFiles()
         {

@@ -136,7 +136,7 @@ namespace ObsaNor.Tests
         }
         #endregion
 
-        // Job 1: rows of a data sheet with name, comment, archive / limit flags, role and visibility rule; path in the title.
+        // Rows of a data sheet with name, comment, archive / limit flags, role and visibility rule; path in the title.
         [Fact]
         public void Ptk_ShowsRowsWithFlagsRoleRuleAndPathInTitle()
         {
@@ -158,7 +158,7 @@ namespace ObsaNor.Tests
             Assert.Equal("Anlage1 / VKonf1 / Heizung/Heizkreis 1", f.Text);
         }
 
-        // Job 2: data points through the selector drop-downs, a new graphic, a display format for a graphic.
+        // Data points through the selector drop-downs, a new graphic, a display format for a graphic.
         [Fact]
         public void Ptk_AddsDataPointsGraphicAndDisplayFormat()
         {
@@ -179,12 +179,12 @@ namespace ObsaNor.Tests
 
             Anlage anl = p.Reload();
             Assert.Equal(new uint[] { idNew, 0x15000002, 0x1A000001, 0x17000002, 0x15000004, 0x18000001, 0x2A000002, 0x22000002 }, Stored(anl, SheetHK2));
-            Assert.Equal(33u, idNew >> 24);
+            Assert.Equal((uint)IDKenner.Grafik, idNew >> 24);
             Assert.Equal(new[] { Panel6610 }, anl.VISUAL_ENUM.GetItemGrafik(idNew).VisuCfgExt.GetListMultiDisplayFormatObjectGrafik());
             Assert.Equal("KAL_Ferien", Col(f, "KAL_Ferien", 0));
         }
 
-        // Job 3: properties dialog of a data point, the editor for a graphic, curve properties, visibility rule.
+        // Properties dialog of a data point, the editor for a graphic, curve properties, visibility rule.
         [Fact]
         public void Ptk_EditsRowsThroughHostDialogs()
         {
@@ -217,7 +217,7 @@ namespace ObsaNor.Tests
             Assert.Equal("0x18000001", Col(Open(Host(), "PTK", SheetHK1), "HK1_TVL", 7));
         }
 
-        // Job 4: role of one row (graphic) and of a multi-selection.
+        // Role of one row (graphic) and of a multi-selection.
         [Fact]
         public void Ptk_SetsRoleOfOneRowAndOfASelection()
         {
@@ -239,7 +239,7 @@ namespace ObsaNor.Tests
             Assert.Equal("$SecRole_Bediener", anl.FbCfg.Kennlinie[0x22000001].SecurityRole.Key);   // the curve HK1_KL
         }
 
-        // Job 5: delete rows (a graphic open in the editor stays), delete one display format.
+        // Delete rows (a graphic open in the editor stays), delete one display format.
         [Fact]
         public void Ptk_DeletesRowsButKeepsGraphicOpenInEditorAndDeletesOneFormat()
         {
@@ -260,7 +260,7 @@ namespace ObsaNor.Tests
             Assert.Empty(anl.VISUAL_ENUM.GetItemGrafik(Bild).VisuCfgExt.GetListMultiDisplayFormatObjectGrafik());
         }
 
-        // Job 6: move a graphic into the web folder sheet; navigate to a data point.
+        // Move a graphic into the web folder sheet; navigate to a data point.
         [Fact]
         public void Ptk_MovesGraphicToWebFolderAndNavigatesToDataPoint()
         {
@@ -285,7 +285,7 @@ namespace ObsaNor.Tests
             Assert.Equal(new uint[] { 0x21000004, Bild }, Stored(anl, SheetWeb));
         }
 
-        // Job 7: reorder by drag and by column sort; Ctrl-drag copies a graphic; stored and there after a restart.
+        // Reorder by drag and by column sort; Ctrl-drag copies a graphic; stored and there after a restart.
         [Fact]
         public void Ptk_ReordersByDragAndSortAndCtrlDragCopiesGraphic()
         {
@@ -338,7 +338,7 @@ namespace ObsaNor.Tests
             return args.Effect;
         }
 
-        // Job 8: rows refresh on the notices the form handles.
+        // Rows refresh on the notices the form handles.
         [Fact]
         public void Ptk_RowsRefreshOnNotices()
         {
@@ -364,7 +364,7 @@ namespace ObsaNor.Tests
             Assert.Equal(new[] { "HK2_TVL", "HK2_FG" }, Names(f));
         }
 
-        // Job 9: the shortcut lists: add menus by the sheet's NamePlan, rows, schedules and calendars through the host's dialogs.
+        // The shortcut lists: add menus by the sheet's NamePlan, rows, schedules and calendars through the host's dialogs.
         [Fact]
         public void Ctk_AddMenusByNamePlanAndCalendarsThroughHostDialog()
         {

@@ -51,7 +51,7 @@ namespace ObsaNor.Tests
 
         static string[] Row(JObject json, string id) => json["id"][id].Select(t => t.ToString()).ToArray();
 
-        // Issue 10, job 1 (6610): the start's export writes one JSON file with the sheets, the data points with their
+        // 6610: the start's export writes one JSON file with the sheets, the data points with their
         // limits and stations, the graphics and the CPUs' IPs.
         [Fact]
         public void Export6610_WritesOneJsonWithSheetsDataPointsGraphicsAndIPs()
@@ -72,7 +72,7 @@ namespace ObsaNor.Tests
             Assert.Equal(("127.0.0.1", "127.0.0.2"), ((string)o["IP"]["1"], (string)o["IP"]["2"]));
         }
 
-        // Issue 10, job 1 (GE6611): one JSON file per supported language, with the dashboard and web board lists,
+        // GE6611: one JSON file per supported language, with the dashboard and web board lists,
         // shortcuts, menus, roles, scroll steps, visibility and oskar.
         [Fact]
         public void ExportGE6611_WritesOneJsonPerLanguageWithDashboardShortcutsRolesAndVisibility()
@@ -99,7 +99,7 @@ namespace ObsaNor.Tests
             Assert.Equal("127.0.0.1", (string)o["IP"]["1"]);
         }
 
-        // Issue 10, job 2: the start's default export (both keys in one run) writes every graphic's page in each stored
+        // The start's default export (both keys in one run) writes every graphic's page in each stored
         // display format into VisuCfgSvg and Web, and the data points only graphics use join both id blocks.
         [Fact]
         public void ExportBothKeys_WritesEveryGraphicPageAndAddsTheirDataPointsToTheIdBlocks()
@@ -162,7 +162,7 @@ namespace ObsaNor.Tests
             Assert.Equal(3, files["6610.json"]["visu"].Count());     // the shortcuts alone
         }
 
-        // Issue 10, job 3: a "GF" configuration is refused with nothing made; so is bCreateFiles=true.
+        // A "GF" configuration is refused with nothing made; so is bCreateFiles=true.
         [Fact]
         public void CreateWebKonfigurationString_RefusesGFConfigurationAndCreateFiles()
         {
