@@ -374,7 +374,7 @@ namespace ObsaNor
                     JsonSerializerSettings jTypeSettings = new JsonSerializerSettings
                     {
                         NullValueHandling = NullValueHandling.Include,
-                        TypeNameHandling = TypeNameHandling.All,
+                        TypeNameHandling = TypeNameHandling.None,
                         TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple
                     };
 
