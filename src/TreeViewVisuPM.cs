@@ -438,6 +438,12 @@ namespace ObsaNor
 
                             if (MessageBoxEx.Show(LangUtils.Manager["TreeViewVisuPM.MsgBoxKonfigLoeschen"], LangUtils.Manager["GrafPro.FullTitle"] + " (" + strNameNodeWithout + ")", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                             {
+                                if (!((IAppFormFunc)Globals.AppForm).CanDeleteNodeVisuHierarchie((Hashtable)null))
+                                {
+                                    MessageBox.Show(LangUtils.Translate("GrafPro.FormVisuGrid.KnotenWirdEditiert"), LangUtils.Translate("GrafPro.FullTitle"),
+                                                MessageBoxButtons.OK, MessageBoxIcon.Information);
+                                    return;
+                                }
                                 // The configuration is removed from the data before the node, then
                                 // stored; the plant root at Nodes[0] is selected afterwards.
                                 projekt.VISUAL_ENUM.DeleteItemEnum(tag.Guid);
@@ -670,8 +676,7 @@ namespace ObsaNor
                         if (MessageBoxEx.Show(LangUtils.Manager["TreeViewVisuPM.MsgBoxKonfigLoeschen"], LangUtils.Manager["GrafPro.FullTitle"] + " (" + strNameNodeWithout + ")", MessageBoxButtons.YesNo, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1) == DialogResult.Yes)
                         {
                             // Deleting is refused while another view reports that a hierarchy node
-                            // is being edited; the delete key handler below the tree does not make
-                            // this check.
+                            // is being edited, as in the delete key handler.
                             if (!((IAppFormFunc)Globals.AppForm).CanDeleteNodeVisuHierarchie((Hashtable)null))
                             {
                                 MessageBox.Show(LangUtils.Translate("GrafPro.FormVisuGrid.KnotenWirdEditiert"), LangUtils.Translate("GrafPro.FullTitle"),

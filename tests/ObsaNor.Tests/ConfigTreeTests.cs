@@ -217,7 +217,10 @@ namespace ObsaNor.Tests
                 var dlg = host.OpenEditor("Anlage1", 0x21000001, null);
                 var texts = AnswerDialogs("");
                 Assert.True(MenuClick(tree, Konf(tree, Konf2), "GrafPro.ViewVisuPM.MenuDelConfig"));
-                Assert.Contains("GrafPro.FormVisuGrid.KnotenWirdEditiert", texts.Single());
+                MessageBoxEx.Answer = _ => DialogResult.Yes;
+                Key(tree, Konf(tree, Konf1), Keys.Delete);
+                Assert.All(texts, t => Assert.Contains("GrafPro.FormVisuGrid.KnotenWirdEditiert", t));
+                Assert.Equal(2, texts.Count);
                 Assert.Equal(2, tree.Nodes[0].Nodes.Count);
                 dlg.Close();
 
