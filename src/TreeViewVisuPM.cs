@@ -1192,7 +1192,7 @@ namespace ObsaNor
                     if (item is TreeViewVisuPMHierarchie.ItemNodeVisuHierarchie)
                     {
                         // Referenz finden
-                        CSaGPItemVisuObjektData itemRef = resultTest.TabAll[item.DatenBlattGUID];
+                        CSaGPItemVisuObjektData itemRef = resultTest.TabAll.ContainsKey(item.DatenBlattGUID) ? resultTest.TabAll[item.DatenBlattGUID] : null;
                         // Only a data sheet found in TabAll is marked and followed into its
                         // sub-hierarchy; an unknown GUID stops the recursion on that branch.
                         if (null != itemRef)
@@ -1208,7 +1208,7 @@ namespace ObsaNor
                     else
                     {
                         // Wird eine Grafik dargestellt?
-                        CSaGPItemVisuObjektData itemRef = resultTest.TabAll[item.DatenBlattGUID];
+                        CSaGPItemVisuObjektData itemRef = resultTest.TabAll.ContainsKey(item.DatenBlattGUID) ? resultTest.TabAll[item.DatenBlattGUID] : null;
                         if (null != itemRef)
                         {
                             // A data sheet that is not itself a graphic may hold grid items; those

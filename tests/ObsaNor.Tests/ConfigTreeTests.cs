@@ -262,6 +262,7 @@ namespace ObsaNor.Tests
         public void CheckProcessView_ListsUnusedOfClickedConfiguration_YesDeletesAndStores()
         {
             using var p = new TestProject();
+            p.Plant.VISUAL_ENUM.GetItemEnum(Konf2).DeleteItemData("1B796A17-C920-4D6D-A850-4450A1A4AC10");   // a page of the hierarchy without its sheet
             var host = new HostMainForm();
             List<string> texts;
             try
